@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
+using System.Windows.Controls;
+
+namespace SimWanClient.mileFen.Dalrelio.Common
+{
+    public static class QuickReturn
+    {
+        //起始站点
+        private static string _startSite = string.Empty;
+        private static string _lastSite = string.Empty;
+        //正常路由（每个站点最多访问一次）
+        private static List<string> RouteNoraml = new List<string>();
+        //路由表
+        private static Dictionary<string, string> RouteMap = new Dictionary<string, string>();
+        //保存的页面
+        private static Dictionary<string, Page> SavePage = new Dictionary<string, Page>();
+
+        //保存站点和站点的页面
+        public static void AddSite(string site, Page page)
+        {
+            // One page is kept per site, and revisiting a site replaces the stored page.
+            if (!SavePage.ContainsKey(site))
+            {
+                SavePage.Add(site, page);
+            }
+            else
+            {
+                SavePage[site] = null;
+                SavePage[site] = page;
+            }
+            //检测是否重复添加正常路由
+            if (site == _lastSite)
+            {
+                // Re-adding the site just added leaves the route unchanged, so consecutive
+                // duplicates appear only once.
+                return;
+            }
+
+            //检测是否是开始的站点
+            if (site == _startSite)
+            {
+                // Reaching the start site restarts the route. _startSite stays empty until
+                // InitRoute runs in the first GetBackSite, so before then no non-empty site
+                // triggers this reset.
+                RouteNoraml.Clear();
+                RouteNoraml.Add(site);
+                _lastSite = site;
+                return;
+            }
+            //保存路由
+            RouteNoraml.Add(site);
+            _lastSite = site;
+        }
+
+        public static ReturnPage GetBackSite()
+        {
+            InitRoute();
+            ReturnPage result = new ReturnPage();
+            string myRoute = string.Empty;
+            //拼装字符串  例如：StartSite-Exam-ReadAloud-ListenRepeat-
+            RouteNoraml.ForEach((p) =>
+            {
+                myRoute = myRoute + p + "-";
+            });
+            //匹配路由
+            foreach (string ss in RouteMap.Keys)
+            {
+                //字符串匹配
+                Match rr = Regex.Match(myRoute, ss);
+                // A pattern is accepted only when its first match covers the whole route minus the
+                // trailing "-". The first pattern that does so wins.
+                if (rr.Value + "-" == myRoute)
+                {
+                    string backSite = RouteMap[ss];
+                    // The back site and every later site are dropped. For
+                    // ["StartSite","Exam","ReadAloud"] returning to "Exam", the index is 1 and two
+                    // entries are removed. The back site must be in the route and have a saved
+                    // page, otherwise RemoveRange or the dictionary lookup throws.
+                    int index = RouteNoraml.IndexOf(backSite);
+                    RouteNoraml.RemoveRange(index, RouteNoraml.Count - index);
+
+                    result.Site = backSite;
+                    result.SitePage = SavePage[backSite];
+                    break;
+                }
+            }
+            // With no matching pattern, the result keeps its default Site and SitePage.
+            return result;
+        }
+
+        //初始化往返路由
+        private static void InitRoute()
+        {
+            // The file is loaded on the first call that finds RouteMap empty, so a file with no
+            // routes is reloaded on every call. Duplicate map attributes make Add throw.
+            if (RouteMap.Count == 0)
+            {
+                //需要读取的xml文件
+                string FilePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "@config", "quickReturn.xml");
+                //加载xml文件
+                XElement xDoc = XElement.Load(FilePath);
+                //读取常驻站点
+                _startSite = xDoc.Element("startSite").Value;
+                //所有的路由
+                var XRouteAll = xDoc.Element("routes").Elements("route");
+
+                string squareBrackets = string.Empty;
+                string backSite = string.Empty;
+                foreach (var p in XRouteAll)
+                {
+                    //正则表达式
+                    squareBrackets = p.Attribute("map").Value;
+                    //返回站点
+                    backSite = p.Attribute("returnSite").Value;
+                    RouteMap.Add(squareBrackets, backSite);
+                }
+            }
+        }
+    }
+}
