@@ -23,6 +23,9 @@ namespace ElpSimWan.Model
 
     public class PaperExamRecordQueryOption
     {
+        public string UserName { get; set; }
+        public int PageIndex { get; set; }
+        public int PageSize { get; set; }
     }
 
     public class TopicExamRecord
@@ -44,6 +47,9 @@ namespace ElpSimWan.Model
 
     public class TopicExamRecordQueryOption
     {
+        public string UserName { get; set; }
+        public int PageIndex { get; set; }
+        public int PageSize { get; set; }
     }
 
     public class RecordDetail

@@ -1,8 +1,6 @@
 using ElpSimWan.Model;
 using SimWanClient.mileFen.Dalrelio.Common;
 using SimWanClient.mileFen.Dalrelio.Controls;
-using SimWanClient.mileFen.Dalrelio.GradeLogic;
-using SimWanClient.mileFen.Dalrelio.Hints;
 using SimWanClient.mileFen.Dalrelio.Notice;
 using SimWanClient.mileFen.Dalrelio.WinDialogs;
 using System.Windows.Media.Imaging;
@@ -109,7 +107,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                     tpExamTopic = item.ListExamTopic.Where(p => p.TopicType.EnumString == _topicType);
                     // Each package is deep-cloned before its topic list is replaced, so filtering
                     // by type never shrinks the cached packages that later filters start from.
-                    ResourcePackage tpResource = CommHelper.DeepClone(item);
+                    ResourcePackage tpResource = CommHelper.DeepClone<ResourcePackage>(item);
                     tpResource.ListExamTopic = tpExamTopic.ToList<ExamTopic>();
                     lstResClone.Add(tpResource);
                 }

@@ -1,13 +1,5 @@
 using SimFramework;
-using SimFramework.Consts;
-using SimFramework.Model;
-using SimFramework.UserOperateLog;
-using SimFramework.Util;
-using SimUtils.Model;
-using SimUtils.Util;
 using SimWanClient.mileFen.Dalrelio.Controls;
-using SimWanClient.mileFen.Dalrelio.ExamController;
-using SimWanClient.mileFen.Dalrelio.Pages;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,9 +4,7 @@ using System;
 using System.Text;
 using System.Windows;
 using SimUtils;
-using SimWanClient.mileFen.Dalrelio.GlobalVariable;
 using ElpSimWan.Model;
-using SimFramework.Dialog;
 
 #endregion
 

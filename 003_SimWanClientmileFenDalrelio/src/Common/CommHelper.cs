@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using SimUtils;
 using SimWanClient.mileFen.Dalrelio.CommPage;
-using SimWanClient.mileFen.Dalrelio.CommPage.TaskTree;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +20,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Ink;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
-using ClientServices;
 
 namespace SimWanClient.mileFen.Dalrelio.Common
 {

@@ -3,7 +3,6 @@ namespace SimWanClient.mileFen.Dalrelio.Common
     using ElpSimWan.Model;
     using SimWanClient.mileFen.Dalrelio.CommPage;
     using SimWanClient.mileFen.Dalrelio.Notice;
-    using SimWanClient.mileFen.Dalrelio.Report;
     using SimWanClient.mileFen.Dalrelio.Scenes;
     using System.Collections.Generic;
     using System.Windows.Controls;

@@ -1,4 +1,4 @@
-using ClientLog;
+using static SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using ElpSimWan.Model;
 using SimUtils;
 using SimWanClient.mileFen.Dalrelio.Notice;

@@ -1,5 +1,4 @@
 using ElpSimWan.Model;
-using SimFramework.Player;
 using System;
 using System.Collections.Generic;
 using EvaluateLib.Interface;
@@ -7,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows;
 using ElpSimWan.Model.PaperInfos;
 using SimWanClient.mileFen.Dalrelio.Scenes;
-using SimUtils.json.Linq;
-using ElpSimWan.Model.MultiBranch;
 
 namespace SimWanClient.mileFen.Dalrelio.Common
 {
@@ -26,7 +23,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// </summary>
         private static int helpProcessId = -1;//记录打开外部Html帮助文件的句柄ID
         private static int aboutProcessId = -1;
-        public static List<EvalLogDetail> EvalLogDetail = new List<EvalLogDetail>();
+        public static List<ElpSimWan.Model.EvalLogDetail> EvalLogDetail = new List<ElpSimWan.Model.EvalLogDetail>();
         public static IntPtr ShellHwnd = IntPtr.Zero;
         public static SaveUserInfoModel _userInfo;
         public static bool IsBackSelPaper = false;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using System.Windows.Controls;
 
 namespace SimWanClient.mileFen.Dalrelio.Common

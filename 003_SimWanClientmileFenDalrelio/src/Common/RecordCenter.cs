@@ -5,11 +5,6 @@ using System.IO;
 using ElpSimWan.Model;
 using ElpSimWan.Model.PaperInfos;
 using ElpSimWan.Model.Engine;
-using ElpSimWan.Model.Retell;
-using ElpSimWan.Model.RolePlay;
-using ElpSimWan.Model.Stimulation;
-using ElpSimWan.Model.ReadPassage;
-using ElpSimWan.Model.ColemanTest;
 
 namespace SimWanClient.mileFen.Dalrelio.Common
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Text;
-using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
+using static SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using System.Windows.Controls;
 
 namespace SimWanClient.mileFen.Dalrelio.Common

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using MediaPlayer.Base;
 using MediaPlayer.Controls;
 using SimWanClient.mileFen.Dalrelio.Common;
-using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using SimWanClient.mileFen.Dalrelio.Notice;
 using SimWanClient.mileFen.Dalrelio.WinDialogs;
 

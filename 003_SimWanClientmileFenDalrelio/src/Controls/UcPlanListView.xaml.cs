@@ -7,7 +7,6 @@ using ElpSimWan.Model;
 using SimWanClient.mileFen.Dalrelio.Common;
 using SimWanClient.mileFen.Dalrelio.CommPage;
 using System.Windows.Resources;
-using SimFramework.PresentationLib.SimPanel;
 
 namespace SimWanClient.mileFen.Dalrelio.Controls
 {

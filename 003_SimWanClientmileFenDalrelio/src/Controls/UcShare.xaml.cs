@@ -2,18 +2,14 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using Elmer.Model;
 using SimWanClient.mileFen.Dalrelio.Common;
 using System.Windows.Input;
-using SimWanClient.Weibo.SinaWeibo;
-using Elmer.Common;
 using SimUtils.ImageQuantization;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using SimUtils;
 using System.Threading;
-using SimWanClient.Weibo;
 using System.Windows.Media.Imaging;
 
 namespace SimWanClient.mileFen.Dalrelio.Controls

@@ -23,31 +23,12 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         public event EventHandler GoToReport;
         public event EventHandler StartRoleExam;//继续考试
 
-        public event EventHandler SubmitExam;
         public event EventHandler GobackRoleInfo;
 
         public event EventHandler VoiceTest;
         public event EventHandler ActionReloadRecord;
-        public event EventHandler BackSelPaper;
         public event EventHandler RestartExam;
-        public event EventHandler ExamAgain;
         public event EventHandler HeaderImage;
-
-        /// <summary>
-        /// A failure here is only logged, so named elements may stay null and later calls into this
-        /// control can throw.
-        /// </summary>
-        public UcSimulationModel()
-        {
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception exc)
-            {
-                ClientLog.Log.Error("UcSimulationModel error" + exc.ToString());
-            }
-        }
 
         private void btnStartExam_Click(object sender, RoutedEventArgs e)
         {
@@ -165,38 +146,6 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             }
         }
 
-        /// <summary>
-        /// Hidden rather than Collapsed keeps the button's space in the layout.
-        /// </summary>
-        public void ShowBackSelPaper(bool isShow)
-        {
-            BtnBackSel.Visibility = isShow ? Visibility.Visible : Visibility.Hidden;
-        }
-
-        /// <summary>
-        /// At most one of submit and select-exam is visible; IsShow false hides both.
-        /// </summary>
-        public void ShowSubmitOrExam(bool IsShow, bool SubmitOrExam)
-        {
-            if (IsShow)
-            {
-                if (SubmitOrExam)
-                {
-                    btnSubmitAnswer.Visibility = Visibility.Visible;
-                    btnSelExam.Visibility = Visibility.Collapsed;
-                }
-                else
-                {
-                    btnSubmitAnswer.Visibility = Visibility.Collapsed;
-                    btnSelExam.Visibility = Visibility.Visible;
-                }
-            }
-            else
-            {
-                btnSubmitAnswer.Visibility = Visibility.Collapsed;
-                btnSelExam.Visibility = Visibility.Collapsed;
-            }
-        }
         /// <summary>
         /// When QuickReturn cannot go back, the quick-return button is hidden.
         /// </summary>

@@ -1,14 +1,11 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ElpSimWan.Client.Model;
 using SimFramework;
 using SimWanClient.mileFen.Dalrelio.CommPage;
 using SimWanClient.mileFen.Dalrelio.Common;
-using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using SimWanClient.mileFen.Dalrelio.Controls;
 using System.Windows;
-using SimWanClient.mileFen.Dalrelio.CommPage.Report;
 using Fasterflect;
 
 namespace SimWanClient.mileFen.Dalrelio.Notice

@@ -1,11 +1,8 @@
 using ElpSimWan.Model;
-using SimFramework.Comm;
-using SimFramework.WinDialogs;
 using SimUtils;
 using SimWanClient.mileFen.Dalrelio.Common;
 using SimWanClient.mileFen.Dalrelio.Notice;
 using SimWanClient.mileFen.Dalrelio.WinDialogs;
-using SimWanClient.mileFen.Dalrelio.WinPop;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using SimFramework.Actors;
 using SimWanClient.mileFen.Dalrelio.Actors;
 using System.Collections;
 using ElpSimWan.Model.PaperInfos;

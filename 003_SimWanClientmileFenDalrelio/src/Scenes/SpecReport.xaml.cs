@@ -5,7 +5,6 @@ using System.Windows.Input;
 using SimWanClient.mileFen.Dalrelio.Common;
 using SimWanClient.mileFen.Dalrelio.Controls;
 using ElpSimWan.Model;
-using SimWanClient.mileFen.Dalrelio.SCXMLServices;
 using System.ComponentModel;
 using SimWanClient.mileFen.Dalrelio.WinDialogs;
 using SimWanClient.mileFen.Dalrelio.Notice;

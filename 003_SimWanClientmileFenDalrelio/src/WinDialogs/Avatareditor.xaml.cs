@@ -8,7 +8,6 @@ using System.Windows.Media;
 using SimWanClient.mileFen.Dalrelio.Common;
 using System.IO;
 using System.Threading;
-using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using Microsoft.Win32;
 
 namespace SimWanClient.mileFen.Dalrelio.WinDialogs

@@ -3,7 +3,7 @@ using SimWanClient.mileFen.Dalrelio.Notice;
 using System;
 using System.Windows;
 using SimWanClient.mileFen.Dalrelio.Common;
-using SimWanClient.mileFen.Dalrelio.Common.ClientLog;
+using static SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 
 namespace SimWanClient.mileFen.Dalrelio.WinDialogs
 {

@@ -1,0 +1,70 @@
+using System.Windows;
+using System.Windows.Controls;
+using SimWanClient.mileFen.Dalrelio.Common;
+using SimWanClient.mileFen.Dalrelio.WinDialogs;
+
+namespace SimWanClient.mileFen.Dalrelio.CommPage
+{
+    /// <summary>
+    /// The page a login or registration lands on: entries to the lists, plans, history, activation,
+    /// about and logging out.
+    /// </summary>
+    public partial class PageNavigation : Page
+    {
+        public PageNavigation()
+        {
+            InitializeComponent();
+            Loaded += PageNavigation_Loaded;
+        }
+
+        private void PageNavigation_Loaded(object sender, RoutedEventArgs e)
+        {
+            QuickReturn.AddSite(GetType().Name, this);
+            txtWelcome.Text = GlobalVar.HasLogin ? "欢迎，" + CommHelper.GetUserName(true) : string.Empty;
+        }
+
+        private void BtnExamList_Click(object sender, RoutedEventArgs e)
+        {
+            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageExamList);
+        }
+
+        private void BtnPracticeList_Click(object sender, RoutedEventArgs e)
+        {
+            CommonPageSwitching.SwitchCommPage(EnumCommPages.PagePracticeList);
+        }
+
+        private void BtnStudyPlan_Click(object sender, RoutedEventArgs e)
+        {
+            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageStudyPlanList);
+        }
+
+        private void BtnStudyHistory_Click(object sender, RoutedEventArgs e)
+        {
+            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageStudyHistory);
+        }
+
+        private void BtnActive_Click(object sender, RoutedEventArgs e)
+        {
+            new RegActiveDialog { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
+
+        private void BtnAbout_Click(object sender, RoutedEventArgs e)
+        {
+            CommHelper.RunAbout();
+        }
+
+        private void BtnLogout_Click(object sender, RoutedEventArgs e)
+        {
+            MyMessageBox msgBox = new MyMessageBox("确定要注销吗？", "提示", MyMessageBoxButtons.YesNo) { Owner = Window.GetWindow(this) };
+            msgBox.ShowDialog();
+            if (msgBox.Result != MessageBoxResults.Yes)
+            {
+                return;
+            }
+            UserRequest.SynLogout();
+            CommHelper.ClearGlobalVar();
+            CommHelper.ClearAllCache();
+            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageHome);
+        }
+    }
+}

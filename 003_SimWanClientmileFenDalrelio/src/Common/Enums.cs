@@ -1,0 +1,58 @@
+namespace SimWanClient.mileFen.Dalrelio.Common
+{
+    /// <summary>
+    /// The kind of run; its name is sent to and read back from the server (EnumString).
+    /// </summary>
+    public enum ExamType
+    {
+        None,
+        ExamMode,
+        PracticeMode,
+        ExperienceMode,
+        WebExperience,
+        SpeakRead,
+        SpeakResponse,
+        SpeakTopic
+    }
+
+    public enum RecordEvalType
+    {
+        PassageReading,
+        RolePlaying,
+        PaperTopic,
+        Auditition
+    }
+
+    public enum EnumCommPages
+    {
+        IsNull,
+        PageHome,
+        PageNavigation,
+        PageExamList,
+        PagePracticeList,
+        PageStudyHistory,
+        PageStudyPlanList,
+        PageStudyPlanDetail,
+        PageEmpty,
+        PageReport,
+        PageRelationTeacherList,
+        PageExamResult,
+        PageReview,
+        PageStudentInfo,
+        PageReviewAnalyse,
+        PageHistory,
+        PageDegreeOfTraining
+    }
+
+    /// <summary>
+    /// Share sites; the name is the key of the site's URL format in the share config.
+    /// </summary>
+    public enum EnumShare
+    {
+        KaiXin,
+        QQZone,
+        RenRen,
+        Tenxun,
+        Sina
+    }
+}
