@@ -514,13 +514,13 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             switch (enumString)
             {
                 case ExamType.SpeakRead:
-                    filename = Path.Combine(filename, @"Scripts\SpeakReadScript.xml");
+                    filename = Path.Combine(filename, @"Scripts\SpeakRead.xml");
                     break;
                 case ExamType.SpeakResponse:
-                    filename = Path.Combine(filename, @"Scripts\SpeakResponseScript.xml");
+                    filename = Path.Combine(filename, @"Scripts\SpeakResponse.xml");
                     break;
                 case ExamType.SpeakTopic:
-                    filename = Path.Combine(filename, @"Scripts\SpeakTopicScript.xml");
+                    filename = Path.Combine(filename, @"Scripts\SpeakTopic.xml");
                     break;
                 default:
                     // An unmatched type is only logged. The base directory itself is returned, not
