@@ -35,7 +35,7 @@ namespace ElpSimWan.Model
 
     public class ValidateCodeModel
     {
-        public string ImageBuffer { get; set; }
+        public byte[] ImageBuffer { get; set; }
     }
 
     public class Feedback

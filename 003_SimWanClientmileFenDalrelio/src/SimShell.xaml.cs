@@ -267,6 +267,8 @@ namespace SimWanClient.mileFen.Dalrelio
             GlobalVar.CurrentRecord.ShowPaperName = UrlAnalysis.GetURlValue(GlobalVar.StartArg[0].ToString(), "PaperName");
             GlobalVar.UserInfo = new User();
             GlobalVar.UserInfo.UserName = UrlAnalysis.GetURlValue(GlobalVar.StartArg[0].ToString(), "UserName");
+            GlobalVar.RealName = GlobalVar.UserInfo.UserName;
+            SetUserInfo(GlobalVar.RealName);
             if (GetExamResource() && SetUiInfoBeforeStartExam(ExamType.WebExperience, false))
             {
                 ShowCommonOrExamMainFram(false);
@@ -917,6 +919,7 @@ namespace SimWanClient.mileFen.Dalrelio
         private void BtnRegInfoOkClick(object sender, RoutedEventArgs e)
         {
             GlobalVar.HasLogin = true;
+            SetUserInfo(CommHelper.GetUserName(true));
             CommonPageSwitching.SwitchCommPage(EnumCommPages.PageNavigation);
             PanelRegisterInfo.Visibility = Visibility.Hidden;
         }
@@ -2015,11 +2018,15 @@ namespace SimWanClient.mileFen.Dalrelio
         }
 
         /// <summary>
-        /// Uses the saved header image when present, otherwise a default avatar by UserSex; other
+        /// Loads the avatar and sex saved for GlobalVar.RealName (UserInfo\userInfo.xml), then shows
+        /// the saved header image when present, otherwise a default avatar by UserSex; other
         /// values leave the image unchanged. The name is applied even if loading the image fails.
         /// </summary>
         public void SetUserInfo(string name)
         {
+            GlobalVar.userXMLModelInfo = SaveUserInfoXML.GetUserInfo();
+            GlobalVar.HeaderImage = GlobalVar.userXMLModelInfo.UserImage;
+            GlobalVar.UserSex = GlobalVar.userXMLModelInfo.UserSex;
             try
             {
                 if (File.Exists(GlobalVar.HeaderImage))

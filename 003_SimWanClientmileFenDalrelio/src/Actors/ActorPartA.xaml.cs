@@ -275,6 +275,8 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
         {
             mediaVideo.MediaOpened += new RoutedEventHandler(mediaVideo_MediaOpened);
             mediaVideo.MediaEnded += new RoutedEventHandler(mediaVideo_MediaEnded);            
+            // An unplayable video ends its step at once, so PlayVideo's wait goes on.
+            mediaVideo.MediaFailed += (s, e) => PlayWaitEvent.Set();
         }
 
      

@@ -339,6 +339,8 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
             mediaVideo.MediaOpened += new RoutedEventHandler(mediaVideo_MediaOpened);
             //视频结束后
             mediaVideo.MediaEnded += new RoutedEventHandler(mediaVideo_MediaEnded);
+            // An unplayable video ends its step at once, so PlayVideo's wait goes on.
+            mediaVideo.MediaFailed += (s, e) => PlayWaitEvent.Set();
         }
         /// <summary>
         /// 视频打开后

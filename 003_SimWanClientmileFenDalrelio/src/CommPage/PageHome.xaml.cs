@@ -384,13 +384,8 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             else
             {
                 SetLoginErrorInfo("");
-                GlobalVar.HeaderImage = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TbUserName.Text.Trim()+"_headerImg.png");
-                if (System.IO.File.Exists(GlobalVar.HeaderImage))
-                {
-
-                    GlobalVar.IsDefaultHeaderImg = false;
-                }
                 GlobalVar.RealName = TbUserName.Text.Trim();
+                NoticeProxy.GetInstance().SetUserInfo(CommHelper.GetUserName(true));
                 CommonPageSwitching.SwitchCommPage(EnumCommPages.PageNavigation);
             }
             ShowWaitePanel(false);

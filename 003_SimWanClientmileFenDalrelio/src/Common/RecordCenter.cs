@@ -175,10 +175,12 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             switch (recordType)
             {
                 // Read-aloud and retelling hold a single detail, so each save overwrites the
-                // previous one. Any other recordType is ignored.
+                // previous one. The scenes save as Speak, RolePlayingScore and SpeakAnswer.
+                case RecordDetailType.Speak:
                 case RecordDetailType.SpeakReadPassage:
                     ClientRecordDetail.SpeakReadRecord.Detail = detail;
                     break;
+                case RecordDetailType.RolePlayingScore:
                 case RecordDetailType.SpeakSimulateConversation:
                     //检查列表中是否已经有这个序号的题，如果有，则将这条记录进行更新，否则将记录添加进去
                     List<SpeakRecordDetail> answerDetailsList = ClientRecordDetail.SpeakResponseRecord.Detail;
@@ -198,6 +200,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         answerDetailsList.Add(detail);
                     }
                     break;
+                case RecordDetailType.SpeakAnswer:
                 case RecordDetailType.SpeakLookAndOralTest:
                     ClientRecordDetail.SpeakTopicRecord.Detail = detail;
                     break;

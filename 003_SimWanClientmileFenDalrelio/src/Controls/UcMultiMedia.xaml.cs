@@ -243,6 +243,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     messageBox.ShowDialog();
                 }));
                 ClientLog.Log.Error("MultiMedia::PlayAudio : Can not find" + videoPath);
+                // The step ends here, so the actor waiting for it goes on.
+                if (playBack != null)
+                    playBack();
             }
         }
 
@@ -796,6 +799,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         void CommonMediaElement_MediaFailed(object sender, MediaPlayer.Base.ExceptionRoutedEventArgs e)
         {
             _audioPath = string.Empty;
+            // An unplayable file ends its step at once, so the actor waiting for it goes on.
+            Action playBack = _playBack;
+            _playBack = null;
+            if (playBack != null)
+                playBack();
 
             if (_webPlayBack != null)
             {

@@ -72,13 +72,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             // errMsg is not read, and the Login result is stored as returned.
             User userInfo = UserRequest.Login(txtUserName.Text, txtPassword.Password, out errMsg);
             GlobalVar.UserInfo = userInfo;
-            // The header image is looked up per user name in the application folder. This code
-            // only ever sets IsDefaultHeaderImg to false.
-            GlobalVar.HeaderImage =
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, txtUserName.Text.Trim() + "_headerImg.png");
-            //更改头像的属性值
-            if (File.Exists(GlobalVar.HeaderImage))
-                GlobalVar.IsDefaultHeaderImg = false;
+            // The saved avatar is keyed by this name (UserInfo\userInfo.xml); SetUserInfo loads it.
+            GlobalVar.RealName = txtUserName.Text.Trim();
             RegistCompletedEventArgs e = new RegistCompletedEventArgs
                                              {Result = result, ErrorInfo = errorInfo};
             // The event is raised only when there is a subscriber. Login and header image setup

@@ -49,6 +49,7 @@ namespace SimWanClient.mileFen.Dalrelio.Notice
         void HideHeaderPanel(bool show);
         void ShowHeaderBlackLabel(bool show);
         void SetHeaderImage(string imgUrl);
+        void SetUserInfo(string name);
         void SwitchToReport(Page page);
         void SetLeftMark(ExamType type);
         void SliderVoiceChange(double voiceValue);

@@ -391,6 +391,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 // Both panels share one grid cell and the hint panel is top-aligned, so the test
                 // panel moves down 45 to leave room for it.
                 spHint.Visibility = Visibility.Visible;
+                spHint.Children.Add(new Controls.UcBtnHint());
                 var margin = new Thickness(0, 45, 0, 0);
                 testPanel.Margin = margin;
             }

@@ -116,6 +116,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             if (GlobalVar.CurrentRecord.CurrentExamType == ExamType.SpeakResponse)
             {
                 spHint.Visibility = Visibility.Visible;
+                spHint.Children.Add(new Controls.UcBtnHint());
                 // In speak-response mode the hint panel is shown, and the test panel moves down 45
                 // units so the hint does not cover it.
                 Thickness t = new Thickness(0, 45, 0, 0);

@@ -78,6 +78,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             if (GlobalVar.CurrentRecord.CurrentExamType == ExamType.SpeakTopic)
             {
                 spHint.Visibility = System.Windows.Visibility.Visible;
+                spHint.Children.Add(new Controls.UcBtnHint());
                 var thick = new Thickness(0, 45, 0, 0);
                 palPartC.Margin = thick;
             }
