@@ -9,6 +9,8 @@ namespace ElpSimWan.Model
         public string MobilePhone { get; set; }
         public string PhoneNumber { get; set; }
         public int ProductID { get; set; }
+        // The user's organisation, used to look up exam names.
+        public string OrgID { get; set; }
         public UserMachine UserMachine { get; set; }
     }
 

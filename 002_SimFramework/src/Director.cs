@@ -95,6 +95,12 @@ namespace SimFramework
         }
 
         /// <summary>
+        /// Flags for the current run; the director only keeps them for whoever reads them.
+        /// </summary>
+        public bool IsAuto { get; set; }
+        public bool IsClickStop { get; set; }
+
+        /// <summary>
         /// 开始演示动画
         /// </summary>
         public void StartAction(string script, bool autoPlay)

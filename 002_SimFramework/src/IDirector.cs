@@ -16,6 +16,14 @@ namespace SimFramework
         /// 当前演示场景
         /// </summary>
         BaseScene CurrentScene { get; }
+        /// <summary>
+        /// 是否自动演示
+        /// </summary>
+        bool IsAuto { get; set; }
+        /// <summary>
+        /// 是否点击停止
+        /// </summary>
+        bool IsClickStop { get; set; }
 
         /// <summary>
         /// 开始演示传入路径下的脚本动画

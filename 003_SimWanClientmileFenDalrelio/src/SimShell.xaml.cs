@@ -67,6 +67,10 @@ namespace SimWanClient.mileFen.Dalrelio
         /// evaluations finish.
         /// </summary>
         private BackgroundWorker backPapre = new BackgroundWorker();
+        /// <summary>
+        /// The page BackSelPaper goes to when the sidebar chose one (IsNull otherwise).
+        /// </summary>
+        private EnumCommPages _sidebarPage = EnumCommPages.IsNull;
         private bool _backClick = false;
         /// <summary>
         /// Which reading-replay tab is selected. SetReadingBtnVisible always sets exactly one of
@@ -133,6 +137,10 @@ namespace SimWanClient.mileFen.Dalrelio
             Simulation.SubmitExam += Simulation_SubmitExam;
             Simulation.BackSelPaper += Simulation_BackSelPaper;
             Simulation.ExamAgain += Simulation_ExamAgain;
+            Simulation.GoToPanel += (s, e) => Simulation_GoTo(EnumCommPages.PageNavigation);
+            Simulation.REPORT += (s, e) => { if (GlobalVar.LastRecordCenter != null) Simulation_GoTo(EnumCommPages.PageReport); };
+            Simulation.HISTORY += (s, e) => Simulation_GoTo(EnumCommPages.PageHistory);
+            CenterCommonFrame.Navigated += Simulation.CenterCommonFrame_Navigated;
             panelWindowMove.MouseDoubleClick += PanelWindowMove_MouseDoubleClick;
             panelWindowMove.MouseLeftButtonDown += PanelWindowMove_MouseLeftButtonDown;
             Closing += Shell_Closing;
@@ -554,7 +562,8 @@ namespace SimWanClient.mileFen.Dalrelio
         /// <summary>
         /// Clears the exam flags and timers, shows the common frame and empties MainFrame. Exam,
         /// practice and experience runs return to the exam list. The others return to the previous
-        /// page when they came from a task, otherwise to the practice list.
+        /// page when they came from a task, otherwise to the practice list. A page chosen in the
+        /// sidebar (Simulation_GoTo) goes before all of these.
         /// </summary>
         private void BackSelPaper()
         {
@@ -569,7 +578,12 @@ namespace SimWanClient.mileFen.Dalrelio
             _noticeHelper.ResetTimerTick();
             ShowCommonOrExamMainFram(true);
             MainFrame.Content = null;
-            if (GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode
+            if (_sidebarPage != EnumCommPages.IsNull)
+            {
+                CommonPageSwitching.SwitchCommPage(_sidebarPage);
+                _sidebarPage = EnumCommPages.IsNull;
+            }
+            else if (GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode
                 || GlobalVar.CurrentRecord.CurrentExamType == ExamType.PracticeMode
                 || GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExperienceMode)
             {
@@ -585,6 +599,29 @@ namespace SimWanClient.mileFen.Dalrelio
                 {
                     CommonPageSwitching.SwitchCommPage(EnumCommPages.PagePracticeList);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Leaves the exam or report area for a page chosen in the sidebar. A running exam, once
+        /// past the countdown, is left only on Yes and is stopped as on going back to the paper list.
+        /// </summary>
+        private void Simulation_GoTo(EnumCommPages page)
+        {
+            if (GlobalVar.IsInExam && !GlobalVar.CurrentRecord.IsInAudition)
+            {
+                MyMessageBox msgBox = new MyMessageBox("考试尚未结束,确定不交卷离开吗？", "提示", MyMessageBoxButtons.YesNo) { Owner = this };
+                msgBox.ShowDialog();
+                if (msgBox.Result != MessageBoxResults.Yes)
+                    return;
+                _sidebarPage = page;
+                GlobalVar.IsBackSelPaper = true;
+                backPapre.RunWorkerAsync();
+            }
+            else
+            {
+                _sidebarPage = page;
+                BackSelPaper();
             }
         }
 

@@ -25,6 +25,11 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
     /// </summary>
     public partial class PageSimResult
     {
+        /// <summary>
+        /// When set, a message to the teacher carries this page's score report.
+        /// </summary>
+        public bool CallCurrTearch { get; set; }
+
         #region <![CDATA[内部字段]]>
 
         private Result3 _lastResult;
@@ -137,6 +142,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                     lstRecord[i].ItemNO = i;
                 }
                 DataContext = lstRecord;
+                uc.InitRecord(lstRecord, true);
             }
             catch (Exception ex)
             {
@@ -170,7 +176,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 }
                 if (File.Exists(fullpath))
                 {
-                    NoticeProxy.GetInstance().Shell.PlayAudio(fullpath, false, false, "", "", () => { });
+                    NoticeProxy.GetInstance().PlayAudio(fullpath, false, false, "", "", () => { });
                 }
                 else
                 {
@@ -201,6 +207,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                     if (rc == null) return;
                     // Makes the clicked record the one every report view reads.
                     GlobalVar.LastRecordCenter = rc; //当前查看的成绩详细的对象设置为选中的答题对象
+                    _lastResult = rc.Result;
                 }
             }
             catch (Exception ex)

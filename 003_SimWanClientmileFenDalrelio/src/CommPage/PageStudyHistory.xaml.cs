@@ -81,6 +81,21 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             }
         }
 
+        /// <summary>
+        /// Opens the result page of the selected exam record's paper, with its learning tracking.
+        /// </summary>
+        private void BtnTracking_Click(object sender, RoutedEventArgs e)
+        {
+            PaperExamRecord record = gridExam.SelectedItem as PaperExamRecord;
+            if (record != null)
+            {
+                RecordCenter current = RecordCenter.FromExamRecord(record);
+                GlobalVar.CurrentRecord = current;
+                GlobalVar.LastRecordCenter = current;
+                CommonPageSwitching.SwitchCommPage(EnumCommPages.PageExamResult);
+            }
+        }
+
         private void GridTopic_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             TopicExamRecord record = gridTopic.SelectedItem as TopicExamRecord;

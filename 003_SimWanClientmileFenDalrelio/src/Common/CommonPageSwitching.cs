@@ -1,10 +1,12 @@
 namespace SimWanClient.mileFen.Dalrelio.Common
 {
     using ElpSimWan.Model;
+    using SimWanClient.mileFen.Dalrelio.Common.ExamScripts;
     using SimWanClient.mileFen.Dalrelio.CommPage;
     using SimWanClient.mileFen.Dalrelio.Notice;
     using SimWanClient.mileFen.Dalrelio.Scenes;
     using System.Collections.Generic;
+    using System.Windows;
     using System.Windows.Controls;
 
     /// <summary>
@@ -18,11 +20,11 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// </summary>
         static Dictionary<EnumCommPages, Page> savePageList = new Dictionary<EnumCommPages, Page>();
         static EnumCommPages currentEnum = EnumCommPages.IsNull;
-        static Page currentPage = null;
         static PageHome currHomePage = null; //当前是主页窗口
         static PageExamList currPageExamList = null; //当前提分练习列表页，可以切换页面
         static PageSpecialList currPageSpecialList = null; //当前专项练习列表页，可以切换页面
-        static INoticeCenter _noticeHelper = NoticeProxy.GetInstance();
+        static PageSimResult currExamResultPage = null; //当前考试结果页
+        static PageRelationTeacherList relationTeacherListPage = null; //联系老师页
 
         /// <summary>
         /// 当前是主页窗口
@@ -52,10 +54,74 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         }
 
 
-        public static Page CurrentPage
+        /// <summary>
+        /// The page kind last passed to SwitchCommPage.
+        /// </summary>
+        public static EnumCommPages CurrentPage
         {
-            get { return CommonPageSwitching.currentPage; }
-            set { CommonPageSwitching.currentPage = value; }
+            get { return CommonPageSwitching.currentEnum; }
+        }
+
+        public static PageSimResult CurrExamResultPage
+        {
+            get { return CommonPageSwitching.currExamResultPage; }
+        }
+
+        /// <summary>
+        /// Experience records get the experience result page, all others the common one.
+        /// </summary>
+        public static EnumExamResultPageType CurrExamResultPageByType
+        {
+            get
+            {
+                ExamType type = GlobalVar.CurrentRecord.CurrentExamType;
+                return type == ExamType.ExperienceMode || type == ExamType.WebExperience
+                    ? EnumExamResultPageType.ExperienceResultPage : EnumExamResultPageType.CommonResultPage;
+            }
+        }
+
+        /// <summary>
+        /// Built on first use, so it can be set up before it is switched to.
+        /// </summary>
+        public static PageRelationTeacherList RelationTeacherListPage
+        {
+            get { return relationTeacherListPage ?? (relationTeacherListPage = new PageRelationTeacherList()); }
+        }
+
+        public static string CurrAction = string.Empty;
+        public static bool IsBackQuickPage = false;
+
+        /// <summary>
+        /// Shows or hides the shell's video popup.
+        /// </summary>
+        public static void ShowSmallVideo(Visibility visibility)
+        {
+            SimShell shell = Application.Current.MainWindow as SimShell;
+            if (shell != null)
+                shell.playVideoGrid.Visibility = visibility;
+        }
+
+        /// <summary>
+        /// Before the result page opens a record's report: a review keeps the result page to come
+        /// back to, and AfterSwitchPage registers it once the report is switched to.
+        /// </summary>
+        public static ActionCenter BeforeSwitchPage(bool review)
+        {
+            return review ? new ActionCenter { Site = EnumCommPages.PageExamResult.ToString(), Page = currExamResultPage } : null;
+        }
+
+        public static void AfterSwitchPage(ActionCenter action = null)
+        {
+            if (action != null)
+                QuickReturn.AddSite(action.Site, action.Page);
+        }
+
+        /// <summary>
+        /// Leaving the result page: it is no longer a place to come back to.
+        /// </summary>
+        public static void BeforeGetBackPage()
+        {
+            QuickReturn.DeleteSite(EnumCommPages.PageExamResult.ToString(), null);
         }
 
 
@@ -95,8 +161,25 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         page = CurrListSpecialPage;
                         break;
                     case EnumCommPages.PageStudyHistory:
+                    case EnumCommPages.PageHistory:
+                    case EnumCommPages.PageReview:
                         page = new PageStudyHistory();
                         break;
+                    // A result page is built for each record shown, so it is not cached.
+                    case EnumCommPages.PageExamResult:
+                        currExamResultPage = new PageSimResult();
+                        page = currExamResultPage;
+                        isSave = false;
+                        break;
+                    case EnumCommPages.PageRelationTeacherList:
+                        page = RelationTeacherListPage;
+                        break;
+                    // The report of GlobalVar.LastRecordCenter, shown in the exam area.
+                    case EnumCommPages.PageReport:
+                        currentEnum = comPage;
+                        RecordCenter last = GlobalVar.LastRecordCenter;
+                        HisToReport(last.PaperId, last.ExamRecordId, last.CurrentExamType);
+                        return null;
                     case EnumCommPages.PageStudyPlanList:
                         page = new PageStudyPlanList();
                         break;
@@ -153,20 +236,8 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// </summary>
         public static void GetBackPage()
         {
-            // A back site named "PageReport" must go through the report switch instead of the page
-            // switch. With no stored page, the navigation page is shown.
-            ReturnPage returnpage = QuickReturn.GetBackSite();
-
-            if (returnpage.SitePage != null)
-            {
-                if (returnpage.Site == "PageReport")
-                {
-                    NoticeProxy.GetInstance().SwitchToReport(returnpage.SitePage);
-                }
-                else
-                    _noticeHelper.SwitchCommPage(returnpage.SitePage);
-            }
-            else
+            // With no stored page, the navigation page is shown.
+            if (!QuickReturn.GoBack())
                 SwitchCommPage(EnumCommPages.PageNavigation);
         }
     }

@@ -1,5 +1,6 @@
 using static SimWanClient.mileFen.Dalrelio.Common.ClientLog;
 using ElpSimWan.Model;
+using ElpSimWan.Model.Enum;
 using SimUtils;
 using SimWanClient.mileFen.Dalrelio.Notice;
 using SimWanClient.mileFen.Dalrelio.WinDialogs;
@@ -1047,6 +1048,136 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             }
             return hashResult;
         }
+
+        #region 学习跟踪
+
+        /// <summary>
+        /// Stores a submitted result; the class fields (exam, session, time, score) stay empty for
+        /// an experience record.
+        /// </summary>
+        public static bool InstExamResult(string paperId, string paperName, string userCode, int examType,
+            string examId = "", string sessionCode = "", DateTime? examTime = null, double score = 0)
+        {
+            return PostFor<string>(HandleType.RecordHandler, "InstExamResult", "paperId", paperId, "paperName", paperName,
+                "userCode", userCode, "examType", examType, "examId", examId, "sessionCode", sessionCode,
+                "examTime", examTime == null ? "" : examTime.Value.ToString("yyyy-MM-dd HH:mm:ss"), "score", score) != null;
+        }
+
+        /// <summary>
+        /// Stores each answered item of a SpeakReadRecord, SpeakResponseRecord or SpeakTopicRecord
+        /// and returns their new ids in order.
+        /// </summary>
+        public static List<int> InstStuSpeakDetail(object speakRecord)
+        {
+            return PostFor<List<int>>(HandleType.RecordHandler, "InstStuSpeakDetail", "recordType", speakRecord.GetType().Name,
+                "record", speakRecord.ToJSON()) ?? new List<int>();
+        }
+
+        public static bool InstEvalDetail(List<int> speakDetailIds, List<double> scores)
+        {
+            return PostFor<string>(HandleType.RecordHandler, "InstEvalDetail", "ids", speakDetailIds.ToJSON(), "scores", scores.ToJSON()) != null;
+        }
+
+        /// <summary>
+        /// isClass 1 locks the results of the whole class, not only the user's.
+        /// </summary>
+        public static bool LockResultClass(string userCode, string examId, string sessionCode, int isFirst, int isLock, int isClass)
+        {
+            return PostFor<string>(HandleType.RecordHandler, "LockResultClass", "userCode", userCode, "examId", examId,
+                "sessionCode", sessionCode, "isFirst", isFirst, "isLock", isLock, "isClass", isClass) != null;
+        }
+
+        /// <summary>
+        /// Null when the class has no schedule for the exam.
+        /// </summary>
+        public static SchedulePaper GetSchedulePaper(string examId, int serviceType, string classId)
+        {
+            return PostFor<SchedulePaper>(HandleType.StudyPlanHandler, "GetSchedulePaper", "examId", examId, "serviceType", serviceType, "classId", classId);
+        }
+
+        public static List<string> GetSchedule(int serviceType, string examId, string sessionCode)
+        {
+            return PostFor<List<string>>(HandleType.StudyPlanHandler, "GetSchedule", "serviceType", serviceType, "examId", examId,
+                "sessionCode", sessionCode) ?? new List<string>();
+        }
+
+        public static List<string> GetTeacherGuidance(ServiceType serviceType, string id, string sessionCode, string classId)
+        {
+            return PostFor<List<string>>(HandleType.StudyPlanHandler, "GetTeacherGuidance", "serviceType", serviceType, "id", id,
+                "sessionCode", sessionCode, "classId", classId) ?? new List<string>();
+        }
+
+        public static TeacherGuidance GetTeacherGuidanceById(ServiceType serviceType, string id, string sessionCode, string teacherId)
+        {
+            return PostFor<TeacherGuidance>(HandleType.StudyPlanHandler, "GetTeacherGuidanceById", "serviceType", serviceType, "id", id,
+                "sessionCode", sessionCode, "teacherId", teacherId) ?? new TeacherGuidance();
+        }
+
+        /// <summary>
+        /// Tells the class's teacher that the user's result of the exam session changed.
+        /// </summary>
+        public static bool RefreshTeacherMes(string examId, int examType, string userCode, int sessionCode)
+        {
+            return PostFor<string>(HandleType.StudyPlanHandler, "RefreshTeacherMes", "examId", examId, "examType", examType,
+                "userCode", userCode, "sessionCode", sessionCode) != null;
+        }
+
+        /// <summary>
+        /// The courses recommended for a paper, each as "id_name".
+        /// </summary>
+        public static List<string> GetVideoClass(string paperId)
+        {
+            return PostFor<List<string>>(HandleType.StudyPlanHandler, "GetVideoClass", "paperId", paperId) ?? new List<string>();
+        }
+
+        public static List<Teacher> GetTeacherList()
+        {
+            return PostFor<List<Teacher>>(HandleType.StudyPlanHandler, "GetTeacherList") ?? new List<Teacher>();
+        }
+
+        /// <summary>
+        /// Leaves a message for a teacher about an exam session; report is the score report or empty.
+        /// </summary>
+        public static bool CallTeacher(string teacherId, string classId, string message, string examId, string sessionCode, string report)
+        {
+            return PostFor<string>(HandleType.StudyPlanHandler, "CallTeacher", "teacherId", teacherId, "classId", classId,
+                "message", message, "examId", examId, "sessionCode", sessionCode, "report", report) != null;
+        }
+
+        /// <summary>
+        /// kind is "online", "exam" or a custom paper kind such as "EX". Empty when unknown.
+        /// </summary>
+        public static string GetExamName(string orgId, string examId, string kind)
+        {
+            return PostFor<string>(HandleType.ExamHandler, "GetExamName", "orgId", orgId, "examId", examId, "kind", kind) ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Posts an action with its fields given as name, value, name, value... and returns the
+        /// reply's "Result": as sent for a string, otherwise read from JSON. A non-zero ErrorCode or
+        /// a missing Result gives default(T).
+        /// </summary>
+        private static T PostFor<T>(HandleType handle, string action, params object[] fields)
+        {
+            var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i + 1 < fields.Length; i += 2)
+            {
+                CommHelper.SafeAdd(dic, (string)fields[i], Convert.ToString(fields[i + 1]));
+            }
+            CommHelper.SafeAdd(dic, "action", action);
+            CommHelper.SafeAdd(dic, "handle", handle.ToString());
+
+            Hashtable hashResult = WebPost(dic);
+
+            var errorCode = Convert.ToInt32((hashResult["ErrorCode"] ?? -1).ToString());
+            if (errorCode != 0 || hashResult["Result"] == null)
+            {
+                return default(T);
+            }
+            string result = hashResult["Result"].ToString();
+            return typeof(T) == typeof(string) ? (T)(object)result : result.JsonToObject<T>();
+        }
+        #endregion
 
         #region private method
 

@@ -45,6 +45,25 @@ namespace SimWanClient.mileFen.Dalrelio.Common
     }
 
     /// <summary>
+    /// How a run was left: by the sidebar's leave prompt, in an exam or in special practice.
+    /// </summary>
+    public enum ExamReslutType
+    {
+        None,
+        ErrorFormDialogBack,
+        ErrorFormDialogBackSpecialTrain
+    }
+
+    /// <summary>
+    /// The result page of an experience record uploads it; the common one submits it to the class.
+    /// </summary>
+    public enum EnumExamResultPageType
+    {
+        CommonResultPage,
+        ExperienceResultPage
+    }
+
+    /// <summary>
     /// Share sites; the name is the key of the site's URL format in the share config.
     /// </summary>
     public enum EnumShare

@@ -60,6 +60,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             {
                 return RecordCenter.GetCurrent();
             }
+            set
+            {
+                RecordCenter.SetCurrent(value);
+            }
         }
 
         /// <summary>
@@ -257,5 +261,35 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             }
         }
         public static string RealName { get; set; }
+
+        #region 学习跟踪
+        public static bool IsLoadingResources = false;
+        public static ExamType CurrentExamType = ExamType.None;
+        public static bool IsInAudition = false;
+        public static ExamScripts.ExamPaperDirector CurrentExamPaperDirector = new ExamScripts.ExamPaperDirector();
+        public static Dictionary<string, object> TempProperties = new Dictionary<string, object>();
+        public static int CurrentExamTestTypePage = 0;
+        public static bool IsForwardCombination = false;
+        public static bool IsResetReport = false;
+
+        /// <summary>
+        /// The user's class and its teacher, chosen on the contact-teacher page.
+        /// </summary>
+        public static string ClassId = string.Empty;
+        public static Teacher MyTeacher = new Teacher();
+
+        /// <summary>
+        /// Start of a recommended course's page address (server config linkers/VideoClass).
+        /// </summary>
+        public static string VideoClass
+        {
+            get { return CommHelper.ReadAppConfig("linkers", "VideoClass"); }
+        }
+
+        public static bool IsStartInternet
+        {
+            get { return CommHelper.HasNetWork; }
+        }
+        #endregion
     }
 }

@@ -4,7 +4,10 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using System.Windows;
 using System.Windows.Controls;
+using SimWanClient.mileFen.Dalrelio.Notice;
+using SimWanClient.mileFen.Dalrelio.WinDialogs;
 
 namespace SimWanClient.mileFen.Dalrelio.Common
 {
@@ -59,8 +62,83 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
         public static ReturnPage GetBackSite()
         {
-            InitRoute();
             ReturnPage result = new ReturnPage();
+            string backSite = MatchBackSite();
+            if (backSite != null)
+            {
+                // The back site and every later site are dropped. For
+                // ["StartSite","Exam","ReadAloud"] returning to "Exam", the index is 1 and two
+                // entries are removed. The back site must be in the route and have a saved
+                // page, otherwise RemoveRange or the dictionary lookup throws.
+                int index = RouteNoraml.IndexOf(backSite);
+                RouteNoraml.RemoveRange(index, RouteNoraml.Count - index);
+
+                result.Site = backSite;
+                result.SitePage = SavePage[backSite];
+            }
+            // With no matching pattern, the result keeps its default Site and SitePage.
+            return result;
+        }
+
+        /// <summary>
+        /// True while the route so far matches a back route.
+        /// </summary>
+        public static bool HasMenuBack
+        {
+            get { return MatchBackSite() != null; }
+        }
+
+        /// <summary>
+        /// Shows the back site's page; false when there is none. A back site named "PageReport"
+        /// goes through the report switch instead of the page switch.
+        /// </summary>
+        public static bool GoBack()
+        {
+            ReturnPage back = GetBackSite();
+            if (back.SitePage == null)
+                return false;
+            if (back.Site == "PageReport")
+                NoticeProxy.GetInstance().SwitchToReport(back.SitePage);
+            else
+                NoticeProxy.GetInstance().SwitchCommPage(back.SitePage);
+            return true;
+        }
+
+        /// <summary>
+        /// Drops a site from the route with its saved page, so nothing goes back to it. The page
+        /// argument is not used.
+        /// </summary>
+        public static void DeleteSite(string site, Page page)
+        {
+            RouteNoraml.Remove(site);
+            SavePage.Remove(site);
+            _lastSite = RouteNoraml.Count > 0 ? RouteNoraml[RouteNoraml.Count - 1] : string.Empty;
+        }
+
+        /// <summary>
+        /// Shows text in a message box over owner's window, modal or not; onClosed runs when it
+        /// closes.
+        /// </summary>
+        public static void CommonShowChildWindow(bool isShow, bool isModal, string text, string title, Action onClosed, FrameworkElement owner)
+        {
+            if (!isShow)
+                return;
+            MyMessageBox box = new MyMessageBox(text, title, MyMessageBoxButtons.Ok);
+            box.Owner = Window.GetWindow(owner);
+            if (onClosed != null)
+                box.Closed += (s, e) => onClosed();
+            if (isModal)
+                box.ShowDialog();
+            else
+                box.Show();
+        }
+
+        /// <summary>
+        /// The back site of the first route pattern matching the whole route so far, or null.
+        /// </summary>
+        private static string MatchBackSite()
+        {
+            InitRoute();
             string myRoute = string.Empty;
             //拼装字符串  例如：StartSite-Exam-ReadAloud-ListenRepeat-
             RouteNoraml.ForEach((p) =>
@@ -76,21 +154,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 // trailing "-". The first pattern that does so wins.
                 if (rr.Value + "-" == myRoute)
                 {
-                    string backSite = RouteMap[ss];
-                    // The back site and every later site are dropped. For
-                    // ["StartSite","Exam","ReadAloud"] returning to "Exam", the index is 1 and two
-                    // entries are removed. The back site must be in the route and have a saved
-                    // page, otherwise RemoveRange or the dictionary lookup throws.
-                    int index = RouteNoraml.IndexOf(backSite);
-                    RouteNoraml.RemoveRange(index, RouteNoraml.Count - index);
-
-                    result.Site = backSite;
-                    result.SitePage = SavePage[backSite];
-                    break;
+                    return RouteMap[ss];
                 }
             }
-            // With no matching pattern, the result keeps its default Site and SitePage.
-            return result;
+            return null;
         }
 
         //初始化往返路由

@@ -5,6 +5,8 @@ using System.IO;
 using ElpSimWan.Model;
 using ElpSimWan.Model.PaperInfos;
 using ElpSimWan.Model.Engine;
+using SimUtils;
+using SimWanClient.mileFen.Dalrelio.CommPage.report;
 
 namespace SimWanClient.mileFen.Dalrelio.Common
 {
@@ -460,6 +462,96 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             {
                 return _currentInstance;
             }
+        }
+
+        public static void SetCurrent(RecordCenter record)
+        {
+            lock (Locker)
+            {
+                _currentInstance = record;
+            }
+        }
+        #endregion
+
+        #region 学习跟踪
+        /// <summary>
+        /// The exam is the resource package the paper belongs to.
+        /// </summary>
+        public string ExamId
+        {
+            get { return CurrentResPackageId; }
+            set { CurrentResPackageId = value; }
+        }
+
+        public string PaperId
+        {
+            get { return CurrentPaperId; }
+            set { CurrentPaperId = value; }
+        }
+
+        public int ItemNO { get; set; }
+
+        /// <summary>
+        /// "type,score" pairs joined by '-': 01 role play, 04 read passage, 05 topic.
+        /// </summary>
+        public string ExamCode { get; set; }
+        public string ExamIds { get; set; }
+        public string CustomIds { get; set; }
+        public string UserCode { get; set; }
+        public Result3 Result { get; set; }
+        public DateTime StartTime { get; set; }
+        public string SessionCode { get; set; }
+        public string LessonRuleID { get; set; }
+        public ExamReslutType ExamResult { get; set; }
+
+        /// <summary>
+        /// This user's records of the same paper, newest first, from the server.
+        /// </summary>
+        public List<RecordCenter> GetListRecord()
+        {
+            int count;
+            PaperExamRecordQueryOption option = new PaperExamRecordQueryOption { UserName = GlobalVar.UserName, PageIndex = 1, PageSize = int.MaxValue };
+            return UserRequest.GetExamRecordList(option, out count).Where(p => p.PaperID.ToString() == PaperId).Select(FromExamRecord).ToList();
+        }
+
+        /// <summary>
+        /// A record as the result page shows it, built from a server exam record.
+        /// </summary>
+        public static RecordCenter FromExamRecord(PaperExamRecord record)
+        {
+            ClientRecordDetail detail = (record.RecordDetail == null ? null : record.RecordDetail.Detail.JsonToObject<ClientRecordDetail>()) ?? new ClientRecordDetail();
+            List<string> codes = new List<string>();
+            List<SpeakRecordDetail> items = new List<SpeakRecordDetail>();
+            if (detail.SpeakResponseRecord.Detail.Count > 0)
+            {
+                codes.Add("01," + (int)detail.SpeakResponseRecord.TotalScore);
+                items.AddRange(detail.SpeakResponseRecord.Detail);
+            }
+            if (detail.SpeakReadRecord.Detail != null)
+            {
+                codes.Add("04," + (int)detail.SpeakReadRecord.TotalScore);
+                items.Add(detail.SpeakReadRecord.Detail);
+            }
+            if (detail.SpeakTopicRecord.Detail != null)
+            {
+                codes.Add("05," + (int)detail.SpeakTopicRecord.TotalScore);
+                items.Add(detail.SpeakTopicRecord.Detail);
+            }
+            return new RecordCenter
+            {
+                _clientRecordDetail = detail,
+                CurrentPaperId = record.PaperID.ToString(),
+                CurrentResPackageId = record.ResPackageId.ToString(),
+                CurrentExamType = CommHelper.StrToEnum<ExamType>(record.ExamRecordType.EnumString),
+                ExamRecordId = record.RecordID.ToString(),
+                ShowPaperName = record.PaperName,
+                PaperName = record.PaperName,
+                RecordName = record.RecordName,
+                UserCode = record.UserName,
+                StartTime = record.ExamEndTime.AddSeconds(-record.ExamDuration),
+                ExamCode = string.Join("-", codes),
+                Result = new Result3 { DetailPath = detail.SpeakReadRecord.Detail == null ? null : detail.SpeakReadRecord.Detail.UserRecordPath, ItemResult = items }
+            };
         }
         #endregion
 

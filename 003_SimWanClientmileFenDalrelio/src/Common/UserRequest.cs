@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ElpSimWan.Model;
 using ElpSimWan.Model.Engine;
+using ElpSimWan.Model.Enum;
 using EvaluateLib.Interface;
 
 #endregion
@@ -346,5 +347,67 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             return DoRequest.GetValidateCode(userName);
         }
+
+        #region 学习跟踪
+        public static bool InstExamResult(string paperId, string paperName, string userCode, int examType)
+        {
+            return DoRequest.InstExamResult(paperId, paperName, userCode, examType);
+        }
+
+        public static List<int> InstStuSpeakDetail(object speakRecord)
+        {
+            return DoRequest.InstStuSpeakDetail(speakRecord);
+        }
+
+        public static bool InstEvalDetail(List<int> speakDetailIds, List<double> scores)
+        {
+            return DoRequest.InstEvalDetail(speakDetailIds, scores);
+        }
+
+        public static bool LockResultClass(string userCode, string examId, string sessionCode, int isFirst, int isLock, int isClass)
+        {
+            return DoRequest.LockResultClass(userCode, examId, sessionCode, isFirst, isLock, isClass);
+        }
+
+        public static SchedulePaper GetSchedulePaper(string examId, int serviceType, string classId)
+        {
+            return DoRequest.GetSchedulePaper(examId, serviceType, classId);
+        }
+
+        public static List<string> GetSchedule(int serviceType, string examId, string sessionCode)
+        {
+            return DoRequest.GetSchedule(serviceType, examId, sessionCode);
+        }
+
+        public static List<string> GetTeacherGuidance(ServiceType serviceType, string id, string sessionCode, string classId)
+        {
+            return DoRequest.GetTeacherGuidance(serviceType, id, sessionCode, classId);
+        }
+
+        public static TeacherGuidance GetTeacherGuidanceById(ServiceType serviceType, string id, string sessionCode, string teacherId)
+        {
+            return DoRequest.GetTeacherGuidanceById(serviceType, id, sessionCode, teacherId);
+        }
+
+        public static bool RefreshTeacherMes(string examId, int examType, string userCode, int sessionCode)
+        {
+            return DoRequest.RefreshTeacherMes(examId, examType, userCode, sessionCode);
+        }
+
+        public static List<string> GetVideoClass(string paperId)
+        {
+            return DoRequest.GetVideoClass(paperId);
+        }
+
+        public static List<Teacher> GetTeacherList()
+        {
+            return DoRequest.GetTeacherList();
+        }
+
+        public static bool CallTeacher(string teacherId, string classId, string message, string examId, string sessionCode, string report)
+        {
+            return DoRequest.CallTeacher(teacherId, classId, message, examId, sessionCode, report);
+        }
+        #endregion
     }
 }

@@ -86,7 +86,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// On the report-type pages, five of the navigation buttons lose their highlight. Other
         /// pages leave the highlights as they are.
         /// </summary>
-        private void CenterCommonFrame_Navigated(object sender, NavigationEventArgs e)
+        internal void CenterCommonFrame_Navigated(object sender, NavigationEventArgs e)
         {
             try
             {
@@ -391,19 +391,19 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             switch (tag)
             {
                 case "exam":
-                    QuickReturn.DeleteSite("ExamPaperListPage", null);
+                    QuickReturn.DeleteSite("PageExamList", null);
                     break;
                 case "mode":
-                    QuickReturn.DeleteSite("PracticePaperListPage", null);
+                    QuickReturn.DeleteSite("PageSpecialList", null);
                     break;
                 case "panel":
-                    QuickReturn.DeleteSite("PanelPage", null);
+                    QuickReturn.DeleteSite("PageNavigation", null);
                     break;
                 case "report":
-                    QuickReturn.DeleteSite("ReportPage", null);
+                    QuickReturn.DeleteSite("PageReport", null);
                     break;
                 case "history":
-                    QuickReturn.DeleteSite("HistoryPaperPage", null);
+                    QuickReturn.DeleteSite("PageStudyHistory", null);
                     break;
                 case "student":
                     QuickReturn.DeleteSite("StudentInfo", null);
@@ -421,19 +421,19 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             switch (tag)
             {
                 case "exam":
-                    QuickReturn.DeleteSite("ExamPaperListPage", null);
+                    QuickReturn.DeleteSite("PageExamList", null);
                     GlobalVar.CurrentExamTestTypePage = 0;
                     GlobalVar.IsForwardCombination = false;
                     CommonPageSwitching.SwitchCommPage(EnumCommPages.PageExamList);
                     break;
                 case "mode":
-                    QuickReturn.DeleteSite("PracticePaperListPage", null);
+                    QuickReturn.DeleteSite("PageSpecialList", null);
                     GlobalVar.CurrentExamTestTypePage = 0;
                     GlobalVar.IsForwardCombination = false;
                     CommonPageSwitching.SwitchCommPage(EnumCommPages.PagePracticeList);
                     break;
                 case "panel":
-                    QuickReturn.DeleteSite("PanelPage", null);
+                    QuickReturn.DeleteSite("PageNavigation", null);
                     CommonPageSwitching.SwitchCommPage(EnumCommPages.PageNavigation);
                     if (GoToPanel != null)
                     {
@@ -442,7 +442,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     }
                     break;
                 case "report":
-                    QuickReturn.DeleteSite("ReportPage", null);
+                    QuickReturn.DeleteSite("PageReport", null);
                     GlobalVar.IsResetReport = false;
                     if (REPORT != null)
                     {
@@ -451,7 +451,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     }
                     break;
                 case "history":
-                    QuickReturn.DeleteSite("HistoryPaperPage", null);
+                    QuickReturn.DeleteSite("PageStudyHistory", null);
                     if (HISTORY != null)
                     {
                         btnGoToHistory.Background = (Brush)FindResource("LeftNavigation_SelectBackground");

@@ -31,7 +31,7 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
         #endregion
         
         #region 构造函数
-        public MyMessageBox(string text, string titleText, MyMessageBoxButtons style)
+        public MyMessageBox(string text, string titleText, MyMessageBoxButtons style = MyMessageBoxButtons.Ok)
         {
             InitializeComponent();
             this.DragGrid.MouseLeftButtonDown += new MouseButtonEventHandler(DragGrid_MouseLeftButtonDown);
