@@ -140,6 +140,7 @@ namespace ClientServer
                     return Ok(Owned(a, "0", "").SelectMany(p => p.ListExamPaper).FirstOrDefault()
                         ?? new ExamPaper { PaperID = new Guid(_freePaper), PaperName = (string)LoadPaper(_freePaper)["PaperName"] });
                 case "ExamHandler.UpOnline": return UpOnline(a, c["resPackageId"], c["method"]);
+                case "ExamHandler.GetExamName": return Ok(FindPackage(c["examId"])?.ResPackageName ?? "");
 
                 case "RecordHandler.GetExamRecordList":
                     return Counted(_exams.Where(r => Same(r.UserName, c.User)).OrderByDescending(r => r.RecordID).ToList(), "RecordCount");
@@ -154,6 +155,26 @@ namespace ClientServer
                 case "RecordHandler.SaveExamRecordGd": return SaveExamRecord(c);
                 case "RecordHandler.SaveTopicRecordGd": return SaveTopicRecord(c, false);
                 case "RecordHandler.SaveStudyTaskRecordGd": return SaveTopicRecord(c, true);
+                case "RecordHandler.InstExamResult":
+                    double.TryParse(c["score"], NumberStyles.Float, CultureInfo.InvariantCulture, out double score);
+                    _results.Add(new ClassResult
+                    {
+                        UserName = c.User, UserCode = c["userCode"], PaperId = Id(c["paperId"]), PaperName = c["paperName"], ExamType = Int(c["examType"]),
+                        ExamId = Id(c["examId"]), SessionCode = c["sessionCode"], ExamTime = c["examTime"], Score = score
+                    });
+                    return Ok("");
+                case "RecordHandler.InstStuSpeakDetail": return SaveSpeakItems(c);
+                case "RecordHandler.InstEvalDetail":
+                    // Ids and scores pair from their ends: the last id takes the last score.
+                    var ids = JsonConvert.DeserializeObject<int[]>(c["ids"]);
+                    var itemScores = JsonConvert.DeserializeObject<double[]>(c["scores"]);
+                    for (int i = 1; i <= Math.Min(ids.Length, itemScores.Length); i++)
+                    {
+                        var item = _speakItems.Find(s => s.Id == ids[ids.Length - i] && Same(s.UserName, c.User));
+                        if (item != null) item.Score = itemScores[itemScores.Length - i];
+                    }
+                    return Ok("");
+                case "RecordHandler.LockResultClass": return LockResults(c);
 
                 case "CommHandler.GetValidateCode":
                     a.ValidateCode = new Random().Next(10000).ToString("D4");
@@ -196,6 +217,40 @@ namespace ClientServer
                 case "StudyPlanHandler.GetStudyTaskList":
                     return Ok(_plans.Where(p => Own(a, p.ResPackageId) != null).Select(p => new StudyPlan { TaskID = p.TaskID }).ToList());
                 case "StudyPlanHandler.GetStudyDetail": return StudyDetail(c);
+                case "StudyPlanHandler.GetSchedulePaper":
+                    var plan = _schedules.Find(s => s.ClassId == c["classId"] && s.ExamId == Id(c["examId"]) && s.ServiceType == Int(c["serviceType"]));
+                    if (plan == null) return Err(1036);
+                    return Ok(new SchedulePaper
+                    {
+                        PaperId = plan.PaperId, ExamType = plan.ExamType, SessionCode = plan.SessionCode,
+                        LockResultItem = FindLock(c.User, plan.ExamId, plan.SessionCode)?.LockCount ?? 0
+                    });
+                case "StudyPlanHandler.GetSchedule":
+                    return Ok(_schedules.Where(s => s.ServiceType == Int(c["serviceType"]) && s.ExamId == Id(c["examId"])
+                        && (c["sessionCode"] == "" || s.SessionCode == c["sessionCode"])).Select(s => s.ClassId).Distinct().ToList());
+                case "StudyPlanHandler.GetTeacherGuidance":
+                    return Ok(FindGuidance(c).Where(g => g.ClassId == c["classId"]).Select(g => g.Memo).ToList());
+                case "StudyPlanHandler.GetTeacherGuidanceById":
+                    return Ok(new TeacherGuidance { Memo = FindGuidance(c).FirstOrDefault(g => Same(g.TeacherID, c["teacherId"]))?.Memo ?? "" });
+                case "StudyPlanHandler.RefreshTeacherMes":
+                    foreach (var t in ClassesOf(c["userCode"]))
+                        _messages.Add(new TeacherMessage
+                        {
+                            UserName = c["userCode"], TeacherID = t.TeacherID, ClassId = t.ClassId, Message = "成绩已更新",
+                            ExamId = Id(c["examId"]), ExamType = Int(c["examType"]), SessionCode = c["sessionCode"], Time = DateTime.Now
+                        });
+                    return Ok("");
+                case "StudyPlanHandler.GetVideoClass":
+                    return Ok(_courses.Where(v => v.PaperIds.Contains(Id(c["paperId"]))).Select(v => v.Id + "_" + v.Name).ToList());
+                case "StudyPlanHandler.GetTeacherList":
+                    return Ok(ClassesOf(c.User).Select(t => new Teacher { TeacherID = t.TeacherID, TeacherName = t.TeacherName, ClassId = t.ClassId, ClassName = t.ClassName }).ToList());
+                case "StudyPlanHandler.CallTeacher":
+                    _messages.Add(new TeacherMessage
+                    {
+                        UserName = c.User, TeacherID = c["teacherId"], ClassId = c["classId"], Message = c["message"],
+                        ExamId = Id(c["examId"]), SessionCode = c["sessionCode"], Report = c["report"], Time = DateTime.Now
+                    });
+                    return Ok("");
             }
             return Err(9999);
         }
@@ -368,6 +423,61 @@ namespace ClientServer
             }
             var task = new StudyTask { ResPackageId = new Guid(plan.ResPackageId), StudyTaskDetail = new StudyTaskDetail { TaskDetail = JsonConvert.SerializeObject(plan.Tasks) } };
             return Ok(task);
+        }
+
+        // Each answered item of a read/topic record (its Detail) or a response record (its Detail list) under a new id.
+        private JObject SaveSpeakItems(Call c)
+        {
+            var detail = JObject.Parse(c["record"])["Detail"];
+            var items = detail is JArray list ? list.ToObject<List<SpeakRecordDetail>>() : new List<SpeakRecordDetail> { detail?.ToObject<SpeakRecordDetail>() };
+            int id = _speakItems.Select(s => s.Id).DefaultIfEmpty(0).Max();
+            var ids = new List<int>();
+            foreach (var item in items.Where(d => d != null))
+            {
+                _speakItems.Add(new SpeakItem { Id = ++id, UserName = c.User, RecordType = c["recordType"], Detail = item });
+                ids.Add(id);
+            }
+            return Ok(ids);
+        }
+
+        // Locks (isLock 1) or unlocks the result of the exam session of userCode or, with isClass 1, of
+        // every student of userCode's classes; each lock counts towards the schedule's LockResultItem.
+        private JObject LockResults(Call c)
+        {
+            string examId = Id(c["examId"]), session = c["sessionCode"];
+            var users = c["isClass"] == "1"
+                ? ClassesOf(c["userCode"]).SelectMany(t => _classes.Where(x => x.ClassId == t.ClassId)).SelectMany(Students)
+                : new[] { c["userCode"] };
+            foreach (string user in users.Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                var lk = FindLock(user, examId, session);
+                if (lk == null) _locks.Add(lk = new ResultLock { UserName = user, ExamId = examId, SessionCode = session });
+                lk.Locked = c["isLock"] == "1";
+                if (lk.Locked) lk.LockCount++;
+            }
+            return Ok("");
+        }
+
+        private ResultLock FindLock(string user, string examId, string session)
+        {
+            return _locks.Find(l => Same(l.UserName, user) && l.ExamId == examId && l.SessionCode == session);
+        }
+
+        // The guidance for serviceType + id (+ sessionCode when given), newest first.
+        private IEnumerable<Guidance> FindGuidance(Call c)
+        {
+            return _guidance.Where(g => g.ServiceType == c["serviceType"] && g.Id == Id(c["id"]) && (c["sessionCode"] == "" || g.SessionCode == c["sessionCode"]))
+                .OrderByDescending(g => g.Time);
+        }
+
+        private IEnumerable<ClassTeacher> ClassesOf(string user)
+        {
+            return _classes.Where(t => Students(t).Any(s => Same(s, user)));
+        }
+
+        private IEnumerable<string> Students(ClassTeacher t)
+        {
+            return t.Students ?? _accounts.Select(a => a.User.UserName);
         }
 
         // The user's packages of one resource type ("0" exam papers, "1" special-practice topics).

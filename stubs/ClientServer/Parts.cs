@@ -44,6 +44,88 @@ namespace ClientServer
         public int? StudyTaskID { get; set; }
     }
 
+    // One teacher of a class (content/classes.json); a class without Students takes every registered user.
+    internal class ClassTeacher : Teacher
+    {
+        public List<string> Students { get; set; }
+    }
+
+    // A class's schedule of an exam (a resource package) in content/schedules.json.
+    internal class Schedule : SchedulePaper
+    {
+        public string ClassId { get; set; }
+        public string ExamId { get; set; }
+        public int ServiceType { get; set; }
+    }
+
+    // A teacher's memo on an exam session or lesson rule (content/guidance.json); ServiceType by name.
+    internal class Guidance : TeacherGuidance
+    {
+        public string ServiceType { get; set; }
+        public string Id { get; set; }
+        public string SessionCode { get; set; }
+        public string ClassId { get; set; }
+        public string TeacherID { get; set; }
+        public DateTime Time { get; set; }
+    }
+
+    // A recommended course (content/videos.json); Media is relative to the server.
+    internal class Course
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Media { get; set; }
+        public List<string> PaperIds { get; set; }
+    }
+
+    // A result submitted to the class (InstExamResult).
+    internal class ClassResult
+    {
+        public string UserName { get; set; }
+        public string UserCode { get; set; }
+        public string PaperId { get; set; }
+        public string PaperName { get; set; }
+        public int ExamType { get; set; }
+        public string ExamId { get; set; }
+        public string SessionCode { get; set; }
+        public string ExamTime { get; set; }
+        public double Score { get; set; }
+    }
+
+    // One answered item of a submitted result (InstStuSpeakDetail) with its score (InstEvalDetail).
+    internal class SpeakItem
+    {
+        public int Id { get; set; }
+        public string UserName { get; set; }
+        public string RecordType { get; set; }
+        public SpeakRecordDetail Detail { get; set; }
+        public double? Score { get; set; }
+    }
+
+    // The lock state of a user's result of an exam session and how often it was locked.
+    internal class ResultLock
+    {
+        public string UserName { get; set; }
+        public string ExamId { get; set; }
+        public string SessionCode { get; set; }
+        public bool Locked { get; set; }
+        public int LockCount { get; set; }
+    }
+
+    // A message for a teacher: a student's own (CallTeacher) or a changed result (RefreshTeacherMes).
+    internal class TeacherMessage
+    {
+        public string UserName { get; set; }
+        public string TeacherID { get; set; }
+        public string ClassId { get; set; }
+        public string Message { get; set; }
+        public string ExamId { get; set; }
+        public int? ExamType { get; set; }
+        public string SessionCode { get; set; }
+        public string Report { get; set; }
+        public DateTime Time { get; set; }
+    }
+
     // Form fields (url-encoded or multipart; names case-insensitive, the first of repeated names kept) and file parts.
     internal class Form
     {

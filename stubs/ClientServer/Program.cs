@@ -1,6 +1,6 @@
 // Replacement for the web server the client talks to: it serves the two config XML documents, the one
 // JSON handler (form fields "handle" + "action"), the recording and share-picture uploads and the paper
-// resource files, keeping users, records and uploads as JSON and plain files in a data folder.
+// resource files and course page, keeping users, records and uploads as JSON and plain files in a data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,6 +56,14 @@ namespace ClientServer
         private readonly List<PaperExamRecord> _exams;
         private readonly List<TopicRecord> _topicRecords;
         private readonly List<Feedback> _feedback;
+        private readonly List<ClassTeacher> _classes;
+        private readonly List<Schedule> _schedules;
+        private readonly List<Guidance> _guidance;
+        private readonly List<Course> _courses;
+        private readonly List<ClassResult> _results;
+        private readonly List<SpeakItem> _speakItems;
+        private readonly List<ResultLock> _locks;
+        private readonly List<TeacherMessage> _messages;
 
         public Server(string prefix, string dataDir, string stateDir)
         {
@@ -66,12 +74,20 @@ namespace ClientServer
             _packages = Read<List<Package>>(Path.Combine(_data, "content", "packages.json"));
             _topicTypes = Read<List<TopicType>>(Path.Combine(_data, "content", "topictypes.json"));
             _plans = Read<List<Plan>>(Path.Combine(_data, "content", "studyplans.json"));
+            _classes = Read<List<ClassTeacher>>(Path.Combine(_data, "content", "classes.json"));
+            _schedules = Read<List<Schedule>>(Path.Combine(_data, "content", "schedules.json"));
+            _guidance = Read<List<Guidance>>(Path.Combine(_data, "content", "guidance.json"));
+            _courses = Read<List<Course>>(Path.Combine(_data, "content", "videos.json"));
             _freePaper = XElement.Load(Path.Combine(_data, "config", "app.xml")).Descendants()
                 .First(e => (string)e.Attribute("name") == "FreePaperGD").Value.Trim();
             _accounts = Read<List<Account>>(Path.Combine(_state, "users.json"));
             _exams = Read<List<PaperExamRecord>>(Path.Combine(_state, "examrecords.json"));
             _topicRecords = Read<List<TopicRecord>>(Path.Combine(_state, "topicrecords.json"));
             _feedback = Read<List<Feedback>>(Path.Combine(_state, "feedback.json"));
+            _results = Read<List<ClassResult>>(Path.Combine(_state, "classresults.json"));
+            _speakItems = Read<List<SpeakItem>>(Path.Combine(_state, "speakitems.json"));
+            _locks = Read<List<ResultLock>>(Path.Combine(_state, "locks.json"));
+            _messages = Read<List<TeacherMessage>>(Path.Combine(_state, "teachermessages.json"));
             _listener.Prefixes.Add(prefix);
             _listener.Start();
         }
@@ -147,6 +163,14 @@ namespace ClientServer
                 case "upload/img":
                     Send(ctx.Response, UploadSharePicture(Form.Read(rq)));
                     return;
+                case "pages/course.html":
+                    // The client keeps the page as a file, so the course of the ID query is filled in here.
+                    var course = _courses.Find(v => v.Id == Form.Parse(rq.Url.Query.TrimStart('?'))["ID"]);
+                    string page = File.ReadAllText(Path.Combine(_data, "www", "pages", "course.html"))
+                        .Replace("{name}", WebUtility.HtmlEncode(course?.Name ?? "未找到课程"))
+                        .Replace("{media}", course == null ? "" : baseUrl + course.Media);
+                    Send(ctx.Response, "text/html; charset=utf-8", page);
+                    return;
                 case "sso":
                     // Browser pages go through here with the user's clientkey; there is no web login, so it only forwards.
                     string url = Form.Parse(rq.Url.Query.TrimStart('?'))["url"];
@@ -201,6 +225,10 @@ namespace ClientServer
             Write("examrecords.json", _exams);
             Write("topicrecords.json", _topicRecords);
             Write("feedback.json", _feedback);
+            Write("classresults.json", _results);
+            Write("speakitems.json", _speakItems);
+            Write("locks.json", _locks);
+            Write("teachermessages.json", _messages);
         }
 
         private void Write(string name, object value)

@@ -7,7 +7,8 @@ using Xunit;
 
 namespace SimWanClient.Tests
 {
-    // The local @config/app.xml: a relative value is joined to its section's server attribute.
+    // The local @config/app.xml: a relative value is joined to its section's server attribute, which
+    // points at the server replacement on this machine.
     public class ConfigManagerTests
     {
         [Fact]
@@ -22,6 +23,7 @@ namespace SimWanClient.Tests
 
             Assert.Equal(server + value("ClientAppConfig"), appConfig);
             Assert.Equal(server + value("ClientShareConfig"), shareConfig);
+            Assert.True(new Uri(appConfig).IsLoopback);
         }
     }
 }

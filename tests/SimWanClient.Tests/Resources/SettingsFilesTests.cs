@@ -33,16 +33,6 @@ namespace SimWanClient.Tests
         }
 
         [Fact]
-        public void LocalAppConfigPointsAtTheLoopbackServer()
-        {
-            string shareConfig;
-            string appConfig = ConfigManager.GetLocalAppConfig(out shareConfig);
-
-            Assert.True(new Uri(appConfig).IsLoopback);
-            Assert.True(new Uri(shareConfig).IsLoopback);
-        }
-
-        [Fact]
         public void ReadTitleAndExamSettingsLoad()
         {
             Assert.NotEqual(string.Empty, ConfigManager.GetReadTitleSetting("SpeakRead"));
