@@ -859,8 +859,9 @@ namespace SimWanClient.mileFen.Dalrelio
 
         private void DownloadDialog_DiskExceptionEvent(object sender, EventDownloadArg e)
         {
-            // Only disk errors whose innermost exception is an IOException are reported here.
-            if (e.Error.InnerException.GetBaseException() is IOException)
+            // Only disk errors whose innermost exception is an IOException are reported here; an
+            // HTTP error has no inner exception.
+            if (e.Error.GetBaseException() is IOException)
             {
                 new MyMessageBox("磁盘已满！", "错误", MyMessageBoxButtons.Ok) { Topmost = true, Owner = this }.ShowDialog();
             }

@@ -64,7 +64,13 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             UserRequest.SynLogout();
             CommHelper.ClearGlobalVar();
             CommHelper.ClearAllCache();
+            // The next user must not see this user's special-practice packages.
+            PageSpecialList.ResetResList();
+            CacheManager.ClearResPackageExamCache();
             CommonPageSwitching.SwitchCommPage(EnumCommPages.PageHome);
+            // The cached home page still has the login turned off by the last login.
+            if (CommonPageSwitching.CurrHomePage != null)
+                CommonPageSwitching.CurrHomePage.IsTabIndexWork(true);
         }
     }
 }

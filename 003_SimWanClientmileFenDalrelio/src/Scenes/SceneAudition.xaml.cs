@@ -72,6 +72,8 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         {
             GlobalVar.EvalMgr.OnRegumvOver -= EvalMgr_OnRegumvOver;
             GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
+            // Leaving the check mid-recording must not leave the microphone running into the exam.
+            GlobalVar.EvalMgr.StopRecord();
         }
 
         private void EvalMgr_OnMeterChanged(object sender, EvaluateLib.Interface.OnMeterChangedEventArgs e)
