@@ -143,9 +143,9 @@ namespace ClientServer
                 case "ExamHandler.GetExamName": return Ok(FindPackage(c["examId"])?.ResPackageName ?? "");
 
                 case "RecordHandler.GetExamRecordList":
-                    return Counted(_exams.Where(r => Same(r.UserName, c.User)).OrderByDescending(r => r.RecordID).ToList(), "RecordCount");
+                    return Counted(_exams.Where(r => Same(r.UserName, c.User)).OrderByDescending(r => r.RecordID).ToList(), "RecordCount", c["option"]);
                 case "RecordHandler.GetTopicRecordList":
-                    return Counted(_topicRecords.Where(r => Same(r.UserName, c.User)).OrderByDescending(r => r.RecordID).ToList(), "RecordCount");
+                    return Counted(_topicRecords.Where(r => Same(r.UserName, c.User)).OrderByDescending(r => r.RecordID).ToList(), "RecordCount", c["option"]);
                 case "RecordHandler.GetExamRecord":
                     var exam = _exams.Find(r => r.RecordID.ToString() == c["recordId"] && Same(r.UserName, c.User));
                     return exam == null ? Err(1026) : Ok(exam);
@@ -375,6 +375,8 @@ namespace ClientServer
             record.UserName = c.User;
             record.PaperName = (string)LoadPaper(record.PaperID.ToString())?["PaperName"] ?? record.RecordName;
             record.Score = (decimal)detail.TotalScore;
+            // The study plan the report recommends: one over a package the user owns.
+            record.StudyTaskID = _plans.FirstOrDefault(p => Own(c.Account, p.ResPackageId) != null)?.TaskID;
             record.RecordDetail = new RecordDetail { Detail = JsonConvert.SerializeObject(detail) };
             c.Account?.InProgress.Remove(record.PaperID.ToString());
             _exams.Add(record);
@@ -554,9 +556,13 @@ namespace ClientServer
             };
         }
 
-        private static JObject Counted<T>(List<T> list, string countKey)
+        // The count is of the whole list; an option with PageIndex (from 1) and PageSize gives that page.
+        private static JObject Counted<T>(List<T> list, string countKey, string option = "")
         {
-            var reply = Ok(list);
+            var page = option == "" ? null : JsonConvert.DeserializeObject<PaperExamRecordQueryOption>(option);
+            var reply = page != null && page.PageIndex > 0 && page.PageSize > 0
+                ? Ok(list.Skip((int)Math.Min(int.MaxValue, (page.PageIndex - 1L) * page.PageSize)).Take(page.PageSize).ToList())
+                : Ok(list);
             reply[countKey] = list.Count;
             return reply;
         }

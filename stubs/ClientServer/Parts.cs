@@ -212,10 +212,11 @@ namespace ClientServer
     }
 
     // Scores a record from the .dat files (Score=0..100 per recording) in its Alldat.datz: Part A
-    // ReadPassage.dat, Part B RolePlay0..7.dat, Part C Retelling.dat.
+    // ReadPassage.dat, Part B RolePlay0..7.dat, Part C Retelling.dat; 65 points in all, the top of
+    // the client's score chart.
     internal static class Scoring
     {
-        private const double PartA = 20, RolePlayItem = 5, PartC = 40;
+        private const double PartA = 15, RolePlayItem = 2.5, PartC = 30;
 
         public static ClientRecordDetail Score(string detailJson, byte[] datz)
         {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using SimWanClient.mileFen.Dalrelio.Common;
+using SimWanClient.mileFen.Dalrelio.Notice;
 using SimWanClient.mileFen.Dalrelio.WinDialogs;
 
 namespace SimWanClient.mileFen.Dalrelio.CommPage
@@ -68,6 +69,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             PageSpecialList.ResetResList();
             CacheManager.ClearResPackageExamCache();
             CommonPageSwitching.SwitchCommPage(EnumCommPages.PageHome);
+            NoticeProxy.GetInstance().ShowBackBtn(false);
             // The cached home page still has the login turned off by the last login.
             if (CommonPageSwitching.CurrHomePage != null)
                 CommonPageSwitching.CurrHomePage.IsTabIndexWork(true);

@@ -553,9 +553,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                                                                            DownloadUrlHttp.DownloadUrlToFile(url, "express.html");
                                                                        };
 
-                        // The new thread only queues the work; the download itself runs on the
-                        // main window's dispatcher thread.
-                        CommHelper.ThreadStart(() => mainWindow.Dispatcher.BeginInvoke(backGroundAction));
+                        // The page is downloaded before the caller opens express.html.
+                        backGroundAction();
                     }
                     return true;
                 }

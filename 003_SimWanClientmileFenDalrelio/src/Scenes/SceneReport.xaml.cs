@@ -184,7 +184,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 },
                 ExamDuration = 0,
                 ExamEndTime = System.DateTime.Now,
-                RecordName = _currentRecord.RecordName
+                RecordName = _currentRecord.ShowPaperName
             };
 
             // Only SpeakResponse sends a role-play PY. Other types leave TopicID and Score unset.

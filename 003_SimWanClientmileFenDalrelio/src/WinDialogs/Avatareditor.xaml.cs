@@ -103,6 +103,8 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
                     return;
                 }
                 GlobalVar.HeadUserName = txtUserName.Text;
+                if (GlobalVar.UserInfo != null)
+                    GlobalVar.UserInfo.Nickname = txtUserName.Text; // the exam-start overlay reads it
                 NoticeProxy.GetInstance().ChangeHeaderImg(ImgHeader.Source, txtUserName.Text, isBoy);
                 NoticeProxy.GetInstance().HideHeaderPanel(false);
                 // The profile is written only after the main window has been told about the new
