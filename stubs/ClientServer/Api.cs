@@ -278,6 +278,8 @@ namespace ClientServer
             if (code == 1) code = CheckEmail(user.Email);
             if (code != 1) return Ok(code.ToString());
             if (withSerial) return Ok("1016");
+            // Activation is never the client's to post: the licence check always refuses.
+            user.UserMachine = null;
             _accounts.Add(new Account { User = user });
             return Ok("0");
         }
