@@ -213,7 +213,8 @@ namespace ClientServer
 
     // Scores a record from the .dat files (Score=0..100 per recording) in its Alldat.datz: Part A
     // ReadPassage.dat, Part B RolePlay0..7.dat, Part C Retelling.dat; 65 points in all, the top of
-    // the client's score chart.
+    // the client's score chart. A non-zero UserScore that the client sends is a mark typed into
+    // WinMarkScore and is kept in place of the .dat score.
     internal static class Scoring
     {
         private const double PartA = 15, RolePlayItem = 2.5, PartC = 30;
@@ -226,7 +227,7 @@ namespace ClientServer
             var read = d.SpeakReadRecord;
             if (read?.TopicId != null)
             {
-                double p = Percent(dats, "ReadPassage");
+                double p = read.Detail?.UserScore > 0 ? read.Detail.UserScore * 100 / PartA : Percent(dats, "ReadPassage");
                 read.Detail = read.Detail ?? new SpeakRecordDetail();
                 read.Detail.UserScore = read.TotalScore = Math.Round(p * PartA / 100, 1);
                 read.GeneralScore = PartA;
@@ -238,7 +239,7 @@ namespace ClientServer
             var role = d.SpeakResponseRecord;
             if (role?.TopicId != null)
             {
-                var p = role.Detail.Select((x, i) => Percent(dats, Stem(x.UserRecordPath) ?? "RolePlay" + i)).ToList();
+                var p = role.Detail.Select((x, i) => x.UserScore > 0 ? x.UserScore * 100 / RolePlayItem : Percent(dats, Stem(x.UserRecordPath) ?? "RolePlay" + i)).ToList();
                 for (int i = 0; i < p.Count; i++)
                     role.Detail[i].UserScore = Math.Round(p[i] * RolePlayItem / 100, 1);
                 role.TotalScore = Math.Round(role.Detail.Sum(x => x.UserScore), 1);
@@ -255,7 +256,7 @@ namespace ClientServer
             var retell = d.SpeakTopicRecord;
             if (retell?.TopicId != null)
             {
-                double p = Percent(dats, "Retelling");
+                double p = retell.Detail?.UserScore > 0 ? retell.Detail.UserScore * 100 / PartC : Percent(dats, "Retelling");
                 retell.Detail = retell.Detail ?? new SpeakRecordDetail();
                 retell.Detail.UserScore = retell.TotalScore = Math.Round(p * PartC / 100, 1);
                 retell.GeneralScore = PartC;
