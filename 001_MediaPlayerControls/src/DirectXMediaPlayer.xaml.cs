@@ -319,8 +319,8 @@ namespace MediaPlayer.Controls
 		private void PlayNewMedia()
 		{
 			this._storeMediaFile = this._mediaFile;
-			// Creates the DirectShow filter graph COM object from its class id.
-			_mFilGraphManager = (FilgraphManager)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("E436EBB3-524F-11CE-9F53-0020AF0BA770")));
+			// Creates the DirectShow filter graph (the interop's coclass, CLSID_FilterGraph).
+			_mFilGraphManager = new FilgraphManager();
 			try
 			{
 				_mFilGraphManager.RenderFile(_storeMediaFile);
