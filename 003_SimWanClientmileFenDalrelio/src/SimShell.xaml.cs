@@ -840,6 +840,9 @@ namespace SimWanClient.mileFen.Dalrelio
                     case 0:
                         message = "当前已是最新版本，不需升级！";
                         break;
+                    case 1:
+                        message = "发现新版本，请下载安装新版本后再使用！";
+                        break;
                     case 101:
                         message = "检查您的网络连接是否正常！";
                         break;

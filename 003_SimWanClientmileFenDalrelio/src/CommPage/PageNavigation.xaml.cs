@@ -21,27 +21,35 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         private void PageNavigation_Loaded(object sender, RoutedEventArgs e)
         {
             QuickReturn.AddSite(GetType().Name, this);
+            NoticeProxy.GetInstance().ShowBackBtn(false);
             txtWelcome.Text = GlobalVar.HasLogin ? "欢迎，" + CommHelper.GetUserName(true) : string.Empty;
         }
 
         private void BtnExamList_Click(object sender, RoutedEventArgs e)
         {
-            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageExamList);
+            Open(EnumCommPages.PageExamList);
         }
 
         private void BtnPracticeList_Click(object sender, RoutedEventArgs e)
         {
-            CommonPageSwitching.SwitchCommPage(EnumCommPages.PagePracticeList);
+            Open(EnumCommPages.PagePracticeList);
         }
 
         private void BtnStudyPlan_Click(object sender, RoutedEventArgs e)
         {
-            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageStudyPlanList);
+            Open(EnumCommPages.PageStudyPlanList);
         }
 
         private void BtnStudyHistory_Click(object sender, RoutedEventArgs e)
         {
-            CommonPageSwitching.SwitchCommPage(EnumCommPages.PageStudyHistory);
+            Open(EnumCommPages.PageStudyHistory);
+        }
+
+        // The lists, plans and history lead back here through the shell's back button.
+        private static void Open(EnumCommPages page)
+        {
+            CommonPageSwitching.SwitchCommPage(page);
+            NoticeProxy.GetInstance().ShowBackBtn(true);
         }
 
         private void BtnActive_Click(object sender, RoutedEventArgs e)
