@@ -113,9 +113,12 @@ namespace QuartzTypeLib
             _output?.Pause();
         }
 
+        // The stopped output is let go, so that only the end of the playing one completes.
         public void Stop()
         {
-            _output?.Stop();
+            var output = _output;
+            _output = null;
+            output?.Dispose();
         }
 
         public void SetWindowPosition(int left, int top, int width, int height)
@@ -142,10 +145,9 @@ namespace QuartzTypeLib
         {
         }
 
-        // Raised by a stop too; only a file played to its end completes.
         private void Output_PlaybackStopped(object sender, StoppedEventArgs e)
         {
-            if (_reader.Position < _reader.Length) return;
+            if (sender != _output) return;
             _complete = true;
             if (_notifyWindow != 0) PostMessage((IntPtr)_notifyWindow, _notifyMessage, IntPtr.Zero, (IntPtr)_instanceData);
         }
