@@ -227,7 +227,7 @@ namespace ClientServer
             var read = d.SpeakReadRecord;
             if (read?.TopicId != null)
             {
-                double p = read.Detail?.UserScore > 0 ? read.Detail.UserScore * 100 / PartA : Percent(dats, "ReadPassage");
+                double p = Percent(dats, "ReadPassage", read.Detail?.UserScore ?? 0, PartA);
                 read.Detail = read.Detail ?? new SpeakRecordDetail();
                 read.Detail.UserScore = read.TotalScore = Math.Round(p * PartA / 100, 1);
                 read.GeneralScore = PartA;
@@ -239,7 +239,7 @@ namespace ClientServer
             var role = d.SpeakResponseRecord;
             if (role?.TopicId != null)
             {
-                var p = role.Detail.Select((x, i) => x.UserScore > 0 ? x.UserScore * 100 / RolePlayItem : Percent(dats, Stem(x.UserRecordPath) ?? "RolePlay" + i)).ToList();
+                var p = role.Detail.Select((x, i) => Percent(dats, Stem(x.UserRecordPath) ?? "RolePlay" + i, x.UserScore, RolePlayItem)).ToList();
                 for (int i = 0; i < p.Count; i++)
                     role.Detail[i].UserScore = Math.Round(p[i] * RolePlayItem / 100, 1);
                 role.TotalScore = Math.Round(role.Detail.Sum(x => x.UserScore), 1);
@@ -256,7 +256,7 @@ namespace ClientServer
             var retell = d.SpeakTopicRecord;
             if (retell?.TopicId != null)
             {
-                double p = retell.Detail?.UserScore > 0 ? retell.Detail.UserScore * 100 / PartC : Percent(dats, "Retelling");
+                double p = Percent(dats, "Retelling", retell.Detail?.UserScore ?? 0, PartC);
                 retell.Detail = retell.Detail ?? new SpeakRecordDetail();
                 retell.Detail.UserScore = retell.TotalScore = Math.Round(p * PartC / 100, 1);
                 retell.GeneralScore = PartC;
@@ -293,6 +293,12 @@ namespace ClientServer
                     using (var reader = new StreamReader(entry.Open(), Encoding.UTF8))
                         dats[Stem(entry.FullName)] = ParseDat(reader.ReadToEnd());
             return dats;
+        }
+
+        // A mark typed in by hand as a share of the item's full points, else the item's .dat score.
+        private static double Percent(Dictionary<string, Dictionary<string, string>> dats, string name, double mark, double full)
+        {
+            return mark > 0 ? mark * 100 / full : Percent(dats, name);
         }
 
         private static double Percent(Dictionary<string, Dictionary<string, string>> dats, string name)
