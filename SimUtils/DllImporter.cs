@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -76,10 +77,27 @@ namespace SimUtils
             return HttpQueryInfoNative(hRequest, infoLevel, buffer, ref bufferLength, ref index);
         }
 
+        /// <summary>
+        /// Encodes the .wav as an Ogg Speex .spx with speexenc, which must be on the PATH.
+        /// Throws when it cannot be started or exits non-zero; the caller logs and skips the file.
+        /// </summary>
         public static void Wave2speex(string wavPath, string spxPath)
         {
-            // The native Speex codec DLL is not rebuilt; the caller logs this and skips the file.
-            throw new NotSupportedException("Speex encoder is not available: " + wavPath);
+            ProcessStartInfo info = new ProcessStartInfo("speexenc", "\"" + wavPath + "\" \"" + spxPath + "\"")
+            {
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                RedirectStandardError = true
+            };
+            using (Process process = Process.Start(info))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new InvalidOperationException("speexenc exited with " + process.ExitCode + " for " + wavPath + ": " + error);
+                }
+            }
         }
     }
 }
