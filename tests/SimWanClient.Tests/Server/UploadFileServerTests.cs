@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using SimWanClient.mileFen.Dalrelio.Common;
 using Xunit;
 
@@ -15,15 +14,6 @@ namespace SimWanClient.Tests
     /// </summary>
     public class UploadFileServerTests
     {
-        private static string FreePrefix()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            return prefix;
-        }
-
         private static IDisposable StartServer(string prefix, string state)
         {
             return ClientServer.Program.Start(prefix, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), state);
@@ -32,7 +22,7 @@ namespace SimWanClient.Tests
         [Fact]
         public void SharePictureIsStoredFoundAgainAndServedBack()
         {
-            string prefix = FreePrefix();
+            string prefix = LoopbackServer.FreeUrl();
             string state = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string picture = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".gif");
             byte[] bytes = { 71, 73, 70, 56, 57, 97, 1, 2, 3 };
@@ -61,7 +51,7 @@ namespace SimWanClient.Tests
         [Fact]
         public void RecordingsAreUploadedAsOggSpeex()
         {
-            string prefix = FreePrefix();
+            string prefix = LoopbackServer.FreeUrl();
             string state = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string record = Directory.CreateDirectory(Path.Combine(state, "record")).FullName;
             var files = new Dictionary<string, SimUtils.FileItem>();

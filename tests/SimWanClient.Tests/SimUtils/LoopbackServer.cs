@@ -14,13 +14,21 @@ namespace SimWanClient.Tests
 
         public string Url { get; }
 
-        public LoopbackServer(Action<HttpListenerContext> handle)
+        /// <summary>
+        /// An address on a loopback port that was free a moment ago.
+        /// </summary>
+        public static string FreeUrl()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
+            return "http://127.0.0.1:" + port + "/";
+        }
+
+        public LoopbackServer(Action<HttpListenerContext> handle)
+        {
+            Url = FreeUrl();
             _listener.Prefixes.Add(Url);
             _listener.Start();
             new Thread(() =>
