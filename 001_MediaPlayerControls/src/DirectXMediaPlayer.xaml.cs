@@ -138,19 +138,20 @@ namespace MediaPlayer.Controls
 			axHost.Visibility = Visibility.Visible;
 			pnlContainer.Visible = true;
 
-			// When paused, the existing graph is resumed without rebuilding it, and no opened
-			// event is raised.
-			if (this._mediaState == MediaStates.Pause)
+			// When paused on the same source, the existing graph is resumed without rebuilding
+			// it, and no opened event is raised.
+			if (this._mediaState == MediaStates.Pause && this._storeMediaFile == this._mediaFile)
 			{
 				if (_mMediaControl != null) _mMediaControl.Run();
 				this._mediaState = MediaStates.Playing;
 			}
 			else
 			{
-				// A changed source throws away the old graph, so the branch below builds a new
-				// one.
+				// A changed source stops and throws away the old graph, so the branch below builds
+				// a new one.
 				if (this._storeMediaFile != this._mediaFile)
 				{
+					if (_mMediaControl != null) _mMediaControl.Stop();
 					CleanUp();
 				}
 

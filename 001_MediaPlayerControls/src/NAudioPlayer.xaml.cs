@@ -146,8 +146,9 @@ namespace MediaPlayer.Controls
 						this._waveOut.Init(new SampleToWaveProvider(meterProvider));
 
 						// The last requested volume is applied, because the volume delegates only
-						// now exist.
-						this._setVolume(this._volume);
+						// now exist; while muted it is kept for unmuting and silence is applied.
+						this._storeVolume = this._volume;
+						this._setVolume(this.IsMuted ? 0 : this._volume);
 
 						_waveOut.Play();
 
@@ -222,6 +223,9 @@ namespace MediaPlayer.Controls
         public override void Close()
 		{
             this.Stop();
+            // Releases the file and the output device; the next Play opens the source again.
+            this.CloseWaveStream();
+            this._storeFile = string.Empty;
 		}
 
 		/// <summary>
@@ -247,7 +251,7 @@ namespace MediaPlayer.Controls
 
 		protected override void OnIsMutedPropertyChanged( bool mute )
 		{
-			// Before any file is opened, muting has no effect.
+			// Before any file is opened, muting takes effect only when Play opens one.
 			if (this._setVolume != null)
 			{
 				if (mute)

@@ -162,6 +162,10 @@ namespace SimFramework
                             try
                             {
                                 #region 执行关键代码
+                                // Reset before the step's actor is read, so a signal left over from
+                                // the last step cannot skip this one and one given while the step
+                                // starts is not lost.
+                                _workEvent.Reset();
                                 if (Plays.Count > 0)
                                 {
                                     // Throws KeyNotFoundException when the index has no key; the
@@ -177,9 +181,6 @@ namespace SimFramework
                                 }
 
                                 AdjacentSwitchChange();
-                                // Reset before the play thread starts, so a signal left over from
-                                // the last step cannot skip this one.
-                                _workEvent.Reset();
 
                                 #region 执行动画
                                 //使用线程开始执行动画

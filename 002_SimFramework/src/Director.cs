@@ -166,7 +166,10 @@ namespace SimFramework
                 // Before the first scene the same scene is restarted, because FinishWork above
                 // already stopped it.
                 _currSceneIndex++;
-                CurrentScene.StartRun();
+                if (_currentScene != null)
+                {
+                    _currentScene.StartRun();
+                }
             }
         }
 
@@ -261,6 +264,10 @@ namespace SimFramework
         /// </summary>
         private void Reset()
         {
+            // The running scene is stopped and the cache dropped, so the first scene is loaded anew.
+            FinishWork();
+            _currentScene = null;
+            _sceneList.Clear();
             _currSceneIndex = -1;
             _scenes = null;
         }

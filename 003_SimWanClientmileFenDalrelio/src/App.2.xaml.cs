@@ -206,9 +206,8 @@ namespace SimWanClient.mileFen.Dalrelio
         {
             foreach (string _key in ConfigurationManager.AppSettings.AllKeys)
             {
-                // Keys are compared after trimming, but the lookups that follow use the exact
-                // name.
-                if (_key.Trim() == key)
+                // The lookups that follow use the exact name, so the key must match it exactly.
+                if (_key == key)
                     return true;
             }
             return false;

@@ -1265,6 +1265,8 @@ namespace SimWanClient.mileFen.Dalrelio
         {
             if (File.Exists(_speakDetail.UserRecordPath))
                 _readusersrc = _speakDetail.UserRecordPath;
+            else
+                _readusersrc = string.Empty;
             _readoriginalsrc = _speakDetail.AnswerAudio;
             if (_speakDetail.UserRecordPath == null || !File.Exists(_speakDetail.UserRecordPath))
             {

@@ -161,15 +161,21 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
             PlayWaitEvent.Reset();
 
             // Here the recording handler's callback releases the wait; the end of the countdown
-            // only stops recording, on the UI thread.
-            if (this.EventRecord != null)
+            // only stops recording, on the UI thread. Without a handler nothing records, so the
+            // end of the countdown releases the wait itself.
+            bool isRecordHandled = this.EventRecord != null;
+            if (isRecordHandled)
             {
                 this.EventRecord(spendTime, () => PlayWaitEvent.Set());
             }
 
             this._noticeHelper.RecordCountDown(spendTime, isShowProcessBar, proTitleInfo, backTitleInfo, () =>
             {
-                if (GlobalVar.EvalMgr != null)
+                if (!isRecordHandled)
+                {
+                    PlayWaitEvent.Set();
+                }
+                else if (GlobalVar.EvalMgr != null)
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
@@ -210,6 +216,7 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
                 }
                 else
                 {
+                    mediaVideo.IsMuted = false;
                     this.mediaVideo.Volume = GlobalVar.MediaVolume;
                 }
                 // RelativeOrAbsolute accepts both a relative path and an absolute URI.

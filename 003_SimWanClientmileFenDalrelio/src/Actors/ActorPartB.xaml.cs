@@ -222,13 +222,15 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
         public void RecordCountDown(int spendTime, bool isShowProcessBar, string proTitleInfo, string backTitleInfo)
         {
             PlayWaitEvent.Reset();
-            // Only the EventRecord subscriber's callback releases this wait; the countdown's own
-            // callback just stops recording.
-            if (_eventRecord != null)
+            // The EventRecord subscriber's callback releases this wait; the countdown's own
+            // callback just stops recording. Without a subscriber nothing records, so the
+            // countdown's callback releases the wait itself.
+            bool isRecordHandled = _eventRecord != null;
+            if (isRecordHandled)
             {
                 _eventRecord(_index, () => PlayWaitEvent.Set());
             }
-            _noticeHelper.RecordCountDown(spendTime, isShowProcessBar, proTitleInfo, backTitleInfo, () => { if (GlobalVar.EvalMgr != null) { Dispatcher.Invoke(new Action(() => { GlobalVar.EvalMgr.StopRecord(); })); } });
+            _noticeHelper.RecordCountDown(spendTime, isShowProcessBar, proTitleInfo, backTitleInfo, () => { if (!isRecordHandled) { PlayWaitEvent.Set(); } else if (GlobalVar.EvalMgr != null) { Dispatcher.Invoke(new Action(() => { GlobalVar.EvalMgr.StopRecord(); })); } });
             PlayWaitEvent.WaitOne();
         }
 

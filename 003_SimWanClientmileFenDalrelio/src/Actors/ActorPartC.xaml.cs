@@ -171,14 +171,20 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
         {
             // The countdown's callback only stops the recording and does not set PlayWaitEvent.
             // The wait here ends when an EventRecord subscriber invokes the action it was given.
+            // Without a subscriber nothing records, so the countdown's callback releases the wait.
             this.PlayWaitEvent.Reset();
-            if (this.EventRecord != null)
+            bool isRecordHandled = this.EventRecord != null;
+            if (isRecordHandled)
             {
                 this.EventRecord(() => PlayWaitEvent.Set());
             }
             this._noticeHelper.RecordCountDown(spendTime, isShowProcessBar, proTitleInfo, backTitleInfo, () =>
                 {
-                    if (GlobalVar.EvalMgr != null)
+                    if (!isRecordHandled)
+                    {
+                        PlayWaitEvent.Set();
+                    }
+                    else if (GlobalVar.EvalMgr != null)
                     {
                         this.Dispatcher.Invoke(
                             new Action(

@@ -98,7 +98,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 if (GlobalVar._userInfo.RememberLogin)  //如果从获取信息中发现_userinfo中有记住密码标志
                 {
                     TbPassWord.Password = GlobalVar._userInfo.Password;
-                    TbUserName.CaretIndex = TbUserName.ToString().Length;
+                    TbUserName.CaretIndex = TbUserName.Text.Length;
                 }
                 else
                 {

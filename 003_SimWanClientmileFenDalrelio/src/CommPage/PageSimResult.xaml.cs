@@ -370,7 +370,6 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                                     var result = new StartPageResult { ExamTime = recordCenter.StartTime };
                                     recordCenter.SessionCode = sch.SessionCode;
                                     bool isBack = result.SubmitAnswer(recordCenter);
-                                    UserRequest.LockResultClass(recordCenter.UserCode, recordCenter.ExamId, recordCenter.SessionCode, 0, 1, 0);
 
                                     UserRequest.RefreshTeacherMes(recordCenter.ExamId, (int)recordCenter.CurrentExamType, SwitchChar.ToString(recordCenter.UserCode), SwitchChar.ToInt32(recordCenter.SessionCode, -1));
                                     if (!isBack)

@@ -103,8 +103,8 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 foreach (ResourcePackage item in tpResPackages)
                 {
                     // Only topics whose EnumString equals the current _topicType exactly are kept
-                    // in the clone.
-                    tpExamTopic = item.ListExamTopic.Where(p => p.TopicType.EnumString == _topicType);
+                    // in the clone; the empty _topicType keeps every topic.
+                    tpExamTopic = item.ListExamTopic.Where(p => _topicType == "" || p.TopicType.EnumString == _topicType);
                     // Each package is deep-cloned before its topic list is replaced, so filtering
                     // by type never shrinks the cached packages that later filters start from.
                     ResourcePackage tpResource = CommHelper.DeepClone<ResourcePackage>(item);

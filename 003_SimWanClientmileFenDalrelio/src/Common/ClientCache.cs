@@ -121,6 +121,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         public static void ClearTopicListCache()
         {
             _ucTopicListCache.Clear();
+            _dataCount.Clear();
         }
 
         #region 试卷

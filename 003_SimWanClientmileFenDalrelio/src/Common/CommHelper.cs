@@ -196,6 +196,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 // probe. A successful ping returns true at once.
                 int timeout = 120;
                 PingReply pingReply = ping.Send("www.baidu.com", timeout, buffer, pingOp);
+                ping.Dispose();
                 if (pingReply.Status == IPStatus.Success)
                 {
                     return true;
@@ -376,16 +377,26 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// <returns></returns>
         public static BitmapSource ToBitmapSource(System.Drawing.Bitmap bmp)
         {
+            IntPtr hBitmap = IntPtr.Zero;
             try
             {
                 // Any conversion failure returns null.
+                hBitmap = bmp.GetHbitmap();
                 return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+                    hBitmap, IntPtr.Zero, Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions());
             }
             catch
             {
                 return null;
+            }
+            finally
+            {
+                // GetHbitmap allocates a GDI bitmap that .NET does not free.
+                if (hBitmap != IntPtr.Zero)
+                {
+                    DllImporter.DeleteObject(hBitmap);
+                }
             }
 
         }
@@ -730,16 +741,19 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 if (picStream == null) return null;
                 newImage.BeginInit();
                 // The response is copied into memory first, so the image does not depend on the
-                // network stream, which is disposed just below.
+                // network stream, which is disposed in the finally block.
                 MemoryStream ms = new MemoryStream();
                 picStream.CopyTo(ms);
                 newImage.StreamSource = new MemoryStream(ms.ToArray());
                 newImage.EndInit();
-                picStream.Dispose();
             }
             catch (Exception ex)
             {
                 ClientLog.Log.Error("CommHelper::InitNetPic : error ", ex);
+            }
+            finally
+            {
+                if (picStream != null) picStream.Dispose();
             }
             return newImage;
         }

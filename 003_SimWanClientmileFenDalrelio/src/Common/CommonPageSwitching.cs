@@ -183,7 +183,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     case EnumCommPages.PageStudyPlanList:
                         page = new PageStudyPlanList();
                         break;
+                    // The detail of the current study task, built for each visit like the result page.
                     case EnumCommPages.PageStudyPlanDetail:
+                        page = new PageStudyPlanDetail { TaskId = GlobalVar.TaskID };
+                        isSave = false;
                         break;
                     case EnumCommPages.PageEmpty:
                         page = new PageEmpty();

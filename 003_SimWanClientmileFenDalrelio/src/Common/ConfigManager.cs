@@ -50,12 +50,12 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
         public static string GetAppConfig(string appType, string name,bool isAppConfig)
         {
-            // The cache is checked before the arguments and is keyed by name only. The same name
-            // under another appType returns the first value cached, including values read from the
-            // local app.xml.
-            if (_configList.Count > 0 && _configList.ContainsKey(name) && !string.IsNullOrEmpty(_configList[name]))
+            // The cache is checked before the arguments and is keyed by section and name; the
+            // sections of the two documents and of the local app.xml have different names.
+            string key = appType + "/" + name;
+            if (_configList.Count > 0 && _configList.ContainsKey(key) && !string.IsNullOrEmpty(_configList[key]))
             {
-                return _configList[name];
+                return _configList[key];
             }
             else if(string.IsNullOrEmpty(appType) || string.IsNullOrEmpty(name))
             { return string.Empty; }
@@ -166,15 +166,15 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 string value = xeItem.Value;
                 if (!string.IsNullOrEmpty(value))
                 {
-                    if (!value.Contains("http://"))
+                    if (!value.Contains("http://") && !value.Contains("https://"))
                     {
                         value = server + value;
                     }
                     // The first value stored for a name wins. Empty values are neither cached nor
                     // returned.
-                    if (!_configList.ContainsKey(name))
+                    if (!_configList.ContainsKey(appType + "/" + name))
                     {
-                        _configList.Add(name, value);
+                        _configList.Add(appType + "/" + name, value);
                     }
                     return value;
                 }

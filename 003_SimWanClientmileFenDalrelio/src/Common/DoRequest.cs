@@ -41,7 +41,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// On success, stores the user in GlobalVar.UserInfo and the reply's key in
         /// GlobalVar.ClientKey, which later requests use for signing. A non-zero code returns null
         /// with a message in errorInfo. An exception, including one from a missing "Result" or
-        /// "ClientKey", returns null with errorInfo left empty.
+        /// "ClientKey", returns null with the generic failure text in errorInfo.
         /// </summary>
         public static User Login(string userName, string password, out string errorInfo)
         {
@@ -84,6 +84,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             catch (Exception ex)
             {
                 Log.Error("Login error:", ex);
+                errorInfo = "登录异常!";
             }
             return null;
         }
@@ -1458,9 +1459,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
         /// <summary>
         /// GET used for templates and server config. It returns the body on success. On failure it
-        /// shows the same retry dialog as WebPost, and Retry makes a nested call. Cancel, or a
-        /// failure while another dialog is already open, calls App.KillSelf and returns an empty
-        /// string.
+        /// shows the same retry dialog as WebPost, and Retry makes a nested call. A dialog closed
+        /// by AutoClose returns an empty string. Cancel, or a failure while another dialog is
+        /// already open, calls App.KillSelf and returns an empty string.
         /// </summary>
         private static string WebGet(string url, Dictionary<string, string> parms)
         {
@@ -1497,13 +1498,18 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         myMessageBox.Owner = (Window)NoticeProxy.GetInstance().Shell;
                         myMessageBox.ShowDialog();
                     }));
-                    // Any result other than Yes leaves the flag set. Every later failing GET or
-                    // POST then skips the dialog.
+                    // Cancel leaves the flag set, and the client is closed below.
                     if (myMessageBox.Result == MessageBoxResults.Yes)
                     {
                         _isShowMessageBox = false;//防止连续弹出
                         Log.Error("UserRequest::WebPost : Retry Submit...");
                         return WebGet(url, parms);
+                    }
+                    else if (myMessageBox.Result == MessageBoxResults.AutoClose)//自动登录成功后,弹出窗口自动关闭
+                    {
+                        // As in WebPost, the request failed and the client keeps running.
+                        _isShowMessageBox = false;//防止连续弹出
+                        return String.Empty;
                     }
                 }
 
@@ -1649,13 +1655,12 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         }
                         else if (myMessageBox.Result == MessageBoxResults.AutoClose)//自动登录成功后,弹出窗口自动关闭
                         {
-                            // AutoClose is reported as success with an empty "Result". Callers
-                            // that go on to read or parse "Result" must cope with an empty string
-                            // after this path.
+                            // The request was not resent, so AutoClose reports NetError with the
+                            // message text, as when another request's dialog is open.
                             _isShowMessageBox = false;//防止连续弹出
                             hashResult = hashResult ?? new Hashtable();
-                            hashResult["ErrorCode"] = (int)ErrorCodeType.NoError;//返回无错误代码
-                            hashResult["Result"] = string.Empty;
+                            hashResult["ErrorCode"] = (int)ErrorCodeType.NetError;
+                            hashResult["Result"] = errorInfo;
                             return hashResult;
                         }
                     }

@@ -35,6 +35,11 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 	    /// caller at most once.
 	    /// </summary>
 	    static Action<OnEvalResultEventArgs> _evalCallback;
+	    /// <summary>
+	    /// Counts Evaluate calls, so a worker that outlives its call's wait can tell that a later
+	    /// call now owns the callback and EvalEvent.
+	    /// </summary>
+	    static int _evalNo;
 	    static RecordInfo _currentRecInfo;
 	    static EvalByteModel _evalModel;
         #region Record
@@ -147,7 +152,12 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             // Stored before the file check so that even the empty result below reaches this
             // caller.
-            _evalCallback = evalCallback;
+            int evalNo;
+            lock (Locker)
+            {
+                evalNo = ++_evalNo;
+                _evalCallback = evalCallback;
+            }
             EvalOptions evalOptions = null;
 
             // A missing .dat file gives the caller an empty result instead of an exception.
@@ -181,20 +191,29 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 CommHelper.ThreadStart(() =>
                 {
                     result = UserRequest.Evaluate(evalOptions, distFile);
-                    if (result.ErrorCode == 1017)
+                    lock (Locker)
                     {
-                        EvalEvent.Set();
-                        return;
-                    }
-                    else
-                    {
-                        DoEvalCallBack(result);
-                        EvalEvent.Set();
+                        // Once a later Evaluate has started, this late result is dropped.
+                        if (evalNo != _evalNo)
+                        {
+                            return;
+                        }
+                        if (result.ErrorCode == 1017)
+                        {
+                            EvalEvent.Set();
+                            return;
+                        }
+                        else
+                        {
+                            DoEvalCallBack(result);
+                            EvalEvent.Set();
+                        }
                     }
                 });
                 // Blocks the calling thread for up to 60 s. On timeout, result is still the blank
                 // initial object, so no retry runs and the empty callback below answers. A later
-                // result from the worker then finds the callback cleared.
+                // result from the worker then finds the callback cleared, and once another
+                // Evaluate has started it neither answers nor signals.
                 EvalEvent.WaitOne(60 * 1000);
                 if (result.ErrorCode == 1017)
                 {

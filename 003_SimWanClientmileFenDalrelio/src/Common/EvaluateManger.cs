@@ -25,9 +25,11 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
         public static void AddRecByte(byte[] recBuffer)
         {
-            // Chunks are dropped when no model has been set through InitEvalModel.
+            // Chunks are dropped when no model has been set through InitEvalModel. The list is
+            // locked because the worker reads it on its own thread.
             if (_evalModel != null)
-                _evalModel.RecByte.Add(recBuffer);
+                lock (_evalModel.RecByte)
+                    _evalModel.RecByte.Add(recBuffer);
         }
 
         //后台转评测
@@ -58,8 +60,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                             // The head is read, not removed. It stays queued until OnEvalOver
                             // dequeues it.
                             EvalByteModel byteItem = _queueMgr.GetQueueItem(0);
-                            // An item without RecInfo is retried every two seconds.
-                            if (byteItem.RecInfo == null)
+                            // A head that OnEvalOver removed meanwhile, or an item without
+                            // RecInfo, is retried every two seconds.
+                            if (byteItem == null || byteItem.RecInfo == null)
                             {
                                 Thread.Sleep(2000);
                                 continue;
@@ -86,7 +89,14 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                                         Thread.Sleep(1000);
                                         continue;
                                     }
-                                    GlobalVar.EvalMgr.DoEval(byteItem.RecByte[index]);
+                                    // Read under the producer's lock, so a chunk counted by Add
+                                    // is also stored before it is fed.
+                                    byte[] recBuffer;
+                                    lock (byteItem.RecByte)
+                                    {
+                                        recBuffer = byteItem.RecByte[index];
+                                    }
+                                    GlobalVar.EvalMgr.DoEval(recBuffer);
                                     index++;
 
                                 }
@@ -98,6 +108,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                             }
                             else
                             {
+                                // An OpenMicrophone or ExamRecordCounter item is never fed, so no
+                                // OnEvalOver removes it; it is removed here so the queue goes on.
+                                if (byteItem.RecByte != null)
+                                    _queueMgr.DeQueue();
                                 Thread.Sleep(2000);
                             } 
                         }

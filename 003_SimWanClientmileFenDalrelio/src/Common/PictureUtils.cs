@@ -151,9 +151,8 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 // saves within the same tick would produce the same name.
                 picName = string.Format("{0}.{1}",DateTime.Now.ToFileTime().ToString(),ext);
                 target = Path.Combine(target, picName);
-                // ext only sets the file name. Save(string) chooses the encoder from the bitmap
-                // itself, not from the extension.
-                bmp.Save(target);
+                // The encoder follows ext: png is saved as PNG, anything else as JPEG.
+                bmp.Save(target, ext == "png" ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
                 // The passed bitmap is disposed here, so the caller must not use it afterwards.
                 bmp.Dispose();
             }

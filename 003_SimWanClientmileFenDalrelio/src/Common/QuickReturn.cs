@@ -45,11 +45,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             }
 
             //检测是否是开始的站点
+            InitRoute();
             if (site == _startSite)
             {
-                // Reaching the start site restarts the route. _startSite stays empty until
-                // InitRoute runs in the first GetBackSite, so before then no non-empty site
-                // triggers this reset.
+                // Reaching the start site restarts the route.
                 RouteNoraml.Clear();
                 RouteNoraml.Add(site);
                 _lastSite = site;

@@ -397,28 +397,27 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             this.HistoryId = DateTime.Now.ToString("{yyyy-MM-dd-HH-mm-ss-fff}");
             this.RelativePath = @"Resources\UserData\Record\" + this.HistoryId;
             this.UserRecordPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\UserData\Record\" + this.HistoryId);
-            // Works on TempFilePath, so CreateTempPath must run first to set it.
-            if (Directory.Exists(TempFilePath))
+            if (Directory.Exists(UserRecordPath))
             {
                 try
                 {
-                    Directory.Delete(TempFilePath, true);
+                    Directory.Delete(UserRecordPath, true);
                 }
                 catch (Exception ex)
                 {
-                    ClientLog.Log.Error("CreateFile Exists path" + TempFilePath + "\r\nand delete folder error", ex);
+                    ClientLog.Log.Error("CreateFile Exists path" + UserRecordPath + "\r\nand delete folder error", ex);
                 }
             }
-            Directory.CreateDirectory(TempFilePath);
-            if (!Directory.Exists(TempFilePath))
+            Directory.CreateDirectory(UserRecordPath);
+            if (!Directory.Exists(UserRecordPath))
             {
                 try
                 {
-                    Directory.CreateDirectory(TempFilePath);
+                    Directory.CreateDirectory(UserRecordPath);
                 }
                 catch (Exception ex)
                 {
-                    ClientLog.Log.Error("CreateFile path" + TempFilePath + "\r\nand create folder error", ex);
+                    ClientLog.Log.Error("CreateFile path" + UserRecordPath + "\r\nand create folder error", ex);
                 }
             }
         }
@@ -440,7 +439,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             _currentInstance.QuestionList = new List<QuestionNumber>();
             //根据当前的时间重新申请目录
             _currentInstance.CreateTempPath();
-            // Must follow CreateTempPath, which sets TempFilePath.
+            // Follows CreateTempPath, so the record folder names HistoryId.
             _currentInstance.CreateRecordPath();
 
             // Guid without hyphens gives a 32-character hex id.

@@ -2,6 +2,7 @@ using ElpSimWan.Model;
 using SimWanClient.mileFen.Dalrelio.Common;
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
 
@@ -50,7 +51,16 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         el = xml.Element("UserPwd");
                         if (el != null)
                         {
-                            _userModel.Password = Encoding.Default.GetString(Convert.FromBase64String(el.Value.Length < _randomNum ? "" : el.Value.Substring(_randomNum)));
+                            byte[] pwd = Convert.FromBase64String(el.Value.Length < _randomNum ? "" : el.Value.Substring(_randomNum));
+                            try
+                            {
+                                pwd = ProtectedData.Unprotect(pwd, null, DataProtectionScope.CurrentUser);
+                            }
+                            catch (CryptographicException)
+                            {
+                                // A password saved before it was protected is read as it is; the next save protects it.
+                            }
+                            _userModel.Password = Encoding.Default.GetString(pwd);
                         }
                         el = xml.Element("RememberInfo");
                         _userModel.RememberLogin = Convert.ToBoolean(el.Value);
@@ -83,7 +93,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 if (File.Exists(_userInfoFile))
                 {
                     XElement xml = XElement.Load(_userInfoFile);
-                    string p = String.Format("{0}{1}", GetUpperCase(), Convert.ToBase64String(Encoding.Default.GetBytes(_userModel.Password)));
+                    string p = String.Format("{0}{1}", GetUpperCase(), Convert.ToBase64String(ProtectedData.Protect(Encoding.Default.GetBytes(_userModel.Password), null, DataProtectionScope.CurrentUser)));
                     xml.SetElementValue("Volume", GlobalVar.MediaVolume.ToString());
                     xml.SetElementValue("UserNickName", _userModel.UserNickName);
                     xml.SetElementValue("UserSex", GlobalVar.UserSex);
@@ -96,7 +106,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 }
                 else
                 {
-                    string p = String.Format("{0}{1}", GetUpperCase(), Convert.ToBase64String(Encoding.Default.GetBytes(_userModel.Password)));
+                    string p = String.Format("{0}{1}", GetUpperCase(), Convert.ToBase64String(ProtectedData.Protect(Encoding.Default.GetBytes(_userModel.Password), null, DataProtectionScope.CurrentUser)));
                     XElement xml = new XElement("user",
                                                 new XElement("Volume", GlobalVar.MediaVolume),
                                                 new XElement("UserNickName", GlobalVar.HeadUserName),

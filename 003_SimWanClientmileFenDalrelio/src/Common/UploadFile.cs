@@ -92,6 +92,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             Hashtable retHs = new Hashtable();
             string retCont = string.Empty;
+            Stream stream = null;
             try
             {
                 // Without files the fields go as a plain POST and no multipart body is built.
@@ -111,7 +112,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 this._request.ContentType = "multipart/form-data;charset=utf-8;boundary=" + boundary;
 
                 //创建请求流数据对象
-                Stream stream = this._request.GetRequestStream();
+                stream = this._request.GetRequestStream();
 
                 // Each part opens with CRLF, "--", boundary, CRLF, and that leading CRLF also ends
                 // the previous part's content. With boundary B and field a=1 a part reads
@@ -172,8 +173,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 #endregion
 
                 //获取响应流
-                StreamReader reader = new StreamReader(this._request.GetResponse().GetResponseStream());
-                retCont = reader.ReadToEnd();
+                using (StreamReader reader = new StreamReader(this._request.GetResponse().GetResponseStream()))
+                {
+                    retCont = reader.ReadToEnd();
+                }
                 retHs = SimUtils.SerializeHelper.JsonToObject<Hashtable>(retCont);
 
                 // Cleared so AbortUpload no longer touches a finished request.
@@ -183,6 +186,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             catch (Exception e)
             {
                 ClientLog.Log.Error("UploadFile::Upload:upload files error!", e);
+            }
+            finally
+            {
+                if (stream != null) stream.Close();
             }
             return retHs;
         }

@@ -96,9 +96,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     {
                         result[key] = value;
                     }
+                    // A trailing '&' adds an empty entry; the last key keeps its value.
                     if ((i == (count - 1)) && (queryString[i] == '&'))
                     {
-                        result[key] = string.Empty;
+                        result[null] = string.Empty;
                     }
                 }
             }

@@ -121,6 +121,10 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         teacherMemos = UserRequest.GetTeacherGuidanceById(ServiceType.PaperExam, recordCenters[0].ExamId, recordCenters[0].SessionCode,
                                                                     GlobalVar.MyTeacher.TeacherID);
                     }
+                    if (!string.IsNullOrEmpty(teacherMemos.Memo))
+                    {
+                        txtSimMemo.Text = teacherMemos.Memo;
+                    }
                 }
                 RecordInfo.InitRecord(recordCenters, true);
                 if (isVideo)
@@ -288,7 +292,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 {
                     if (sss.Key == "未录音")
                     {
-                        str.Append("未录音" + sss.Count + "题");
+                        str.Append("未录音" + sss.Count + "题" + " ");
                     }
                     else
                     {
@@ -316,7 +320,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 {
                     if (sss.Key == "未录音")
                     {
-                        str1.Append("未录音" + sss.Count + "题");
+                        str1.Append("未录音" + sss.Count + "题" + " ");
                     }
                     else
                     {
@@ -531,7 +535,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 {
                     try
                     {
-                        File.Delete(Application.Current.StartupUri.AbsolutePath + "\\express.html");
+                        File.Delete(AppDomain.CurrentDomain.BaseDirectory + "express.html");
                     }
                     catch (IOException ioe)
                     {

@@ -878,9 +878,10 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
 
             if (_webPlayBack != null)
             {
+                // Take the callback before ResetTimerTick, which clears _webPlayBack.
+                Action webPlayBack = _webPlayBack;
                 ResetTimerTick();
-                _webPlayBack();
-                _webPlayBack = null;
+                webPlayBack();
             }
         }
 

@@ -108,11 +108,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             PageSize = pageSize;
 
             _pageIndex = 1;
+            ResetBtnContent(1);
             rbtnPageNum1.IsChecked = true;
             // ShowAllCount must run before Bind, since ResetBtnState reads the _pages it sets.
             ShowAllCount(dataCount);
             Bind();
-            ResetBtnContent(1);
             ShowAllCount(dataCount);
         }
 

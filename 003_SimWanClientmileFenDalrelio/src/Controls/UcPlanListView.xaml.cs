@@ -54,6 +54,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         {
             if (TaskTopicModel != null)
             {
+                // Loaded runs again each time the control re-enters the visual tree.
+                partice.MouseLeftButtonDown -= partice_MouseLeftButtonDown;
                 title.Text = TaskTopicModel.TopicTitle;
                 if (TaskTopicModel.Examcout == 0 || TaskTopicModel.Performance == "false")
                 {

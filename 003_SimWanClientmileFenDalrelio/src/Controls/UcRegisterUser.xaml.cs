@@ -464,19 +464,20 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// check 结果完成后通知界面显示结果
         /// </summary>
         /// <param name="isUserName">是否是UserName 的Check</param>
+        /// <param name="checkInfo">检查的用户名或者邮箱</param>
         /// <param name="res">用户名或者邮箱是否可用</param>
-        private void CheckCompleted(bool isUserName, string res)
+        private void CheckCompleted(bool isUserName, string checkInfo, string res)
         {
             // CheckCompleted is called from the worker thread, so control access is marshalled to
             // the UI thread. Tag records the trimmed text present when the reply arrives, not the
-            // text that was sent.
+            // text that was sent; a reply for text that has since changed marks nothing.
             Dispatcher.Invoke(new Action(()=>
                                              {
                                                  txtUserName.Tag = txtUserName.Text.Trim();
                                                  txtEmail.Tag = txtEmail.Text.Trim();
                                              // An empty reply means the name or e-mail is free,
                                              // and the cleared hint is left as it is.
-                                             if (!string.IsNullOrEmpty(res))
+                                             if (!string.IsNullOrEmpty(res) && checkInfo == (isUserName ? txtUserName : txtEmail).Text.Trim())
                                              {
                                                  if (isUserName)
                                                  {
@@ -503,11 +504,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         private void CheckUserNameOrEmail(bool isUserName, string checkInfo)
         {
             // A new thread is started for every lost focus. Replies for earlier and later text can
-            // therefore arrive in either order.
+            // therefore arrive in either order, so each reply carries the text it was asked for.
             Thread _t= new Thread(() =>
                                          {
                                               string res = CallServerHandleCheck(isUserName, checkInfo);
-                                              CheckCompleted(isUserName, res);
+                                              CheckCompleted(isUserName, checkInfo, res);
                                          });
             _t.Start();
         }
@@ -553,7 +554,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     // Away from the button, the server check runs on a worker thread and this
                     // method returns true at once. The field is marked later by CheckCompleted if
                     // the name is taken.
-                    CheckUserNameOrEmail(true, txtUserName.Text);
+                    CheckUserNameOrEmail(true, txtUserName.Text.Trim());
                     return true;
                 }
             }

@@ -28,6 +28,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         [DllImport("user32.dll")]
         public static extern IntPtr GetWindowDC(IntPtr hwnd);
 
+        [DllImport("user32.dll")]
+        public static extern int ReleaseDC(IntPtr hwnd, IntPtr hdc);
+
         [DllImport("user32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
         public static extern IntPtr GetForegroundWindow();
 
@@ -419,9 +422,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     (int)(PointToScreen(point).X + centerLeftWidth + 3), 
                     (int)(PointToScreen(point).Y + topHeight + 3), 
                     (int)0x00CC0020);
+                NativeMethods.ReleaseDC(NativeMethods.GetDesktopWindow(), dc2);
                 // While its HDC is out, the Graphics keeps the bitmap locked. It has to be
                 // released before ToBitmapSource reads myImage.
                 g1.ReleaseHdc(dc1);
+                g1.Dispose();
 
                 return ImageHelp.ToBitmapSource(myImage);
             }

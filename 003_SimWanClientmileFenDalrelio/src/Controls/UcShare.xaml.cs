@@ -107,6 +107,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                                 // GIF holds a palette of at most 256 colours, so the full-colour
                                 // render is reduced to a palette before saving.
                                 OctreeQuantizer quantizer = new OctreeQuantizer(255, 8);
+                                using (imgFromStream)
                                 using (Bitmap quantized = quantizer.Quantize(imgFromStream))
                                 {
                                     quantized.Save(picPath, ImageFormat.Gif);

@@ -490,6 +490,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 {
                     GlobalVar.IsBackSelPaper = false;
                     MyMessageBox msgBox;
+                    ExamReslutType examResult = GlobalVar.CurrentRecord.ExamResult;
                     string msg = "练习尚未结束，确定要返回吗？";
                     if (GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode)
                     {
@@ -532,6 +533,10 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         Director.ResetInstance(NoticeProxy.GetInstance().Shell).IsAuto = false;
                         Director.ResetInstance(NoticeProxy.GetInstance().Shell).IsClickStop = false;
                         GlobalVar.IsBackSelPaper = true;
+                    }
+                    else
+                    {
+                        GlobalVar.CurrentRecord.ExamResult = examResult;
                     }
                 }
                 else

@@ -429,11 +429,11 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         #region 工作线程
         private void _workerShare_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The share URL built in DoWork. A browser failure is only logged, and the wait popup
-            // is closed either way.
-            string url = e.Result.ToString();
+            // The share URL built in DoWork. A failure to build it or to open the browser is only
+            // logged, and the wait popup is closed either way.
             try
             {
+                string url = e.Result.ToString();
                 CommHelper.OpenUrlInBrowser(url, false);
             }
             catch (Exception ex)

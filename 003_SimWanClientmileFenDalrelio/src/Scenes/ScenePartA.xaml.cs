@@ -371,10 +371,10 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             _noticeHelper.ResetTimerTick();
             // Handlers come off before StopRecord, so any OnRecordEnd raised by stopping no longer
             // reaches this scene.
-            GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
-            GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
             if (GlobalVar.EvalMgr != null)
             {
+                GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
+                GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     GlobalVar.EvalMgr.StopRecord();

@@ -132,10 +132,11 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         private void ScenePartB_Unloaded(object sender, RoutedEventArgs e)
         {
             _noticeHelper.ResetTimerTick();
-            GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
-            GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
             if (GlobalVar.EvalMgr != null)
             {
+                GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
+                GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
+                GlobalVar.EvalMgr.OnRecordBegin -= EvalMgr_OnRecordBegin;
                 Dispatcher.Invoke(() =>
                 {
                     _noticeHelper.ShowWaiteEvalPop(false);
@@ -558,10 +559,11 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         private void KernelEvent()
         {
             // This runs on every recording. Removing each handler before adding it keeps
-            // OnMeterChanged and OnRecordEnd attached once, so the meter and the record-end step
-            // do not fire repeatedly.
+            // OnMeterChanged, OnRecordEnd and OnRecordBegin attached once, so the meter and the
+            // record-end step do not fire repeatedly.
             GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
             GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
+            GlobalVar.EvalMgr.OnRecordBegin -= EvalMgr_OnRecordBegin;
             GlobalVar.EvalMgr.OnMeterChanged += EvalMgr_OnMeterChanged;
             GlobalVar.EvalMgr.OnRecordEnd += EvalMgr_OnRecordEnd;
             GlobalVar.EvalMgr.OnRecordBegin += EvalMgr_OnRecordBegin;

@@ -91,13 +91,16 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             // recording once it leaves.
             _noticeHelper.ResetTimerTick();
 
-            GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
-            GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
             if (GlobalVar.EvalMgr != null)
+            {
+                GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
+                GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
+                GlobalVar.EvalMgr.OnRecordBegin -= EvalMgr_OnRecordBegin;
                 Dispatcher.Invoke(new Action(() =>
                 {
                     _noticeHelper.ShowWaiteEvalPop(false);
                 }));
+            }
             GlobalVar.IsStartRecord = false;
             ResetPlays();
         }
@@ -294,6 +297,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             // is started again.
             GlobalVar.EvalMgr.OnMeterChanged -= EvalMgr_OnMeterChanged;
             GlobalVar.EvalMgr.OnRecordEnd -= EvalMgr_OnRecordEnd;
+            GlobalVar.EvalMgr.OnRecordBegin -= EvalMgr_OnRecordBegin;
             GlobalVar.EvalMgr.OnMeterChanged += EvalMgr_OnMeterChanged;
             GlobalVar.EvalMgr.OnRecordEnd += EvalMgr_OnRecordEnd;
             GlobalVar.EvalMgr.OnRecordBegin += EvalMgr_OnRecordBegin;

@@ -235,7 +235,9 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 if (info.Exists)
                 {
                     datzPath = System.IO.Path.Combine(GlobalVar.CurrentRecord.UserRecordPath, "Alldat.datz");
-                    FileInfo[] files = info.GetFiles("*.dat");
+                    // The pattern also matches longer extensions such as the archive's own .datz,
+                    // so only files whose extension is exactly .dat are kept.
+                    FileInfo[] files = Array.FindAll(info.GetFiles("*.dat"), f => f.Extension.Equals(".dat", StringComparison.OrdinalIgnoreCase));
                     if (files.Length > 0)
                     {
                         string[] paths = new string[files.Length];
@@ -261,6 +263,18 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         private void _workerSave_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Page nextPage = null;
+            // A failed save or fetch opens no report. The wait popup is closed and the user is
+            // offered to close the client, as the report pages do when their record is missing.
+            if (e.Error != null)
+            {
+                ClientLog.Log.Error("SceneReport::_workerSave_RunWorkerCompleted:", e.Error);
+                _noticeHelper.ShowContenFrameWaitPop(false);
+                var pop = new MyMessageBox("保存考试数据失败，建议您重启客户端！\r\n单击【确定】，关闭客户端。\r\n单击【取消】，停留在本页面。", "提示", MyMessageBoxButtons.YesNo);
+                pop.ShowDialog();
+                if (pop.Result == MessageBoxResults.Yes)
+                    App.KillSelf();
+                return;
+            }
             // e.Result is the bool that was passed to RunWorkerAsync.
             if ((bool)e.Result)
                 nextPage = new ExamReport();

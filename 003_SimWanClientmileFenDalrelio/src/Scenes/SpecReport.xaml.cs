@@ -262,11 +262,11 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             else
             {
                 spnlPartC.Visibility = Visibility.Visible;
-                // "".EndsWith(x) is true only when x is empty, so an empty level shows a backslash
-                // placeholder instead of a blank rating.
-                partCLanguageLevel.Text = "".EndsWith(speakTopicRecord.ContAndLanLevel) ? @"\" : speakTopicRecord.ContAndLanLevel;
-                partCFluencyLevel.Text = "".EndsWith(speakTopicRecord.FluencyLevel) ? @"\" : speakTopicRecord.FluencyLevel;
-                partCCommentLevel.Text = "".EndsWith(speakTopicRecord.SpeechLevel) ? @"\" : speakTopicRecord.SpeechLevel;
+                // An empty or missing level shows a backslash placeholder instead of a blank
+                // rating.
+                partCLanguageLevel.Text = string.IsNullOrEmpty(speakTopicRecord.ContAndLanLevel) ? @"\" : speakTopicRecord.ContAndLanLevel;
+                partCFluencyLevel.Text = string.IsNullOrEmpty(speakTopicRecord.FluencyLevel) ? @"\" : speakTopicRecord.FluencyLevel;
+                partCCommentLevel.Text = string.IsNullOrEmpty(speakTopicRecord.SpeechLevel) ? @"\" : speakTopicRecord.SpeechLevel;
 
             }
             
@@ -293,8 +293,8 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         {
             _noticeHelper.SetLeftMark(_currentRecord.CurrentExamType);
 
-            // This writes to the global record, which differs from _currentRecord only when the
-            // second constructor created a new one.
+            // This writes to the global record; a record the second constructor created with
+            // CreateNew is that global record too.
             GlobalVar.CurrentRecord.ShowPaperName=_showPaperName;
             QuickReturn.AddSite("SpecReport", null);
         }
@@ -348,17 +348,17 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
 
         private void _workerShare_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            string url = e.Result.ToString();
             try
             {
+                string url = e.Result.ToString();
                 CommHelper.OpenUrlInBrowser(url, false, "");
             }
             catch (Exception ex)
             {
                 ClientLog.Log.Error("ExamReport::_workerShare_RunWorkerCompleted:", ex);
             }
-            // The popup is hidden even if opening the browser fails, since that failure is caught
-            // above.
+            // The popup is hidden even if building the URL or opening the browser fails, since
+            // that failure is caught above.
             _noticeHelper.ShowWaitPop(false, "正在分享，请稍候...");
         }
 

@@ -88,6 +88,7 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
             if (_filePathList.Count <= 0)
             {
                 this.Close();
+                return;
             }
 
             // Files are fetched strictly one after another on this thread. Each iteration blocks

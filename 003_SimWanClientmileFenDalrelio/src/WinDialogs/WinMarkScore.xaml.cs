@@ -1,5 +1,6 @@
 using ElpSimWan.Model;
 using SimWanClient.mileFen.Dalrelio.Common;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -59,8 +60,8 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
         }
 
         /// <summary>
-        /// Writes fields back in order. If double.Parse cannot read a box, it throws, so fields
-        /// written before it stay changed and the dialog stays open.
+        /// Writes fields back in order. If any box to be read is not a number, nothing is written
+        /// and the dialog stays open.
         /// </summary>
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
@@ -68,6 +69,11 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
             var partBInfo = GlobalVar.CurrentRecord.ClientRecordDetail.SpeakResponseRecord.Detail;
             var partCInfo = GlobalVar.CurrentRecord.ClientRecordDetail.SpeakTopicRecord.Detail;
             // Uses the same checks as InitData, so boxes left empty there are never parsed.
+            var boxes = new List<TextBox>();
+            if (partAInfo != null) boxes.AddRange(new[] { tboxPartAScore, tboxAccurancy, tboxFluency, tboxIntegrity });
+            if (partBInfo != null && partBInfo.Count == 8) boxes.AddRange(new[] { tboxPartBFirst, tboxPartBSecond, tboxPartBThird, tboxPartBFourth, tboxPartBFifth, tboxPartBSixth, tboxPartBSeventh, tboxPartBEighth });
+            if (partCInfo != null) boxes.AddRange(new[] { tboxPartCScore, tboxSpeakSpeed, tboxPauseTimes });
+            if (boxes.Exists(box => !double.TryParse(box.Text, out _))) return;
             if (partAInfo != null)
             {
                 partAInfo.UserScore = double.Parse(tboxPartAScore.Text) / 4;

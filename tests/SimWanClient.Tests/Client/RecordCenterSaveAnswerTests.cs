@@ -1,3 +1,4 @@
+using System.IO;
 using ElpSimWan.Model;
 using SimWanClient.mileFen.Dalrelio.Common;
 using Xunit;
@@ -22,6 +23,14 @@ namespace SimWanClient.Tests
             Assert.Same(read, record.ClientRecordDetail.SpeakReadRecord.Detail);
             Assert.Equal("RolePlay1.wav", Assert.Single(record.ClientRecordDetail.SpeakResponseRecord.Detail).UserRecordPath);
             Assert.Same(topic, record.ClientRecordDetail.SpeakTopicRecord.Detail);
+        }
+
+        [Fact]
+        public void NewRecordHasItsRecordingFolder()
+        {
+            RecordCenter record = RecordCenter.CreateNew();
+
+            Assert.True(Directory.Exists(record.UserRecordPath));
         }
     }
 }

@@ -15,6 +15,7 @@ namespace SimWanClient.Tests
             Assert.Equal("6f1c", StartUrl.GetURlValue("PaperId"));
             Assert.Equal("模拟试卷", StartUrl.GetURlValue("PaperName"));
             Assert.Equal("a+b", StartUrl.GetURlValue("username"));
+            Assert.Equal("a+b", (StartUrl + "&").GetURlValue("UserName"));
         }
 
         [Fact]

@@ -35,8 +35,12 @@ namespace SimWanClient.Tests
 
                 parms["method"] = "UploadImg";
                 var files = new Dictionary<string, SimUtils.FileItem> { { "42.gif", new SimUtils.FileItem(picture) } };
-                Hashtable uploaded = UploadFile.GetInstance().UploadNoThread(prefix + "upload/img", parms, files);
-                Assert.Equal(true, uploaded["result"]);
+                // Shared again and again: each upload lets its connection go.
+                for (int i = 0; i < 3; i++)
+                {
+                    Hashtable uploaded = UploadFile.GetInstance().UploadNoThread(prefix + "upload/img", parms, files);
+                    Assert.Equal(true, uploaded["result"]);
+                }
 
                 parms["method"] = "IsImgExist";
                 Hashtable after = UploadFile.GetInstance().UploadNoThread(prefix + "upload/img", parms, null);
