@@ -53,9 +53,6 @@ namespace SimUtils
         [DllImport("user32.dll")]
         public static extern int SendMessage(IntPtr hWnd, int msg, int wParam, ref CopyDataStruct lParam);
 
-        [DllImport("gdi32.dll")]
-        public static extern bool DeleteObject(IntPtr hObject);
-
         [DllImport("wininet.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr InternetOpenW(string agent, int accessType, string proxy, string proxyBypass, int flags);
 

@@ -377,28 +377,8 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// <returns></returns>
         public static BitmapSource ToBitmapSource(System.Drawing.Bitmap bmp)
         {
-            IntPtr hBitmap = IntPtr.Zero;
-            try
-            {
-                // Any conversion failure returns null.
-                hBitmap = bmp.GetHbitmap();
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    hBitmap, IntPtr.Zero, Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
-            }
-            catch
-            {
-                return null;
-            }
-            finally
-            {
-                // GetHbitmap allocates a GDI bitmap that .NET does not free.
-                if (hBitmap != IntPtr.Zero)
-                {
-                    DllImporter.DeleteObject(hBitmap);
-                }
-            }
-
+            // PictureUtils converts it, frees the GDI bitmap and gives null on failure.
+            return PictureUtils.ToBitmapSource(bmp);
         }
 
 

@@ -172,9 +172,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     }
                     // The first value stored for a name wins. Empty values are neither cached nor
                     // returned.
-                    if (!_configList.ContainsKey(appType + "/" + name))
+                    string key = appType + "/" + name;
+                    if (!_configList.ContainsKey(key))
                     {
-                        _configList.Add(appType + "/" + name, value);
+                        _configList.Add(key, value);
                     }
                     return value;
                 }

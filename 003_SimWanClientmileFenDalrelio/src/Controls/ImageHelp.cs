@@ -56,29 +56,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <returns>BitmapSource</returns>
         public static BitmapSource ToBitmapSource(System.Drawing.Bitmap bmp)
         {
-            BitmapSource bmpSource;
-            IntPtr hBitmap = IntPtr.Zero;
-            try
-            {
-                // A null or unusable bitmap throws inside this call and is turned into a null
-                // result.
-                hBitmap = bmp.GetHbitmap();
-                bmpSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
-                    IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            }
-            catch
-            {
-                bmpSource = null;
-            }
-            finally
-            {
-                // GetHbitmap allocates a GDI bitmap that .NET does not free.
-                if (hBitmap != IntPtr.Zero)
-                {
-                    SimUtils.DllImporter.DeleteObject(hBitmap);
-                }
-            }
-            return bmpSource;
+            // PictureUtils converts it, frees the GDI bitmap and gives null on failure.
+            return Common.PictureUtils.ToBitmapSource(bmp);
         }
 
         /// <summary>
