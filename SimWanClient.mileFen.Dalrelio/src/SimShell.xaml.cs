@@ -44,7 +44,7 @@ namespace SimWanClient.mileFen.Dalrelio
         private DispatcherTimer _startExamTimer;
         private Action _startExamBack;
         private Storyboard _rotationStory;
-        private Storyboard _rotationStory1;
+        private Storyboard _contentFrameRotationStory;
         private SpeakRecordDetail _speakDetail;
         private List<SpeakRecordDetail> _lisRole;
         private SpeakRecordDetail _playHistory;
@@ -464,12 +464,12 @@ namespace SimWanClient.mileFen.Dalrelio
 
         public void ShowContenFrameWaitPop(bool isShow)
         {
-            if (_rotationStory1 == null)
-                _rotationStory1 = (Storyboard)FindResource("RotationStory1");
+            if (_contentFrameRotationStory == null)
+                _contentFrameRotationStory = (Storyboard)FindResource("RotationStory1");
             ClientLog.Log.DebugFormat("SimShell::ShowContenFrameWaitPop : isShow={0}", isShow);
             if (isShow)
             {
-                _rotationStory1.Begin();
+                _contentFrameRotationStory.Begin();
                 if (PopContentFramWaiteEval.Visibility != Visibility.Visible)
                     PopContentFramWaiteEval.Visibility = Visibility.Visible;
             }
@@ -477,7 +477,7 @@ namespace SimWanClient.mileFen.Dalrelio
             {
                 if (PopContentFramWaiteEval.Visibility != Visibility.Hidden)
                     PopContentFramWaiteEval.Visibility = Visibility.Hidden;
-                _rotationStory1.Stop();
+                _contentFrameRotationStory.Stop();
             }
         }
 
