@@ -29,7 +29,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             // terminating null. For example, "Action=Open" is 11 single-byte characters, so cbData
             // is 12.
             cds.cbData = Encoding.Default.GetBytes(strMsg).Length + 1;
-            int hr = DllImporter.SendMessage(hwnd, WM_COPYDATA, 0, ref cds);
+            DllImporter.SendMessage(hwnd, WM_COPYDATA, 0, ref cds);
         }
 
         /// <summary>
