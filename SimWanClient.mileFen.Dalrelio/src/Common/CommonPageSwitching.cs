@@ -19,7 +19,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// keeps its state between visits. Only the default branch bypasses the cache.
         /// </summary>
         static Dictionary<EnumCommPages, Page> savePageList = new Dictionary<EnumCommPages, Page>();
-        static EnumCommPages currentEnum = EnumCommPages.IsNull;
+        static EnumCommPages currentPage = EnumCommPages.IsNull;
         static PageHome currHomePage = null; //当前是主页窗口
         static PageExamList currPageExamList = null; //当前提分练习列表页，可以切换页面
         static PageSpecialList currPageSpecialList = null; //当前专项练习列表页，可以切换页面
@@ -59,7 +59,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// </summary>
         public static EnumCommPages CurrentPage
         {
-            get { return CommonPageSwitching.currentEnum; }
+            get { return CommonPageSwitching.currentPage; }
         }
 
         public static PageSimResult CurrExamResultPage
@@ -176,7 +176,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         break;
                     // The report of GlobalVar.LastRecordCenter, shown in the exam area.
                     case EnumCommPages.PageReport:
-                        currentEnum = comPage;
+                        currentPage = comPage;
                         RecordCenter last = GlobalVar.LastRecordCenter;
                         HisToReport(last.PaperId, last.ExamRecordId, last.CurrentExamType);
                         return null;
@@ -207,7 +207,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
             // Recorded for cached and newly built pages alike, just before the notice center shows
             // the page.
-            currentEnum = comPage;
+            currentPage = comPage;
             NoticeProxy.GetInstance().SwitchCommPage(page);
 
             return page;
