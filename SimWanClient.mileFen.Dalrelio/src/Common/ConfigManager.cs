@@ -103,8 +103,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             // Throws NullReferenceException if LoadAppConfig has not run, or if the element or its
             // "server" attribute is missing.
             XElement xeConfig = _serverAppConfig.Element(appType);
-            string server = xeConfig.Attribute("server").Value;
-            return server;
+            return xeConfig.Attribute("server").Value;
         }
 
         /// <summary>
