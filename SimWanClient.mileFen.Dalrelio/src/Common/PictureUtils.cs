@@ -59,27 +59,27 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             //capture image
             //捕获图像
-            string stringFile = string.Empty;
+            string fileName = string.Empty;
             //define a bmp image area
             //定义一个位图以复制屏幕区域
-            using (var FirstBitmap = new System.Drawing.Bitmap(SelectionRectangle.Width, SelectionRectangle.Height))
+            using (var bitmap = new System.Drawing.Bitmap(SelectionRectangle.Width, SelectionRectangle.Height))
             {
                 //create a graphic based at bmp image
                 // 接收图像作为  Graphics 对象创建一个图形
-                using (System.Drawing.Graphics Graphics1 = System.Drawing.Graphics.FromImage(FirstBitmap))
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
                 {
                     //Copies a portion of the screen to a drawing surface of Graphics     
-                    Graphics1.CopyFromScreen(SourcePoint, DestinationPoint, SelectionRectangle.Size);
+                    graphics.CopyFromScreen(SourcePoint, DestinationPoint, SelectionRectangle.Size);
                 }
                 //save the screen to the local disk
                 //保存屏幕必须先指明文件名
-                stringFile = SaveImage(FirstBitmap, target, ext);
+                fileName = SaveImage(bitmap, target, ext);
 
                 //release the resource
-                FirstBitmap.Dispose();
+                bitmap.Dispose();
             }
             // Returns only the file name, not the folder. It is empty when target is empty.
-            return stringFile;
+            return fileName;
         }
 
         /// <summary>
