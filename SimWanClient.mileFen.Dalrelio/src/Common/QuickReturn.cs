@@ -145,15 +145,15 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 myRoute = myRoute + p + "-";
             });
             //匹配路由
-            foreach (string ss in RouteMap.Keys)
+            foreach (string pattern in RouteMap.Keys)
             {
                 //字符串匹配
-                Match rr = Regex.Match(myRoute, ss);
+                Match match = Regex.Match(myRoute, pattern);
                 // A pattern is accepted only when its first match covers the whole route minus the
                 // trailing "-". The first pattern that does so wins.
-                if (rr.Value + "-" == myRoute)
+                if (match.Value + "-" == myRoute)
                 {
-                    return RouteMap[ss];
+                    return RouteMap[pattern];
                 }
             }
             return null;
@@ -173,17 +173,17 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 //读取常驻站点
                 _startSite = xDoc.Element("startSite").Value;
                 //所有的路由
-                var XRouteAll = xDoc.Element("routes").Elements("route");
+                var routes = xDoc.Element("routes").Elements("route");
 
-                string squareBrackets = string.Empty;
+                string pattern = string.Empty;
                 string backSite = string.Empty;
-                foreach (var p in XRouteAll)
+                foreach (var p in routes)
                 {
                     //正则表达式
-                    squareBrackets = p.Attribute("map").Value;
+                    pattern = p.Attribute("map").Value;
                     //返回站点
                     backSite = p.Attribute("returnSite").Value;
-                    RouteMap.Add(squareBrackets, backSite);
+                    RouteMap.Add(pattern, backSite);
                 }
             }
         }
