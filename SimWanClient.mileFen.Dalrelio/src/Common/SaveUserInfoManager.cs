@@ -14,7 +14,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
     public class SaveUserInfoManager
     {
         // 密码前缀随机字符的个数
-        private static int _randomNum = 3;
+        private static int _pwdPrefixLength = 3;
         private static string _userInfoFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "@config", "user.xml");
         private static SaveUserInfoModel _userModel;
 
@@ -36,8 +36,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     {
                         GlobalVar.QQZoneShare = xml.Element("QQZoneShare").Value;
                     }
-                    XElement el = xml.Element("UserNickName");
-                    el = xml.Element("UserName");
+                    XElement el = xml.Element("UserName");
                     if (el != null)
                     {
                         _userModel.UserName = el.Value;
@@ -51,7 +50,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         el = xml.Element("UserPwd");
                         if (el != null)
                         {
-                            byte[] pwd = Convert.FromBase64String(el.Value.Length < _randomNum ? "" : el.Value.Substring(_randomNum));
+                            byte[] pwd = Convert.FromBase64String(el.Value.Length < _pwdPrefixLength ? "" : el.Value.Substring(_pwdPrefixLength));
                             try
                             {
                                 pwd = ProtectedData.Unprotect(pwd, null, DataProtectionScope.CurrentUser);
@@ -86,33 +85,33 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             return _userModel;
         }
 
-        public static void SaveUserInfo(SaveUserInfoModel _userModel)
+        public static void SaveUserInfo(SaveUserInfoModel userModel)
         {
             try
             {
                 if (File.Exists(_userInfoFile))
                 {
                     XElement xml = XElement.Load(_userInfoFile);
-                    string p = String.Format("{0}{1}", GetUpperCase(), Convert.ToBase64String(ProtectedData.Protect(Encoding.Default.GetBytes(_userModel.Password), null, DataProtectionScope.CurrentUser)));
+                    string savedPwd = String.Format("{0}{1}", GetRandomPrefix(), Convert.ToBase64String(ProtectedData.Protect(Encoding.Default.GetBytes(userModel.Password), null, DataProtectionScope.CurrentUser)));
                     xml.SetElementValue("Volume", GlobalVar.MediaVolume.ToString());
-                    xml.SetElementValue("UserNickName", _userModel.UserNickName);
+                    xml.SetElementValue("UserNickName", userModel.UserNickName);
                     xml.SetElementValue("UserSex", GlobalVar.UserSex);
                     xml.SetElementValue("QQZoneShare", GlobalVar.QQZoneShare);
 
-                    xml.SetElementValue("UserName", _userModel.UserName);
-                    xml.SetElementValue("UserPwd", p);
-                    xml.SetElementValue("RememberInfo", _userModel.RememberLogin);
+                    xml.SetElementValue("UserName", userModel.UserName);
+                    xml.SetElementValue("UserPwd", savedPwd);
+                    xml.SetElementValue("RememberInfo", userModel.RememberLogin);
                     xml.Save(_userInfoFile);
                 }
                 else
                 {
-                    string p = String.Format("{0}{1}", GetUpperCase(), Convert.ToBase64String(ProtectedData.Protect(Encoding.Default.GetBytes(_userModel.Password), null, DataProtectionScope.CurrentUser)));
+                    string savedPwd = String.Format("{0}{1}", GetRandomPrefix(), Convert.ToBase64String(ProtectedData.Protect(Encoding.Default.GetBytes(userModel.Password), null, DataProtectionScope.CurrentUser)));
                     XElement xml = new XElement("user",
                                                 new XElement("Volume", GlobalVar.MediaVolume),
                                                 new XElement("UserNickName", GlobalVar.HeadUserName),
                                                 new XElement("UserSex", GlobalVar.UserSex),
                                                 new XElement("QQZoneShare", GlobalVar.QQZoneShare),
-                                                new XElement("UserName", _userModel.UserName), new XElement("UserPwd", p), new XElement("RememberInfo", _userModel.RememberLogin));
+                                                new XElement("UserName", userModel.UserName), new XElement("UserPwd", savedPwd), new XElement("RememberInfo", userModel.RememberLogin));
                     xml.Save(_userInfoFile);
                 }
             }
@@ -122,11 +121,11 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             }
         }
 
-        public static string GetUpperCase()
+        public static string GetRandomPrefix()
         {
             StringBuilder sb = new StringBuilder();
             Random r = new Random();
-            for (int i = 0; i < _randomNum; i++)
+            for (int i = 0; i < _pwdPrefixLength; i++)
             {
                 sb.Append((char)r.Next(65, 91));
             }
