@@ -12,7 +12,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// <summary>
         /// A folder path ending in a backslash; file names are appended to it directly.
         /// </summary>
-        static string _userImageFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"UserInfo\Image\");
+        static string _userImageFolder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"UserInfo\Image\");
 
        static SaveUserXMLInfoModel _userXMLModel;
 
@@ -34,12 +34,11 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     // No external resources are resolved while loading.
                     xmlDoc.XmlResolver = null;
                     xmlDoc.Load(_userInfoFile);
-                    XmlNode xmlNode = xmlDoc.SelectSingleNode("users");
                     XmlNodeList xmlNodelist = xmlDoc.SelectSingleNode("users").ChildNodes;
 
                     _userXMLModel.UserName = GlobalVar.RealName;
                     _userXMLModel.UserSex = "1";
-                    _userXMLModel.UserImage = _userImageFile + "boy.jpg";
+                    _userXMLModel.UserImage = _userImageFolder + "boy.jpg";
                     GlobalVar.IsDefaultHeaderImg = true;
 
                     // Every matching entry is applied, so with duplicates the last one wins.
@@ -56,7 +55,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                             {
                                 // Only an existing picture that is neither default path counts as
                                 // custom. The comparison is exact.
-                                if (xe.ChildNodes[1].InnerText != _userImageFile + "boy.jpg" && xe.ChildNodes[1].InnerText != _userImageFile + "girl.jpg")
+                                if (xe.ChildNodes[1].InnerText != _userImageFolder + "boy.jpg" && xe.ChildNodes[1].InnerText != _userImageFolder + "girl.jpg")
                                     GlobalVar.IsDefaultHeaderImg = false;
                                 else 
                                 {
@@ -69,10 +68,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                                 // A missing picture falls back by sex: "1" gives boy.jpg, and any
                                 // other value gives girl.jpg.
                                 if (_userXMLModel.UserSex == "1")
-                                    _userXMLModel.UserImage = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"UserInfo\Image\") + "boy.jpg";
+                                    _userXMLModel.UserImage = _userImageFolder + "boy.jpg";
                                 else
                                 {
-                                    _userXMLModel.UserImage = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"UserInfo\Image\") + "girl.jpg";
+                                    _userXMLModel.UserImage = _userImageFolder + "girl.jpg";
                                 }
                                 GlobalVar.IsDefaultHeaderImg = true;
                             }
@@ -89,7 +88,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 _userXMLModel.UserName = GlobalVar.RealName;
                 _userXMLModel.UserSex = "1";
                 GlobalVar.IsDefaultHeaderImg = true;
-                _userXMLModel.UserImage = _userImageFile + "boy.jpg";
+                _userXMLModel.UserImage = _userImageFolder + "boy.jpg";
             }
             return _userXMLModel;
         }
@@ -99,7 +98,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// updated in place. Otherwise a new one is appended, and the file is created with a
         /// "users" root if absent. Failures are only logged.
         /// </summary>
-        public static void SaveUserInfo(SaveUserXMLInfoModel _userModel)
+        public static void SaveUserInfo(SaveUserXMLInfoModel userModel)
         {
             try
             {
@@ -114,16 +113,16 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         XmlElement xe = (XmlElement)xn;
                         if (xe.GetAttribute("UserName") == GlobalVar.RealName)
                         {
-                            XmlNodeList nls = xe.ChildNodes;
+                            XmlNodeList children = xe.ChildNodes;
                             // Children are matched by name here, and an entry lacking one of them
                             // is not given it.
-                            foreach (XmlNode xml in nls)
+                            foreach (XmlNode child in children)
                             {
-                                XmlElement xel = (XmlElement)xml;
+                                XmlElement xel = (XmlElement)child;
                                 if (xel.Name == "UserSex")
-                                    xel.InnerText = _userModel.UserSex;
+                                    xel.InnerText = userModel.UserSex;
                                 if (xel.Name == "UserImage")
-                                    xel.InnerText = _userModel.UserImage;
+                                    xel.InnerText = userModel.UserImage;
                             }
                             xmlDoc.Save(_userInfoFile);
                             return;
@@ -139,18 +138,18 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 }
 
                 XmlNode node = xmlDoc.SelectSingleNode("users");
-                XmlElement xmlElement = xmlDoc.CreateElement("user");
-                xmlElement.SetAttribute("UserName", GlobalVar.RealName);
+                XmlElement userElement = xmlDoc.CreateElement("user");
+                userElement.SetAttribute("UserName", GlobalVar.RealName);
 
-                XmlElement xmlElement1 = xmlDoc.CreateElement("UserSex");
-                xmlElement1.InnerText = _userModel.UserSex;
-                xmlElement.AppendChild(xmlElement1);
+                XmlElement sexElement = xmlDoc.CreateElement("UserSex");
+                sexElement.InnerText = userModel.UserSex;
+                userElement.AppendChild(sexElement);
 
-                XmlElement xmlElement2 = xmlDoc.CreateElement("UserImage");
-                xmlElement2.InnerText = _userModel.UserImage;
-                xmlElement.AppendChild(xmlElement2);
+                XmlElement imageElement = xmlDoc.CreateElement("UserImage");
+                imageElement.InnerText = userModel.UserImage;
+                userElement.AppendChild(imageElement);
 
-                node.AppendChild(xmlElement);
+                node.AppendChild(userElement);
                 xmlDoc.Save(_userInfoFile);
             }
             catch (Exception ex)
