@@ -18,9 +18,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// <param name="shareType">分享类型</param>
         /// <param name="userName">账户名</param>
         /// <param name="score">分数</param>
-        /// <param name="picLocalRrl">上传图片的绝对路径</param>
+        /// <param name="picLocalPath">上传图片的绝对路径</param>
         /// <returns></returns>
-        public static string GetShareUrl(EnumShare shareType, string userName, string date, string recordId, string score, string picLocalRrl,
+        public static string GetShareUrl(EnumShare shareType, string userName, string date, string recordId, string score, string picLocalPath,
             string examTitle)
         {
             // The per-type template receives {0} the encoded title, {1} the share page address and
@@ -35,7 +35,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 examTitle,
                 score);
             shareTitle = System.Web.HttpUtility.UrlEncode(shareTitle);
-            string imgUrl =UploadImg(userName, date, recordId, picLocalRrl);
+            string imgUrl =UploadImg(userName, date, recordId, picLocalPath);
             // Successive QQZone shares alternate between adding a trailing slash and not adding
             // one. Any other share type resets the flag to "//", so the next QQZone share gets the
             // slash.
@@ -123,7 +123,6 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 thread.Abort();
             }
 
-            string imgUrl = string.Empty;
             if (string.IsNullOrEmpty(picUrl))
             {
                 picUrl = string.Format(@"/uploads/uploadShare/{0}/default.jpg", ProductInfo.ProductName);
@@ -133,8 +132,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             // picUrl is a server-relative path, for example
             // "/uploads/uploadShare/<product>/default.jpg", prefixed with the "uploads" base
             // address.
-            imgUrl = string.Format("{0}{1}", CommHelper.ReadAppConfigServer("uploads"), picUrl);
-            return imgUrl;
+            return string.Format("{0}{1}", CommHelper.ReadAppConfigServer("uploads"), picUrl);
         }
     }
 }
