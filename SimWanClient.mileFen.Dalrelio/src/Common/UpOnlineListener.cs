@@ -17,15 +17,15 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         private int _examType = -1;//试卷类型 0-模考试卷 1-机考试卷
         private string _resPackageId = string.Empty;
 
-        private int _time = 10000;
+        private int _interval = 10000;
 
         private UpOnlineListener()
         {
             // The UpOnlineTime setting is the interval in milliseconds. A failed TryParse leaves
-            // _time at 0, which would make the loop spin, so the 10000 ms default is restored.
-            bool flag = Int32.TryParse(ConfigurationManager.AppSettings["UpOnlineTime"],out _time);
-            if (!flag) 
-                _time = 10000;
+            // _interval at 0, which would make the loop spin, so the 10000 ms default is restored.
+            bool parsed = Int32.TryParse(ConfigurationManager.AppSettings["UpOnlineTime"],out _interval);
+            if (!parsed) 
+                _interval = 10000;
         }
 
         /// <summary>
@@ -72,10 +72,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
                     // The heartbeat is sent before sleeping, so the first update goes out at once.
                     // With the default that is one update every 10 s.
-                    ClientLog.Log.DebugFormat("UpOnlineListener::StartRun : UpOnline resPackageId:{0},examType:{1},wait {2}", resPackageId,examType,_time);
+                    ClientLog.Log.DebugFormat("UpOnlineListener::StartRun : UpOnline resPackageId:{0},examType:{1},wait {2}", resPackageId,examType,_interval);
 
                     // 睡一会
-                    Thread.Sleep(_time);
+                    Thread.Sleep(_interval);
                 }
             });
            
