@@ -90,8 +90,8 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// </summary>
         public Hashtable UploadNoThread(string url, IDictionary<string, string> textParams, IDictionary<string, SimUtils.FileItem> fileParams)
         {
-            Hashtable retHs = new Hashtable();
-            string retCont = string.Empty;
+            Hashtable result = new Hashtable();
+            string responseText = string.Empty;
             Stream stream = null;
             try
             {
@@ -99,10 +99,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 if (fileParams == null || fileParams.Count == 0)
                 {
                     //只传入参数
-                    retCont = UploadFile.WebHandler.DoPost(url, textParams);
-                    retHs = SimUtils.SerializeHelper.JsonToObject<Hashtable>(retCont);
+                    responseText = UploadFile.WebHandler.DoPost(url, textParams);
+                    result = SimUtils.SerializeHelper.JsonToObject<Hashtable>(responseText);
                     ClientLog.Log.Info("UploadFile::Upload:upload request with no files success!");
-                    return retHs;
+                    return result;
                 }
                 //创建用于提交的边界对象
                 #region 准备表单请求数据
@@ -175,9 +175,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 //获取响应流
                 using (StreamReader reader = new StreamReader(this._request.GetResponse().GetResponseStream()))
                 {
-                    retCont = reader.ReadToEnd();
+                    responseText = reader.ReadToEnd();
                 }
-                retHs = SimUtils.SerializeHelper.JsonToObject<Hashtable>(retCont);
+                result = SimUtils.SerializeHelper.JsonToObject<Hashtable>(responseText);
 
                 // Cleared so AbortUpload no longer touches a finished request.
                 this._request = null;
@@ -191,7 +191,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             {
                 if (stream != null) stream.Close();
             }
-            return retHs;
+            return result;
         }
     }
 }
