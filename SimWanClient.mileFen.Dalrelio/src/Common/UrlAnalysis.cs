@@ -29,13 +29,11 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
         public static string GetValue(string url, string key)
         {
-            string purl = url;
             // Uri requires an absolute URL, so relative input throws here.
-            Uri uri = new Uri(purl);
+            Uri uri = new Uri(url);
             string myQuery = uri.Query;
             NameValueCollection values = GetQueryString(myQuery);
-            string valyes = values[key];
-            return valyes;
+            return values[key];
         }
 
         public static NameValueCollection GetQueryString(string queryString)
