@@ -230,8 +230,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         #region Evaluate
         public static OnEvalResultEventArgs Evaluate(EvalOptions evalOptions,string distFile)
         {
-            var eval = DoRequest.Evaluate(evalOptions, distFile);
-            return eval;
+            return DoRequest.Evaluate(evalOptions, distFile);
         }
         #endregion
 
