@@ -88,7 +88,7 @@ namespace MediaPlayer.Controls
 				{
 					// CurrentPosition is in seconds; one second is 10,000,000 ticks, so 2.5 s
 					// becomes 25,000,000 ticks.
-					return new TimeSpan((long)(_mMediaPosition.CurrentPosition * 1000 * 10000));
+					return new TimeSpan((long)(_mMediaPosition.CurrentPosition * 1000 * TimeSpan.TicksPerMillisecond));
 				}
 
 				return new TimeSpan(0);
@@ -114,7 +114,7 @@ namespace MediaPlayer.Controls
 				{
 					// Duration is in seconds and is scaled to ticks the same way as Position, so
 					// 90 s becomes 900,000,000 ticks.
-					return new Duration(new TimeSpan((long)(_mMediaPosition.Duration * 1000 * 10000)));
+					return new Duration(new TimeSpan((long)(_mMediaPosition.Duration * 1000 * TimeSpan.TicksPerMillisecond)));
 				}
 
 				return new TimeSpan(0);
