@@ -287,34 +287,34 @@ namespace SimFramework
                 root = XElement.Load(reader);
             }
             List<ScriptModel> scenes = new List<ScriptModel>();
-            IEnumerable<XElement> partenums = root.Elements("Part");
+            IEnumerable<XElement> partElements = root.Elements("Part");
 
-            int tempPartIndex = 0, tempLocalSceneIndex = 0;
-            foreach (XElement xelement in partenums)
+            int partIndex = 0, sceneIndex = 0;
+            foreach (XElement part in partElements)
             {
                 // Every Part and Scene must have a name attribute and every Scene a switch
                 // attribute; a missing one throws NullReferenceException.
-                String tempPartName = xelement.Attribute("name").Value;
+                String partName = part.Attribute("name").Value;
                 // Descendants, so Scene elements nested at any depth in a part count; the
                 // part-only reader takes direct children only.
-                IEnumerable<XElement> sceneEnum = xelement.Descendants("Scene");
+                IEnumerable<XElement> sceneElements = part.Descendants("Scene");
 
-                foreach (XElement element in sceneEnum)
+                foreach (XElement element in sceneElements)
                 {
                     ScriptModel model = new ScriptModel
                                             {
-                                                PartIndex = tempPartIndex,
-                                                PartName = tempPartName,
-                                                SceneIndex = tempLocalSceneIndex,
+                                                PartIndex = partIndex,
+                                                PartName = partName,
+                                                SceneIndex = sceneIndex,
                                                 SceneName = element.Attribute("name").Value,
                                                 AdjacentSwitch = element.Attribute("switch").Value
                                             };
                     scenes.Add(model);
 
                     // Not reset per part, so two parts of 3 scenes give indexes 0 to 5.
-                    tempLocalSceneIndex++;
+                    sceneIndex++;
                 }
-                tempPartIndex++;
+                partIndex++;
             }
             return scenes;
         }
@@ -335,24 +335,24 @@ namespace SimFramework
             List<ScriptModel> scenes = new List<ScriptModel>();
 
             // Only the first part with that name is used.
-            IEnumerable<XElement> partenums = root.Elements("Part").Where(p => p.Attribute("name").Value == partName);
-            if (partenums.Any())
+            IEnumerable<XElement> partElements = root.Elements("Part").Where(p => p.Attribute("name").Value == partName);
+            if (partElements.Any())
             {
-                IEnumerable<XElement> sceneEnum = partenums.First().Elements("Scene");
-                int tempLocalSceneIndex = 0;
+                IEnumerable<XElement> sceneElements = partElements.First().Elements("Scene");
+                int sceneIndex = 0;
 
-                foreach (XElement element in sceneEnum)
+                foreach (XElement element in sceneElements)
                 {
                     ScriptModel model = new ScriptModel
                                             {
                                                 PartIndex = 0,
                                                 PartName = partName,
-                                                SceneIndex = tempLocalSceneIndex,
+                                                SceneIndex = sceneIndex,
                                                 SceneName = element.Attribute("name").Value,
                                                 AdjacentSwitch = element.Attribute("switch").Value
                                             };
                     scenes.Add(model);
-                    tempLocalSceneIndex++;
+                    sceneIndex++;
                 }
             }
             return scenes;
