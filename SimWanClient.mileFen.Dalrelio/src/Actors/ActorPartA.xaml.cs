@@ -97,10 +97,10 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
             // block, so each step ends before the next one starts.
             if (FlowControl.Count > 0)
             {
-                foreach (Hashtable hlist in FlowControl)
+                foreach (Hashtable flow in FlowControl)
                 {
-                    ClientLog.Log.InfoFormat("ActorPartA::DoWork :FlowName:{0}", hlist["action"]);
-                    ReflectionHelp.Process(this, hlist);
+                    ClientLog.Log.InfoFormat("ActorPartA::DoWork :FlowName:{0}", flow["action"]);
+                    ReflectionHelp.Process(this, flow);
                 }
             }
         }

@@ -129,15 +129,15 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
             // Cleared by FinishWork; setting it again lets DoWork run the flow after the actor
             // regains focus.
             isActorPlay = true;
-            bool isCanPause = false;
-            // Pausing is only asked for outside exam and experience modes; in those modes it is
-            // always false.
+            bool isCanNextPlay = false;
+            // The next button is only asked for outside exam and experience modes; in those modes
+            // it is always hidden.
             if (GlobalVar.CurrentRecord.CurrentExamType != ExamType.ExamMode && GlobalVar.CurrentRecord.CurrentExamType != ExamType.WebExperience && GlobalVar.CurrentRecord.CurrentExamType != ExamType.ExperienceMode)
             {
-                isCanPause = _noticeHelper.NoticeCanNextPlay();
+                isCanNextPlay = _noticeHelper.NoticeCanNextPlay();
             }
            
-            _noticeHelper.IsCanNextPlay(isCanPause);
+            _noticeHelper.IsCanNextPlay(isCanNextPlay);
 
             Dispatcher.Invoke(new Action(() =>
             {
@@ -156,14 +156,14 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
             //状态机控制流程
             if (FlowControl.Count > 0)
             {
-                foreach (Hashtable FlowIndex in this.FlowControl)
+                foreach (Hashtable flow in this.FlowControl)
                 {
                     if (!isActorPlay)
                     {
                         break;
                     }
-                    ClientLog .Log.InfoFormat("ActorPartB::DoWork :FlowName:{0}",FlowIndex["action"]);
-                    ReflectionHelp.Process(this, FlowIndex);
+                    ClientLog .Log.InfoFormat("ActorPartB::DoWork :FlowName:{0}",flow["action"]);
+                    ReflectionHelp.Process(this, flow);
                 }
             }
         }
@@ -323,9 +323,7 @@ namespace SimWanClient.mileFen.Dalrelio.Actors
         public double GetVideoPosition()
         {
             // Position in seconds, or 0 while the media has no known duration.
-            double duration = mediaVideo.NaturalDuration.HasTimeSpan ? mediaVideo.Position.TotalSeconds : 0;
-
-            return duration;
+            return mediaVideo.NaturalDuration.HasTimeSpan ? mediaVideo.Position.TotalSeconds : 0;
         }
 
          public void MediaVolumeChange(double Volume)
