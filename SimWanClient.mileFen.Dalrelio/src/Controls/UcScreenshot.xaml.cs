@@ -320,17 +320,17 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <returns>BitmapSource</returns>
         private BitmapSource CopyFromScreenSnapshot(Rect region, bool isSave)
         {
-            // Copies region r1 of the snapshot to the origin of a new bitmap of the same size. For
+            // Copies the region of the snapshot to the origin of a new bitmap of the same size. For
             // example, region (152, 52, 123, 154) gives a 123 x 154 image read from pixel 152, 52.
             // Returns null while no snapshot exists.
-            System.Drawing.Rectangle r1 = ImageHelp.ToRectangle(region);
-            System.Drawing.Rectangle r2 = new System.Drawing.Rectangle(0, 0, r1.Width, r1.Height);
+            System.Drawing.Rectangle sourceRect = ImageHelp.ToRectangle(region);
+            System.Drawing.Rectangle destRect = new System.Drawing.Rectangle(0, 0, sourceRect.Width, sourceRect.Height);
             if (screenSnapshot != null)
             {
-                Bitmap catchedScreen = new Bitmap(r1.Width, r1.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                Bitmap catchedScreen = new Bitmap(sourceRect.Width, sourceRect.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 using (Graphics g = Graphics.FromImage(catchedScreen))
                 {
-                    g.DrawImage(screenSnapshot, r2, r1, System.Drawing.GraphicsUnit.Pixel);
+                    g.DrawImage(screenSnapshot, destRect, sourceRect, System.Drawing.GraphicsUnit.Pixel);
                     g.Dispose();
                 }
                 //保存文件
@@ -353,14 +353,14 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         {
             // Same crop as above, but returns the Drawing bitmap itself so the caller keeps it as
             // myImage.
-            System.Drawing.Rectangle r1 = ImageHelp.ToRectangle(region);
-            System.Drawing.Rectangle r2 = new System.Drawing.Rectangle(0, 0, r1.Width, r1.Height);
+            System.Drawing.Rectangle sourceRect = ImageHelp.ToRectangle(region);
+            System.Drawing.Rectangle destRect = new System.Drawing.Rectangle(0, 0, sourceRect.Width, sourceRect.Height);
             if (screenSnapshot != null)
             {
-                Bitmap catchedScreen = new Bitmap(r1.Width, r1.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                Bitmap catchedScreen = new Bitmap(sourceRect.Width, sourceRect.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 using (Graphics g = Graphics.FromImage(catchedScreen))
                 {
-                    g.DrawImage(screenSnapshot, r2, r1, System.Drawing.GraphicsUnit.Pixel);
+                    g.DrawImage(screenSnapshot, destRect, sourceRect, System.Drawing.GraphicsUnit.Pixel);
                     g.Dispose();
                 }
                 return catchedScreen;
