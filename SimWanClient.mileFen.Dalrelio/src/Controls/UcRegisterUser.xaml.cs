@@ -505,12 +505,12 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         {
             // A new thread is started for every lost focus. Replies for earlier and later text can
             // therefore arrive in either order, so each reply carries the text it was asked for.
-            Thread _t= new Thread(() =>
+            Thread checkThread= new Thread(() =>
                                          {
                                               string res = CallServerHandleCheck(isUserName, checkInfo);
                                               CheckCompleted(isUserName, checkInfo, res);
                                          });
-            _t.Start();
+            checkThread.Start();
         }
 
         private string CallServerHandleCheck(bool isUserName, string checkInfo)
