@@ -277,7 +277,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// </summary>
         private void RefreshQuestion()
         {
-            var groupByCategory = from s in _gridSource
+            var gridGroups = from s in _gridSource
                                   group s by s
                                       into item
                                       select new
@@ -285,27 +285,27 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                                           Key = item.Key,
                                           Count = item.Count()
                                       };
-            StringBuilder str = new StringBuilder();
-            foreach (var sss in groupByCategory)
+            StringBuilder gridSummary = new StringBuilder();
+            foreach (var entry in gridGroups)
             {
-                if (sss.Count > 0)
+                if (entry.Count > 0)
                 {
-                    if (sss.Key == "未录音")
+                    if (entry.Key == "未录音")
                     {
-                        str.Append("未录音" + sss.Count + "题" + " ");
+                        gridSummary.Append("未录音" + entry.Count + "题" + " ");
                     }
                     else
                     {
-                        str.Append(sss.Key + sss.Count + "分" + " ");
+                        gridSummary.Append(entry.Key + entry.Count + "分" + " ");
                     }
                 }
             }
-            if (str.Length > 0)
+            if (gridSummary.Length > 0)
             {
-                radioData.Text = str.ToString().Substring(0, str.Length - 1);
+                radioData.Text = gridSummary.ToString().Substring(0, gridSummary.Length - 1);
             }
 
-            var groupByCategory1 = from s in _radioSource
+            var radioGroups = from s in _radioSource
                                    group s by s
                                        into item
                                        select new
@@ -313,24 +313,24 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                                            Key = item.Key,
                                            Count = item.Count()
                                        };
-            StringBuilder str1 = new StringBuilder();
-            foreach (var sss in groupByCategory1)
+            StringBuilder radioSummary = new StringBuilder();
+            foreach (var entry in radioGroups)
             {
-                if (sss.Count > 0)
+                if (entry.Count > 0)
                 {
-                    if (sss.Key == "未录音")
+                    if (entry.Key == "未录音")
                     {
-                        str1.Append("未录音" + sss.Count + "题" + " ");
+                        radioSummary.Append("未录音" + entry.Count + "题" + " ");
                     }
                     else
                     {
-                        str1.Append(sss.Key + sss.Count + "题" + " ");
+                        radioSummary.Append(entry.Key + entry.Count + "题" + " ");
                     }
                 }
             }
-            if (str1.Length > 0)
+            if (radioSummary.Length > 0)
             {
-                gridData.Text = str1.ToString().Substring(0, str1.Length - 1);
+                gridData.Text = radioSummary.ToString().Substring(0, radioSummary.Length - 1);
             }
         }
         /// <summary>
