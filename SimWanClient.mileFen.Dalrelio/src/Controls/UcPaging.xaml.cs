@@ -154,14 +154,14 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// </summary>
         private void Bind()
         {
-            ResetEvent();
+            RaisePagingEvent();
             RefreshThis();
         }
 
         /// <summary>
         /// 触发事件
         /// </summary>
-        private void ResetEvent()
+        private void RaisePagingEvent()
         {
             // Raised after the selection has set _pageIndex, so handlers see the new PageIndex. It
             // fires before the navigation buttons are enabled or disabled.
