@@ -255,12 +255,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <param name="goOnProcess">是否继续进度条运行</param>
         public void GoOnProcess(bool goOnProcess)
         {
-            bool lockTaken = false;
-            object locker = PauseLocker;
-            try
+            // PauseLocker is static, so every instance of this control shares the same lock.
+            lock (PauseLocker)
             {
-                // PauseLocker is static, so every instance of this control shares the same lock.
-                System.Threading.Monitor.Enter(locker = PauseLocker, ref lockTaken);
                 if (goOnProcess)
                 {
                     _isPause = false;
@@ -284,11 +281,6 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         CommonMediaElement.Pause();
                     }
                 }
-            }
-            finally
-            {
-                // Exit only if Enter actually took the lock.
-                if (lockTaken) System.Threading.Monitor.Exit(locker);
             }
         }
 
