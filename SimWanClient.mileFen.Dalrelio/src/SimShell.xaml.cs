@@ -54,7 +54,7 @@ namespace SimWanClient.mileFen.Dalrelio
         /// Reading replay state. Null means no media is loaded and the next play click loads both
         /// sources; true means playing; false means paused.
         /// </summary>
-        private bool? _readvidoeType = null;
+        private bool? _readingIsPlaying = null;
         private BitmapImage playimage = new BitmapImage(new Uri("/SimWanClient.mileFen.Dalrelio;component/Images/voice_play.png", UriKind.RelativeOrAbsolute));
         private BitmapImage pauseimage = new BitmapImage(new Uri("/SimWanClient.mileFen.Dalrelio;component/Images/voice_stop.png", UriKind.RelativeOrAbsolute));
         /// <summary>
@@ -1172,20 +1172,20 @@ namespace SimWanClient.mileFen.Dalrelio
         #region <![CDATA[朗读视频回放]]>
 
         /// <summary>
-        /// Cycles the reading replay through _readvidoeType. From the null state the sources are
+        /// Cycles the reading replay through _readingIsPlaying. From the null state the sources are
         /// reloaded and only the video is started; the user recording starts from
         /// mediaPlayVideo_MediaOpened.
         /// </summary>
         private void btnPlayVideo_Click(object sender, RoutedEventArgs e)
         {
-            if (_readvidoeType == false)
+            if (_readingIsPlaying == false)
             {
                 mediaPlayVideo.Play();
                 mediaPlayAudio.Play();
                 btnPlayImage.Source = pauseimage;
-                _readvidoeType = true;
+                _readingIsPlaying = true;
             }
-            else if (_readvidoeType == true)
+            else if (_readingIsPlaying == true)
             {
                 if (mediaPlayVideo.CanPause)
                 {
@@ -1193,7 +1193,7 @@ namespace SimWanClient.mileFen.Dalrelio
                     if (mediaPlayAudio.CanPause)
                         mediaPlayAudio.Pause();
                     btnPlayImage.Source = playimage;
-                    _readvidoeType = false;
+                    _readingIsPlaying = false;
                 }
             }
             else
@@ -1219,7 +1219,7 @@ namespace SimWanClient.mileFen.Dalrelio
             mediaPlayVideo.Stop();
             mediaPlayVideo.Close();
             mediaPlayVideo.Source = null;
-            _readvidoeType = null;
+            _readingIsPlaying = null;
             btnPlayImage.Source = playimage;
         }
 
@@ -1326,7 +1326,7 @@ namespace SimWanClient.mileFen.Dalrelio
             // begin together.
             if (mediaPlayVideo.NaturalDuration.HasTimeSpan)
             {
-                _readvidoeType = true;
+                _readingIsPlaying = true;
                 if (mediaPlayAudio.Source != null)
                 {
                     mediaPlayAudio.Play();
