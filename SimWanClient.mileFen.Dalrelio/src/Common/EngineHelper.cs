@@ -78,8 +78,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         public static int SaveExamRecord(PaperExamRecord paperExamRecored, string datzPath,
                                            string partBppr, string partBTopicId, string evalLogDetail)
         {
-            Hashtable table = new Hashtable();
-            table = UserRequest.SaveExamRecord(paperExamRecored, datzPath, partBppr, partBTopicId, evalLogDetail);
+            Hashtable table = UserRequest.SaveExamRecord(paperExamRecored, datzPath, partBppr, partBTopicId, evalLogDetail);
 
             // Convert.ToInt32 turns a missing key into 0. A reply without ErrorCode is therefore
             // not retried, and one without Result returns 0.
@@ -107,8 +106,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// <returns></returns>
         public static int SaveTopicRecord(TopicExamRecord topicExamRecored, string datzPath, string partBppr, string evalLogDetail)
         {
-            Hashtable table = new Hashtable();
-            table = UserRequest.SaveTopicRecord(topicExamRecored, datzPath, partBppr, evalLogDetail);
+            Hashtable table = UserRequest.SaveTopicRecord(topicExamRecored, datzPath, partBppr, evalLogDetail);
 
             int error_code = System.Convert.ToInt32(table["ErrorCode"]);
             // Same 1017 retry rule as SaveExamRecord.
@@ -128,8 +126,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         public static int SaveStudyTaskRecord(TopicExamRecord topicExamRecored, string datzPath,
                                                 string partBppr, int studyTaskId, string evalLogDetail)
         {
-            Hashtable table = new Hashtable();
-            table = UserRequest.SaveStudyTaskRecord(topicExamRecored, datzPath, partBppr, studyTaskId, evalLogDetail);
+            Hashtable table = UserRequest.SaveStudyTaskRecord(topicExamRecored, datzPath, partBppr, studyTaskId, evalLogDetail);
             int error_code = System.Convert.ToInt32(table["ErrorCode"]);
             // Same 1017 retry rule as SaveExamRecord.
             if (error_code == 1017)
