@@ -175,8 +175,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 if (CommonPageSwitching.IsBackQuickPage)
                     btnBackExamBreak.Visibility = Visibility.Visible;
 
-                bool hasMenuBack = QuickReturn.HasMenuBack;
-                if (hasMenuBack)
+                if (QuickReturn.HasMenuBack)
                     btnBackExamBreak.Visibility = Visibility.Visible;
                 else
                 {
