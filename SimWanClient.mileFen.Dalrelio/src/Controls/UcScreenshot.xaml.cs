@@ -411,22 +411,22 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 // default panels reads from (253, 253).
                 myImage = new Bitmap(saveImgWidth, saveImgHeight);
 
-                Graphics g1 = Graphics.FromImage(myImage);
+                Graphics graphics = Graphics.FromImage(myImage);
                 //获取屏幕句柄  
-                IntPtr dc1 = g1.GetHdc();
+                IntPtr bitmapDc = graphics.GetHdc();
                 //获取窗体句柄  
-                IntPtr dc2 = NativeMethods.GetWindowDC(NativeMethods.GetDesktopWindow());
+                IntPtr desktopDc = NativeMethods.GetWindowDC(NativeMethods.GetDesktopWindow());
                 //复制内容  
-                NativeMethods.BitBlt(dc1, 0, 0,
-                    saveImgWidth, saveImgHeight, dc2, 
+                NativeMethods.BitBlt(bitmapDc, 0, 0,
+                    saveImgWidth, saveImgHeight, desktopDc, 
                     (int)(PointToScreen(point).X + centerLeftWidth + 3), 
                     (int)(PointToScreen(point).Y + topHeight + 3), 
                     (int)0x00CC0020);
-                NativeMethods.ReleaseDC(NativeMethods.GetDesktopWindow(), dc2);
+                NativeMethods.ReleaseDC(NativeMethods.GetDesktopWindow(), desktopDc);
                 // While its HDC is out, the Graphics keeps the bitmap locked. It has to be
                 // released before ToBitmapSource reads myImage.
-                g1.ReleaseHdc(dc1);
-                g1.Dispose();
+                graphics.ReleaseHdc(bitmapDc);
+                graphics.Dispose();
 
                 return ImageHelp.ToBitmapSource(myImage);
             }
