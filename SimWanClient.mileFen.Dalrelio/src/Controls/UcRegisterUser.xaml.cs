@@ -515,10 +515,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
 
         private string CallServerHandleCheck(bool isUserName, string checkInfo)
         {
-            string res = isUserName
+            return isUserName
                              ? UserRequest.CheckUserName(checkInfo)
                              : UserRequest.CheckEmail(checkInfo);
-            return res;
         }
 
         /// <summary>
@@ -788,9 +787,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <returns></returns>
         private static bool IsMatchRules(string info, string rules)
         {
-            Regex re = new Regex(rules);
-
-            return re.IsMatch(info);
+            return new Regex(rules).IsMatch(info);
         }
 
         /// <summary>
