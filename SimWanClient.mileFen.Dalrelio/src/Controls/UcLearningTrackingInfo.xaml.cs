@@ -171,11 +171,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     {
                         var scoreGroup = from s in examCode
                                          group s by s.Split(',')[0]
-                                             into ss
+                                             into typeGroup
                                              select new
                                              {
-                                                 TestType = ss.Key,
-                                                 Score = ss.Sum(e => SwitchChar.ToInt32(e.Split(',')[1], 2))
+                                                 TestType = typeGroup.Key,
+                                                 Score = typeGroup.Sum(e => SwitchChar.ToInt32(e.Split(',')[1], 2))
                                              };
                         var examcodes = from s in scoreGroup
                                         select new
@@ -188,11 +188,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         examcodeList.Insert(0, string.Format("{0}分", examcodes.Sum(i => i.Score)));
                         totalgrade.DataContext = examcodeList;
                     }
-                    List<string> recordTemp = UserRequest.GetSchedule(GlobalVar.LastRecordCenter.ServiceType, GlobalVar.LastRecordCenter.ExamId, GlobalVar.LastRecordCenter.SessionCode);
+                    List<string> schedule = UserRequest.GetSchedule(GlobalVar.LastRecordCenter.ServiceType, GlobalVar.LastRecordCenter.ExamId, GlobalVar.LastRecordCenter.SessionCode);
                     List<string> teaMsg;
                     // With no schedule entries, guidance is looked up by lesson rule as special
                     // access; otherwise by exam and session.
-                    if (recordTemp.Count <= 0)
+                    if (schedule.Count <= 0)
                     {
                         teaMsg = UserRequest.GetTeacherGuidance(ServiceType.SpecialAccess, GlobalVar.LastRecordCenter.LessonRuleID, null, GlobalVar.ClassId);
                     }
@@ -217,19 +217,18 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         {
                             for (int j = 0; j < examCode.Count; j++)
                             {
-                                string strTemp = examCode[j];
-                                string[] temp = strTemp.Split(',');
+                                string[] parts = examCode[j].Split(',');
                                 // Question numbers below 10 are matched against zero-padded codes
                                 // such as "03"; from 10 on, against unpadded codes.
                                 if ((i + 1) < 10)
                                 {
-                                    if (temp[0] == "0" + (i + 1))
+                                    if (parts[0] == "0" + (i + 1))
                                     {
                                         // A score of "0" marks the question as not recorded in
                                         // both lists.
-                                        if (temp[1] != "0")
+                                        if (parts[1] != "0")
                                         {
-                                            _radioSource[i] = temp[1] + "分";
+                                            _radioSource[i] = parts[1] + "分";
                                         }
                                         else
                                         {
@@ -240,17 +239,17 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                                 }
                                 else
                                 {
-                                    if (temp[0] == (i + 1).ToString())
+                                    if (parts[0] == (i + 1).ToString())
                                     {
-                                        if (temp[0] == "5")
+                                        if (parts[0] == "5")
                                         {
-                                            _radioSource[i] = temp[1] + "分";
+                                            _radioSource[i] = parts[1] + "分";
                                         }
                                         else
                                         {
-                                            if (temp[1] != "0")
+                                            if (parts[1] != "0")
                                             {
-                                                _radioSource[i] = temp[1] + "分";
+                                                _radioSource[i] = parts[1] + "分";
                                             }
                                             else
                                             {
