@@ -101,14 +101,14 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         //样题朗读
         private ActorPartA SecondActor()
         {
-            // Despite its name, this value fills the play/pause-button slot, so the button shows
-            // only outside exam, web-experience and experience modes. The sample video never
-            // records, since the record flag at index 1 is "false".
-            string isRecord = (GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode
+            // This value fills the play/pause-button slot, so the button shows only outside exam,
+            // web-experience and experience modes. The sample video never records, since the
+            // record flag at index 1 is "false".
+            string isShowPlayOrStopBtn = (GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode
                 || GlobalVar.CurrentRecord.CurrentExamType == ExamType.WebExperience
                 || GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExperienceMode)
                 ? "false" : "true";
-            string[] methodPrams = new string[] { _readPassage.Video, "false", isRecord, "true", "播放视频", "剩余" };
+            string[] methodPrams = new string[] { _readPassage.Video, "false", isShowPlayOrStopBtn, "true", "播放视频", "剩余" };
             return SelActor("PlayVideo", null, methodPrams);
         }
 
