@@ -129,16 +129,16 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         private ActorPartC SecondActor()
         {
             string content = _retelling.LengthyWriting;
-            string m1 = string.Empty, m2 = string.Empty;
+            string outline = string.Empty, keyword = string.Empty;
             try
             {
                 // LengthyWriting holds '|'-separated fields, and fields 2 and 4 become the two
-                // tooltip lines. For "a|b|c|d|e", m1 is "c" and m2 is "e". With fewer than five
-                // fields the exception is logged and the missing parts stay empty; m1 is still
-                // kept if at least three fields exist.
-                var list1 = content.Split('|');
-                m1 = list1[2];
-                m2 = list1[4];
+                // tooltip lines. For "a|b|c|d|e", outline is "c" and keyword is "e". With fewer
+                // than five fields the exception is logged and the missing parts stay empty;
+                // outline is still kept if at least three fields exist.
+                var fields = content.Split('|');
+                outline = fields[2];
+                keyword = fields[4];
             }
             catch (Exception er)
             {
@@ -147,18 +147,18 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
 
             // In exam and experience modes the play/stop button is hidden on both playbacks. Other
             // modes show it.
-            bool playAudio = !(GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode || GlobalVar.CurrentRecord.CurrentExamType == ExamType.WebExperience || GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExperienceMode);
+            bool isShowPlayOrStopBtn = !(GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExamMode || GlobalVar.CurrentRecord.CurrentExamType == ExamType.WebExperience || GlobalVar.CurrentRecord.CurrentExamType == ExamType.ExperienceMode);
             {
                 _actorPartC = new ActorPartC();//聆听具体细节补充信息
-                _actorPartC.ShowTooltip(m1, m2);
+                _actorPartC.ShowTooltip(outline, keyword);
                 _actorPartC.Visibility = System.Windows.Visibility.Hidden;
                 _actorPartC.FlowControl = new List<Hashtable>();
                 // Timeline: reading countdown of 20, first playback, countdown of 5, second
                 // playback, then preparation countdown of 60.
                 _actorPartC.FlowControl.Add(GetCountDownFlow("OnlyCountDown", 20, true, "请阅读题目", "剩余"));
-                _actorPartC.FlowControl.Add(GetPlayAudioFlow("PlayAudio", _retelling.Audio, playAudio, true, "第一遍播放", "剩余"));
+                _actorPartC.FlowControl.Add(GetPlayAudioFlow("PlayAudio", _retelling.Audio, isShowPlayOrStopBtn, true, "第一遍播放", "剩余"));
                 _actorPartC.FlowControl.Add(GetCountDownFlow("OnlyCountDown", 5, true, "准备放音", "剩余"));
-                _actorPartC.FlowControl.Add(GetPlayAudioFlow("PlayAudio", _retelling.Audio, playAudio, true, "第二遍播放", "剩余"));
+                _actorPartC.FlowControl.Add(GetPlayAudioFlow("PlayAudio", _retelling.Audio, isShowPlayOrStopBtn, true, "第二遍播放", "剩余"));
                 _actorPartC.FlowControl.Add(GetCountDownFlow("OnlyCountDown", 60, true, "请准备", "剩余"));
                 palPartC.Children.Add(_actorPartC);
                 return _actorPartC;
