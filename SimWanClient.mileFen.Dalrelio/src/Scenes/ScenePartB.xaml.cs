@@ -494,7 +494,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             }
         }
 
-        private float[] RetryUpdateScore(string topicId, string px)
+        private float[] RetryUpdateScore(string topicId, string py)
         {
             float[] scoreArray = new float[8];
             string Cont =
@@ -503,12 +503,12 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             dialogResult = MessageBox.Show(Cont, "网络提示", MessageBoxButtons.RetryCancel);
             if (dialogResult == DialogResult.Retry)
             {
-                scoreArray = UserRequest.UpdateScore(topicId, px, _scores);
+                scoreArray = UserRequest.UpdateScore(topicId, py, _scores);
                 if (scoreArray == null)
                 {
                     // Each retry recurses once, so the depth grows with the number of failed
                     // attempts.
-                    return RetryUpdateScore(topicId, px);
+                    return RetryUpdateScore(topicId, py);
                 }
                 else
                 {
