@@ -1569,9 +1569,9 @@ namespace SimWanClient.mileFen.Dalrelio
             }
         }
 
-        private void btnRetelControl(bool type)
+        private void ShowRetelPlayOrPause(bool isPlaying)
         {
-            if (type)
+            if (isPlaying)
             {
                 if (btnRetelPlay.Visibility != Visibility.Collapsed)
                 {
@@ -1610,7 +1610,7 @@ namespace SimWanClient.mileFen.Dalrelio
             {
                 mediaRetelling.Play();
                 isPause = false;
-                btnRetelControl(true);
+                ShowRetelPlayOrPause(true);
             }
             else if (!isPause.HasValue)
             {
@@ -1622,7 +1622,7 @@ namespace SimWanClient.mileFen.Dalrelio
                 {
                     mediaRetelling.Pause();
                     isPause = true;
-                    btnRetelControl(false);
+                    ShowRetelPlayOrPause(false);
                 }
             }
         }
@@ -1682,7 +1682,7 @@ namespace SimWanClient.mileFen.Dalrelio
             if (mediaRetelling.NaturalDuration.HasTimeSpan)
             {
                 isPause = false;
-                btnRetelControl(true);
+                ShowRetelPlayOrPause(true);
             }
             else
             {
@@ -1705,7 +1705,7 @@ namespace SimWanClient.mileFen.Dalrelio
             mediaRetelling.Stop();
             mediaRetelling.Close();
             mediaRetelling.Source = null;
-            btnRetelControl(false);
+            ShowRetelPlayOrPause(false);
             isPause = null;
         }
 
