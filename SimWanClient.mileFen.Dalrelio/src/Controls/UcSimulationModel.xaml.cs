@@ -28,7 +28,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         public event EventHandler VoiceTest;
         public event EventHandler ActionReloadRecord;
         public event EventHandler RestartExam;
-        public event EventHandler HeaderImage;
+        public event EventHandler LoadAllRecord;
 
         private void btnStartExam_Click(object sender, RoutedEventArgs e)
         {
@@ -557,10 +557,10 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// </summary>
         private void btnAllRecord_Click(object sender, RoutedEventArgs e)
         {
-            // Passes the original sender and args through to the HeaderImage subscribers.
-            if (HeaderImage != null)
+            // Passes the original sender and args through to the LoadAllRecord subscribers.
+            if (LoadAllRecord != null)
             {
-                HeaderImage(sender, e);
+                LoadAllRecord(sender, e);
             }
         }
     }
