@@ -27,7 +27,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// Seconds left in the current count. It goes below zero once, on the tick that ends the
         /// step.
         /// </summary>
-        private int _spendTimes = 0;
+        private int _secondsLeft = 0;
         private bool _isPause = false;
         private bool _isShowProcessBar;
         private string _backTitleInfo;
@@ -486,7 +486,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             // more handler, and the count drops by several seconds per tick.
             _timerClock.Tick -= TimerTick;
 
-            _spendTimes = spendTime;
+            _secondsLeft = spendTime;
 
             Dispatcher.Invoke(new Action(() =>
             {
@@ -537,7 +537,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
 
 
 
-            // One tick per second, so _spendTimes and _totleTime are whole seconds.
+            // One tick per second, so _secondsLeft and _totleTime are whole seconds.
             _timerClock.Interval = new TimeSpan(0, 0, 1);
             _timerClock.Tick += TimerTick;
             // While paused the timer stays stopped. GoOnProcess or the play button starts it
@@ -548,11 +548,11 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
 
         private void TimerTick(object sender, EventArgs e)
         {
-            _spendTimes--;
+            _secondsLeft--;
 
             // The step ends one tick after the count reaches zero. A count of 10 fires the
             // callback on the 11th tick.
-            if (_spendTimes < 0)
+            if (_secondsLeft < 0)
             {
                 // Take the callback before ResetTimerTick, which clears _playBack.
                 Action playBack = _playBack;
@@ -570,9 +570,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         timerBar.Value = CommonMediaElement.Position.TotalSeconds;
                         // Audio with the play button follows the real position instead of the tick
                         // count. Total 60 and position 42.7 gives 17 seconds left.
-                        _spendTimes = (int)(_totleTime - CommonMediaElement.Position.TotalSeconds);
-                        lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
-                        if (_spendTimes == 0)
+                        _secondsLeft = (int)(_totleTime - CommonMediaElement.Position.TotalSeconds);
+                        lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
+                        if (_secondsLeft == 0)
                         {
                             // Whole-second rounding can leave the bar just short of the end, so at
                             // 0 seconds left it is drawn full.
@@ -589,22 +589,22 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     if (_videoPosition > 0)
                     {
                         timerBar.Value = _videoPosition;
-                        _spendTimes = (int)(_totleTime - _videoPosition);
-                        lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
-                        if (_spendTimes == 0)
+                        _secondsLeft = (int)(_totleTime - _videoPosition);
+                        lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
+                        if (_secondsLeft == 0)
                         {
                             timerBar.Value = timerBar.Maximum;
                         }
                     }
                     else
                     {
-                        lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
+                        lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
                         timerBar.Value = timerBar.Value + 1;//录制视频  
                     }
                 }
                 else
                 {
-                    lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
+                    lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
                     timerBar.Value = timerBar.Value + 1;
                 }
             }
@@ -636,9 +636,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         if (_videoPosition > 0)
                         {
                             timerBar.Value = _videoPosition;
-                            _spendTimes = (int)(_totleTime - _videoPosition);
-                            lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
-                            if (_spendTimes == 0)
+                            _secondsLeft = (int)(_totleTime - _videoPosition);
+                            lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
+                            if (_secondsLeft == 0)
                             {
                                 timerBar.Value = timerBar.Maximum;
                             }
@@ -646,7 +646,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         }
                         else
                         {
-                            lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
+                            lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
                             timerBar.Value = timerBar.Value + 1;
                         }
 
@@ -662,7 +662,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         // again restarts the full count from _totleTime.
                         NoticeProxy.GetInstance().ClickPlayVideo(false);
                         lblProTitle.Text = _proTitleInfo;
-                        _spendTimes = _totleTime;
+                        _secondsLeft = _totleTime;
                         _timerClock.Start();
                         btnImage.Source = imageStop;
                         isPlayOrPause = true;
@@ -680,9 +680,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                             if (_videoPosition > 0)
                             {
                                 timerBar.Value = _videoPosition;
-                                _spendTimes = (int)(_totleTime - _videoPosition);
-                                lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
-                                if (_spendTimes == 0)
+                                _secondsLeft = (int)(_totleTime - _videoPosition);
+                                lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
+                                if (_secondsLeft == 0)
                                 {
                                     timerBar.Value = timerBar.Maximum;
                                 }
@@ -694,8 +694,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                                 // With no playback position, the remaining time is set to 0. The
                                 // next tick then drops below zero and ends the step with its
                                 // callback.
-                                _spendTimes = 0;
-                                lblBackTitle.Text = _backTitleInfo + _spendTimes + " 秒";
+                                _secondsLeft = 0;
+                                lblBackTitle.Text = _backTitleInfo + _secondsLeft + " 秒";
                                 timerBar.Value = timerBar.Value + 1;
                             }
 
