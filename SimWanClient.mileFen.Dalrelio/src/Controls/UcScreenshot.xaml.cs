@@ -274,7 +274,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         private void GetMainGridImg()
         {
             RenderTargetBitmap bmp = new RenderTargetBitmap((int)RectBg.ActualWidth,
-                 (int)RectBg.ActualHeight * 2, 96, 96, PixelFormats.Pbgra32);
+                 (int)RectBg.ActualHeight * 2, dpiX, dpiY, PixelFormats.Pbgra32);
             bmp.Render(RectBg);
 
             string filePath = Environment.CurrentDirectory + "/chart.png";
@@ -305,7 +305,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             drawingContext.DrawRectangle(vb, null, new Rect(0, 0, width, height));
             drawingContext.Close();
-            RenderTargetBitmap rtb = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Default);
+            RenderTargetBitmap rtb = new RenderTargetBitmap(width, height, dpiX, dpiY, PixelFormats.Default);
             RenderOptions.SetBitmapScalingMode(rtb, BitmapScalingMode.LowQuality);
             rtb.Render(drawingVisual);
             return rtb;
@@ -421,7 +421,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     saveImgWidth, saveImgHeight, desktopDc, 
                     (int)(PointToScreen(point).X + centerLeftWidth + 3), 
                     (int)(PointToScreen(point).Y + topHeight + 3), 
-                    (int)0x00CC0020);
+                    (int)CopyPixelOperation.SourceCopy);
                 NativeMethods.ReleaseDC(NativeMethods.GetDesktopWindow(), desktopDc);
                 // While its HDC is out, the Graphics keeps the bitmap locked. It has to be
                 // released before ToBitmapSource reads myImage.
