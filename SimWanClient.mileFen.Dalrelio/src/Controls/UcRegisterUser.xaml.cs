@@ -763,8 +763,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         private bool CheckRegistInfo(bool isBtnClick)
         {
             // All checks run even after one fails, so every field shows its own message at once.
-            bool isReg = true;
-            isReg = CheckUserName(isBtnClick);
+            bool isReg = CheckUserName(isBtnClick);
 
             if (!CheckPassword(false))
                 isReg = false;
