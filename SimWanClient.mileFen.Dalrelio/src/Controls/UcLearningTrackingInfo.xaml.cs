@@ -550,14 +550,14 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                         url = url + "&ExamplePaperID=" + GlobalVar.CurrentRecord.CurrentPaperId;
                         GlobalVar.TempProperties["pop_Html_url"] = url;
                         CommonPageSwitching.CurrAction = string.Empty;
-                        System.Action backGroundAction = delegate
+                        System.Action downloadAction = delegate
                                                                        {
                                                                            EmptyPlayer.StopAll();
                                                                            DownloadUrlHttp.DownloadUrlToFile(url, "express.html");
                                                                        };
 
                         // The page is downloaded before the caller opens express.html.
-                        backGroundAction();
+                        downloadAction();
                     }
                     return true;
                 }
