@@ -392,8 +392,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 // panel moves down 45 to leave room for it.
                 spHint.Visibility = Visibility.Visible;
                 spHint.Children.Add(new Controls.UcBtnHint());
-                var margin = new Thickness(0, 45, 0, 0);
-                testPanel.Margin = margin;
+                testPanel.Margin = new Thickness(0, 45, 0, 0);
             }
         }
     }

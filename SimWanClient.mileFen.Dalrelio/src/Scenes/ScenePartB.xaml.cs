@@ -119,8 +119,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 spHint.Children.Add(new Controls.UcBtnHint());
                 // In speak-response mode the hint panel is shown, and the test panel moves down 45
                 // units so the hint does not cover it.
-                Thickness t = new Thickness(0, 45, 0, 0);
-                testPanel.Margin = t;
+                testPanel.Margin = new Thickness(0, 45, 0, 0);
             }
             // These are rebuilt on every load so a revisited scene does not carry over scores or
             // details from an earlier pass.
@@ -499,8 +498,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             float[] scoreArray = new float[8];
             string Cont =
                        "您好，网络连接中断了…\r\n\r\n请让家长或老师检查一下网线是否插好或者无线网络是否正常连接。\r\n网络恢复连接后，请再点击【重试】\r\n点击【取消】关闭客户端。";
-            DialogResult dialogResult = DialogResult.None;
-            dialogResult = MessageBox.Show(Cont, "网络提示", MessageBoxButtons.RetryCancel);
+            DialogResult dialogResult = MessageBox.Show(Cont, "网络提示", MessageBoxButtons.RetryCancel);
             if (dialogResult == DialogResult.Retry)
             {
                 scoreArray = UserRequest.UpdateScore(topicId, py, _scores);

@@ -79,8 +79,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             {
                 spHint.Visibility = System.Windows.Visibility.Visible;
                 spHint.Children.Add(new Controls.UcBtnHint());
-                var thick = new Thickness(0, 45, 0, 0);
-                palPartC.Margin = thick;
+                palPartC.Margin = new Thickness(0, 45, 0, 0);
             }
         }
 
