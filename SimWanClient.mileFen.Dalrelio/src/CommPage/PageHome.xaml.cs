@@ -311,17 +311,17 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         /// <param name="show"></param>
         private void ShowWaitePanel(bool show)
         {
-            var doubleAnimationUsingKeyFrames = (Storyboard)
+            var rotationStory = (Storyboard)
                                                 FindResource("RotationStory");
             if (show)
             {
-                doubleAnimationUsingKeyFrames.Begin();
+                rotationStory.Begin();
                 MaskGrayItem.Visibility = Visibility.Visible;
             }
             else
             {
                 MaskGrayItem.Visibility = Visibility.Hidden;
-                doubleAnimationUsingKeyFrames.Stop();
+                rotationStory.Stop();
             }
         }
 
