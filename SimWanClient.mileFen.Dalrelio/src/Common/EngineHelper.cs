@@ -82,10 +82,10 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
             // Convert.ToInt32 turns a missing key into 0. A reply without ErrorCode is therefore
             // not retried, and one without Result returns 0.
-            int error_code = System.Convert.ToInt32(table["ErrorCode"]);
+            int errorCode = System.Convert.ToInt32(table["ErrorCode"]);
             // 1017 brings up the network retry prompt. Choosing Cancel there goes through
             // App.KillSelf.
-            if (error_code == 1017)
+            if (errorCode == 1017)
             {
                 if (MessageBoxResults.Yes == RetryEvaluate())
                 {
@@ -108,9 +108,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             Hashtable table = UserRequest.SaveTopicRecord(topicExamRecored, datzPath, partBppr, evalLogDetail);
 
-            int error_code = System.Convert.ToInt32(table["ErrorCode"]);
+            int errorCode = System.Convert.ToInt32(table["ErrorCode"]);
             // Same 1017 retry rule as SaveExamRecord.
-            if (error_code == 1017)
+            if (errorCode == 1017)
             {
                 if (MessageBoxResults.Yes == RetryEvaluate())
                 {
@@ -127,9 +127,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                                                 string partBppr, int studyTaskId, string evalLogDetail)
         {
             Hashtable table = UserRequest.SaveStudyTaskRecord(topicExamRecored, datzPath, partBppr, studyTaskId, evalLogDetail);
-            int error_code = System.Convert.ToInt32(table["ErrorCode"]);
+            int errorCode = System.Convert.ToInt32(table["ErrorCode"]);
             // Same 1017 retry rule as SaveExamRecord.
-            if (error_code == 1017)
+            if (errorCode == 1017)
             {
                 if (MessageBoxResults.Yes == RetryEvaluate())
                 {
