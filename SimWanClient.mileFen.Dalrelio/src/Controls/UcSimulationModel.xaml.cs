@@ -46,7 +46,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             }
         }
         #endregion
-        #region <![CDATA[ä¸Šä¸é¢]]>äºç»æçä¸æäº¤è¯·æ±
+        #region 提交请求
 
         private void btnSubmitAnswer_Click(object sender, RoutedEventArgs e)
         {
@@ -81,7 +81,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             }
         }
 
-        #region <![CDATA[ç¶æä¿¡æ¯]]>
+        #region 状态信息
         /// <summary>
         /// On the report-type pages, five of the navigation buttons lose their highlight. Other
         /// pages leave the highlights as they are.
