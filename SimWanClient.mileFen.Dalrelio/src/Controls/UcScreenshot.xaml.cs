@@ -382,8 +382,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 Rect selectedRect = new Rect(
                 centerLeftWidth + 2,
                 topHeight + 2,
-                (double)(saveImgWidth),
-                (double)(saveImgHeight));
+                saveImgWidth,
+                saveImgHeight);
                 myImage = CopyFromScreenSnapshot2(selectedRect);
 
                 return ImageHelp.ToBitmapSource(myImage);
