@@ -103,8 +103,8 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 if (_paperExamRecord == null || string.IsNullOrEmpty(_paperExamRecord.RecordDetail.Detail))
                 {
                     ClientLog.Log.Error("ExamReport::GetExamData:PaperExamRecord is null");
-                    string str = "保存考试数据失败，建议您重启客户端！\r\n单击【确定】，关闭客户端。\r\n单击【取消】，停留在本页面。";
-                    var pop = new MyMessageBox(str, "提示", MyMessageBoxButtons.YesNo);
+                    string message = "保存考试数据失败，建议您重启客户端！\r\n单击【确定】，关闭客户端。\r\n单击【取消】，停留在本页面。";
+                    var pop = new MyMessageBox(message, "提示", MyMessageBoxButtons.YesNo);
                     pop.ShowDialog();
                     if (pop.Result ==MessageBoxResults.Yes)
                     App.KillSelf();
@@ -469,7 +469,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             // Clicks are ignored while a share is still running.
             if (!_workerShare.IsBusy)
             {
-                _workerShare.RunWorkerAsync((object)e);
+                _workerShare.RunWorkerAsync(e);
             }
         }
         #endregion

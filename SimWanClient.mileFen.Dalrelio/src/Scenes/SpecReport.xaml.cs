@@ -81,8 +81,8 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
                 if (_topicExamRecord == null||string.IsNullOrEmpty(_topicExamRecord.RecordDetail.Detail))
                 {
                     ClientLog.Log.Error("SpecReport::InitSpecReport:TopicExamRecord is null");
-                    string s = "保存考试数据失败，建议您重启客户端！\r\n单击【确定】，关闭客户端。\r\n单击【取消】，停留在本页面。";
-                    var dialog = new MyMessageBox(s, "提示", MyMessageBoxButtons.YesNo);
+                    string message = "保存考试数据失败，建议您重启客户端！\r\n单击【确定】，关闭客户端。\r\n单击【取消】，停留在本页面。";
+                    var dialog = new MyMessageBox(message, "提示", MyMessageBoxButtons.YesNo);
                     dialog.ShowDialog();
                     if (dialog.Result == MessageBoxResults.Yes) App.KillSelf();
                     LayoutRoot.Visibility = Visibility.Collapsed;
