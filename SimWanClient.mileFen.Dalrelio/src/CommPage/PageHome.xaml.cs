@@ -221,8 +221,8 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         /// <param name="e"></param>
         private void linkForgetPwd_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            string linkers = CommHelper.ReadAppConfig("linkers", "DiscuzGetPwd");//忘记密码论坛地址
-            CommHelper.OpenUrlInBrowser(linkers, true, "getpw");
+            string forgetPwdUrl = CommHelper.ReadAppConfig("linkers", "DiscuzGetPwd");//忘记密码论坛地址
+            CommHelper.OpenUrlInBrowser(forgetPwdUrl, true, "getpw");
 
         }
 
