@@ -85,7 +85,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             int errorCode = System.Convert.ToInt32(table["ErrorCode"]);
             // 1017 brings up the network retry prompt. Choosing Cancel there goes through
             // App.KillSelf.
-            if (errorCode == 1017)
+            if (errorCode == (int)ErrorCodeType.NetError)
             {
                 if (MessageBoxResults.Yes == RetryEvaluate())
                 {
@@ -110,7 +110,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
             int errorCode = System.Convert.ToInt32(table["ErrorCode"]);
             // Same 1017 retry rule as SaveExamRecord.
-            if (errorCode == 1017)
+            if (errorCode == (int)ErrorCodeType.NetError)
             {
                 if (MessageBoxResults.Yes == RetryEvaluate())
                 {
@@ -129,7 +129,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             Hashtable table = UserRequest.SaveStudyTaskRecord(topicExamRecored, datzPath, partBppr, studyTaskId, evalLogDetail);
             int errorCode = System.Convert.ToInt32(table["ErrorCode"]);
             // Same 1017 retry rule as SaveExamRecord.
-            if (errorCode == 1017)
+            if (errorCode == (int)ErrorCodeType.NetError)
             {
                 if (MessageBoxResults.Yes == RetryEvaluate())
                 {
@@ -195,7 +195,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         {
                             return;
                         }
-                        if (result.ErrorCode == 1017)
+                        if (result.ErrorCode == (int)ErrorCodeType.NetError)
                         {
                             EvalEvent.Set();
                             return;
@@ -212,7 +212,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 // result from the worker then finds the callback cleared, and once another
                 // Evaluate has started it neither answers nor signals.
                 EvalEvent.WaitOne(60 * 1000);
-                if (result.ErrorCode == 1017)
+                if (result.ErrorCode == (int)ErrorCodeType.NetError)
                 {
                     // Keeps prompting and re-sending until a non-1017 result arrives or the user
                     // cancels.
@@ -279,7 +279,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 ClientLog.Log.Info("EngineHelper::RetryEvaluate: Retry Evaluate...");
 
                 result = UserRequest.Evaluate(evalOptions, distFile);
-                if (result.ErrorCode == 1017)
+                if (result.ErrorCode == (int)ErrorCodeType.NetError)
                 {
                     return RetryEvaluate(evalOptions, distFile);
                 }
