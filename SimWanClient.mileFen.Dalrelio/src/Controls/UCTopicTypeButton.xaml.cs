@@ -14,7 +14,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// Application.Current must exist, and a missing key yields a null style.
         /// </summary>
         private readonly Style _blueStyle = (Style)Application.Current.Resources["blue_btn"];
-        private readonly Style _whiteStyle = (Style)Application.Current.Resources["shallblue_btn"];
+        private readonly Style _lightBlueStyle = (Style)Application.Current.Resources["shallblue_btn"];
         #endregion
         #region 成员
         public string ContentStr { get; set; }
@@ -50,7 +50,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
 
         public void ResetQuesTypeBtnStyle(UcTopicTypeButton ucButon)
         {
-            ucButon.btnType.Style = _whiteStyle;
+            ucButon.btnType.Style = _lightBlueStyle;
             ucButon.btnType.Foreground = Brushes.Black;
         }
 
