@@ -104,7 +104,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <summary>
         /// 起点
         /// </summary>
-        private Point point = new Point(0, 0);
+        private Point origin = new Point(0, 0);
 
         /// <summary>
         /// 是否使用GDI32DLL
@@ -182,7 +182,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <summary>
         /// 保存检查通过的图片源
         /// </summary>
-        private Bitmap myImage;
+        private Bitmap croppedImage;
 
         /// <summary>
         /// 屏幕快照
@@ -244,7 +244,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         {
             // Only takes a picture when none has been made yet. Later captures come from mouse-up
             // handlers.
-            if (myImage == null)
+            if (croppedImage == null)
             {
 
                 //默认为假
@@ -349,10 +349,10 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// </summary>
         /// <param name="region">截取对象.</param>
         /// <returns>返回位图</returns>
-        private Bitmap CopyFromScreenSnapshot2(Rect region)
+        private Bitmap CopyBitmapFromScreenSnapshot(Rect region)
         {
             // Same crop as above, but returns the Drawing bitmap itself so the caller keeps it as
-            // myImage.
+            // croppedImage.
             System.Drawing.Rectangle sourceRect = ImageHelp.ToRectangle(region);
             System.Drawing.Rectangle destRect = new System.Drawing.Rectangle(0, 0, sourceRect.Width, sourceRect.Height);
             if (screenSnapshot != null)
@@ -384,9 +384,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 topHeight + 2,
                 saveImgWidth,
                 saveImgHeight);
-                myImage = CopyFromScreenSnapshot2(selectedRect);
+                croppedImage = CopyBitmapFromScreenSnapshot(selectedRect);
 
-                return ImageHelp.ToBitmapSource(myImage);
+                return ImageHelp.ToBitmapSource(croppedImage);
             }
             catch (Exception)
             {
@@ -409,9 +409,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 // Copies from the live desktop at the frame's screen position: the control origin
                 // in screen pixels plus the panel offsets plus 3. A control at (100, 200) with the
                 // default panels reads from (253, 253).
-                myImage = new Bitmap(saveImgWidth, saveImgHeight);
+                croppedImage = new Bitmap(saveImgWidth, saveImgHeight);
 
-                Graphics graphics = Graphics.FromImage(myImage);
+                Graphics graphics = Graphics.FromImage(croppedImage);
                 //获取屏幕句柄  
                 IntPtr bitmapDc = graphics.GetHdc();
                 //获取窗体句柄  
@@ -419,16 +419,16 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 //复制内容  
                 NativeMethods.BitBlt(bitmapDc, 0, 0,
                     saveImgWidth, saveImgHeight, desktopDc, 
-                    (int)(PointToScreen(point).X + centerLeftWidth + 3), 
-                    (int)(PointToScreen(point).Y + topHeight + 3), 
+                    (int)(PointToScreen(origin).X + centerLeftWidth + 3), 
+                    (int)(PointToScreen(origin).Y + topHeight + 3), 
                     (int)CopyPixelOperation.SourceCopy);
                 NativeMethods.ReleaseDC(NativeMethods.GetDesktopWindow(), desktopDc);
                 // While its HDC is out, the Graphics keeps the bitmap locked. It has to be
-                // released before ToBitmapSource reads myImage.
+                // released before ToBitmapSource reads croppedImage.
                 graphics.ReleaseHdc(bitmapDc);
                 graphics.Dispose();
 
-                return ImageHelp.ToBitmapSource(myImage);
+                return ImageHelp.ToBitmapSource(croppedImage);
             }
             catch (Exception ex)
             {
@@ -538,7 +538,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             {
 
                 //如果第一次没有截图成功，要执行截图事件
-                if (myImage == null)
+                if (croppedImage == null)
                 {
 
                     //默认为假
@@ -572,8 +572,8 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 saveImgName = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources/Temp/" + Guid.NewGuid().ToString() + ".png");
 
                 //保存成功
-                if (myImage != null)
-                    myImage.Save(saveImgName, System.Drawing.Imaging.ImageFormat.Png);
+                if (croppedImage != null)
+                    croppedImage.Save(saveImgName, System.Drawing.Imaging.ImageFormat.Png);
             }
             catch (Exception ex)
             {
@@ -664,14 +664,14 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                     // sender is the element this handler is attached to; in the XAML shown that is
                     // the control itself. Unless it carries one of the handle names, 3 is returned
                     // and both axes are passed on.
-                    int isWhat = GetHowDragRect(ef.Name);
+                    int dragAxis = GetHowDragRect(ef.Name);
 
-                    if (1 == isWhat)
+                    if (1 == dragAxis)
                     {
                         //处理拖放左边的框
                         DragImgRect(newOffsetX, 0);
                     }
-                    else if (2 == isWhat)
+                    else if (2 == dragAxis)
                         //处理拖放上面的框
                         DragImgRect(0, newOffsetY);
                     else
