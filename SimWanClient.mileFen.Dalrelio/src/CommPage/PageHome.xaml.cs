@@ -412,7 +412,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         {
             _workLogin.ReportProgress(0);  //即刻向_workLogin_ProgressChanged方法返回，显示正在登陆界面
             var userName = e.Argument.ToString();  //_worker.RunWorkerAsync异步开始时输入的参数
-            var userPwd = (string)Dispatcher.Invoke(new Func<string>(() => TbPassWord.Password)); // the box belongs to the UI thread
+            var userPwd = Dispatcher.Invoke(new Func<string>(() => TbPassWord.Password)); // the box belongs to the UI thread
             e.Result = Login(userName, userPwd);  //完成操作后return e.Result
         }
         #endregion
