@@ -210,7 +210,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
             this.btnContractC.Click += new RoutedEventHandler(btnContractC_Click);
             this.btnExamAgain.Click += new RoutedEventHandler(btnExamAgain_Click);
 
-            this.PreviewKeyDown += new KeyEventHandler(SimShell_PreviewKeyDown);
+            this.PreviewKeyDown += new KeyEventHandler(ExamReport_PreviewKeyDown);
 
             // Must be true, or the ReportProgress call in DoWork throws InvalidOperationException.
             this._workerShare.WorkerReportsProgress = true;
@@ -505,7 +505,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
 
         #region 按键控制
         //屏蔽系统键 alt F4 空格 Tab 回车
-        private void SimShell_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void ExamReport_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Handled in the preview phase so page controls never receive these keys. Alt
             // combinations arrive as Key.System.

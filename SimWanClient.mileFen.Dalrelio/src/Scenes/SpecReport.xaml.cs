@@ -131,7 +131,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         {
             this.Loaded += SpecReport_Loaded;
             this.Unloaded += SpecReport_Unloaded;
-            this.PreviewKeyDown += SimShell_PreviewKeyDown;
+            this.PreviewKeyDown += SpecReport_PreviewKeyDown;
             // Must stay true: DoWork calls ReportProgress to show the wait popup, and a
             // BackgroundWorker without progress reporting throws on that call.
             _workerShare.WorkerReportsProgress = true;
@@ -387,7 +387,7 @@ namespace SimWanClient.mileFen.Dalrelio.Scenes
         /// Space and Return are blocked as well, so the buttons on this page cannot be pressed from
         /// the keyboard.
         /// </summary>
-        private void SimShell_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void SpecReport_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             //屏蔽掉ALT+TAB键
             if (e.Key == Key.System ||
