@@ -1451,7 +1451,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
             {
                 myMessageBox = new MyMessageBox(errorInfo, "网络提示", MyMessageBoxButtons.Ok);
-                myMessageBox.Owner = (Window)NoticeProxy.GetInstance().Shell;
+                myMessageBox.Owner = NoticeProxy.GetInstance().Shell;
                 myMessageBox.ShowDialog();
             }));
             App.KillSelf();
@@ -1495,7 +1495,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     Application.Current.Dispatcher.Invoke((Action)(() =>
                     {
                         myMessageBox = new MyMessageBox(errorInfo, "网络提示", MyMessageBoxButtons.RetryCancel);
-                        myMessageBox.Owner = (Window)NoticeProxy.GetInstance().Shell;
+                        myMessageBox.Owner = NoticeProxy.GetInstance().Shell;
                         myMessageBox.ShowDialog();
                     }));
                     // Cancel leaves the flag set, and the client is closed below.
@@ -1641,7 +1641,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                         Application.Current.Dispatcher.Invoke((Action)(() =>
                         {
                             myMessageBox = new MyMessageBox(errorInfo, "网络提示", MyMessageBoxButtons.RetryCancel);
-                            myMessageBox.Owner = (Window)NoticeProxy.GetInstance().Shell;
+                            myMessageBox.Owner = NoticeProxy.GetInstance().Shell;
                             myMessageBox.ShowDialog();
                         }));
                         if (myMessageBox.Result == MessageBoxResults.Yes)
