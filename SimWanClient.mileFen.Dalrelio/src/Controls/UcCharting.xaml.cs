@@ -21,7 +21,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         public UcCharting(List<PaperExamRecord> listHis)
         {
             InitializeComponent();
-            showColumnChart(listHis);
+            showLineChart(listHis);
             LinearAxis Y1Axis = new LinearAxis();
             Y1Axis.Orientation = AxisOrientation.Y;
             Y1Axis.Location = AxisLocation.Left;
@@ -36,7 +36,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// <summary>
         /// 绘控件
         /// </summary>
-        private void showColumnChart(List<PaperExamRecord> listHis)
+        private void showLineChart(List<PaperExamRecord> listHis)
         {
             try
             {
