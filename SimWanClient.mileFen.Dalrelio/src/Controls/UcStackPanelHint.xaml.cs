@@ -20,21 +20,21 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         public void Initialize(string color, string num, string hint)
         {
             System.Windows.Media.BrushConverter brushConverter = new System.Windows.Media.BrushConverter();
-            string[] arr;
+            string[] colors;
             // Only the exact, case-sensitive "black" selects the grey scheme; any other value,
             // including null, gets orange.
             if (color == "black")
             {
-                arr = new string[] { "#FF666666", "#000000" };
+                colors = new string[] { "#FF666666", "#000000" };
             }
             else
             {
-                arr = new string[] { "#FFFF9900", "#FFFF6600" };
+                colors = new string[] { "#FFFF9900", "#FFFF6600" };
             }
             // Index 0 is the badge background and index 1 the hint text colour; both schemes must
             // keep this order.
-            this.gridNum.Background = (Brush)brushConverter.ConvertFromString(arr[0]);
-            this.txtHint.Foreground = (Brush)brushConverter.ConvertFromString(arr[1]);
+            this.gridNum.Background = (Brush)brushConverter.ConvertFromString(colors[0]);
+            this.txtHint.Foreground = (Brush)brushConverter.ConvertFromString(colors[1]);
             this.txtNum.Text = num;
             this.txtHint.Text = hint;
         }
