@@ -73,16 +73,16 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         private string PrintScreen(Grid grid, string recordId)
         {
             string picPath = string.Empty;
-            string tempPicPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\UserData\UserShareImg");
+            string shareImgFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\UserData\UserShareImg");
             // Invoke blocks until the delegate has run on the UI thread, which rendering the grid
             // requires. picPath is read only after that.
             this.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (!Directory.Exists(tempPicPath))
+                    if (!Directory.Exists(shareImgFolder))
                     {
-                        Directory.CreateDirectory(tempPicPath);
+                        Directory.CreateDirectory(shareImgFolder);
                     }
-                    picPath = string.Format("{0}/{1}.gif", tempPicPath, recordId);
+                    picPath = string.Format("{0}/{1}.gif", shareImgFolder, recordId);
                     // The picture is cached per record ID. If a file for this record already
                     // exists, its path is returned and the panel is not rendered again.
                     if (!File.Exists(picPath))
@@ -219,10 +219,10 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// </summary>
         private void shareMouseLeave(object sender, MouseEventArgs e)
         {
-            StackPanel p1 = sender as StackPanel;
+            StackPanel panel = sender as StackPanel;
             // A transparent brush rather than a null one keeps the panel hit-testable, so it still
             // receives mouse events.
-            p1.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0, 0, 0, 0));
+            panel.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0, 0, 0, 0));
         }
 
         /// <summary>
@@ -230,9 +230,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
         /// </summary>
         private void shareMouseMove(object sender, MouseEventArgs e)
         {
-            StackPanel p2 = sender as StackPanel;
-            if (p2 != null)
-                p2.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xFF, 0x99, 0x99, 0x99));
+            StackPanel panel = sender as StackPanel;
+            if (panel != null)
+                panel.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(0xFF, 0x99, 0x99, 0x99));
         }
     }
 }
