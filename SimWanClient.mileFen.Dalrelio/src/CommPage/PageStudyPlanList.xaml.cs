@@ -16,9 +16,9 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
     public partial class PageStudyPlanList : System.Windows.Controls.Page
     {
         /// <summary>
-        /// 选择计划ID
+        /// 选择计划的行号
         /// </summary>
-        private static int _planID = 0;
+        private static int _selectedPlanIndex = 0;
         private StudyTaskQueryOption _option;
         private static List<StudyPlan> _planList = null;
         public StudyTaskQueryOption Option
@@ -70,7 +70,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
 
         public static int GetPlanTask()
         {
-            return _planID;
+            return _selectedPlanIndex;
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         /// <param name="e"></param>
         private void txtPlan_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _planID = dataStudyPlanList.SelectedIndex;
+            _selectedPlanIndex = dataStudyPlanList.SelectedIndex;
             StudyPlan task = dataStudyPlanList.SelectedItem as StudyPlan;
             PageStudyPlanDetail detail = new PageStudyPlanDetail();
             detail.TaskId = task.TaskID;
