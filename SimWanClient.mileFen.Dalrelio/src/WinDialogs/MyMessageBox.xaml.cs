@@ -40,7 +40,7 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
             // Must run after SetInfo, which would otherwise overwrite this icon with the style's
             // own.
             if (titleText == "激活提示")
-                this.icon.Source = (System.Windows.Media.ImageSource)new BitmapImage(new Uri(@"../Images/failure.png", UriKind.RelativeOrAbsolute));
+                this.icon.Source = new BitmapImage(new Uri(@"../Images/failure.png", UriKind.RelativeOrAbsolute));
             _currentMengsageBox = this;
         }
         #endregion
@@ -84,21 +84,21 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
             switch (style)
             {
                 case MyMessageBoxButtons.RetryCancel:
-                    this.icon.Source = (System.Windows.Media.ImageSource)new BitmapImage(new Uri(@"../Images/break.png", UriKind.RelativeOrAbsolute));
+                    this.icon.Source = new BitmapImage(new Uri(@"../Images/break.png", UriKind.RelativeOrAbsolute));
                     this.BtnCancel.Content = "取消";
                     this.BtnCancel.Visibility = Visibility.Visible;
                     this.BtnOk.Content = "重试";
                     this.BtnOk.Visibility = Visibility.Visible;
                     break;
                 case MyMessageBoxButtons.YesNo:
-                    this.icon.Source = (System.Windows.Media.ImageSource)new BitmapImage(new Uri(@"../Images/Dexplore.png", UriKind.RelativeOrAbsolute));
+                    this.icon.Source = new BitmapImage(new Uri(@"../Images/Dexplore.png", UriKind.RelativeOrAbsolute));
                     this.BtnCancel.Content = "取消";
                     this.BtnCancel.Visibility = Visibility.Visible;
                     this.BtnOk.Content = "确定";
                     this.BtnOk.Visibility = Visibility.Visible;
                     break;
                 case MyMessageBoxButtons.Ok:
-                    this.icon.Source = (System.Windows.Media.ImageSource)new BitmapImage(new Uri(@"../Images/Info.png", UriKind.RelativeOrAbsolute));
+                    this.icon.Source = new BitmapImage(new Uri(@"../Images/Info.png", UriKind.RelativeOrAbsolute));
                     this.BtnOk.Content = "确定";
                     this.BtnOk.Visibility = Visibility.Visible;
                     // Hidden rather than Collapsed keeps the slot's width, so OK stays in place.
