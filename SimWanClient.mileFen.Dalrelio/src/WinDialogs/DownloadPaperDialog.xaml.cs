@@ -250,9 +250,9 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                         {
-                            EventDownloadArg ex = new EventDownloadArg(false, false, e.Error);                           
+                            EventDownloadArg eventarg = new EventDownloadArg(false, false, e.Error);                           
                             if (DiskExceptionEvent != null)
-                                DiskExceptionEvent(this,ex);
+                                DiskExceptionEvent(this,eventarg);
                             
                             this.txtDownloadProc.Text = "对不起，下载失败，请重新下载！";
                         }));
