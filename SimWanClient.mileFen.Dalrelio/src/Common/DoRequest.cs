@@ -1552,7 +1552,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
             try
             {
-                var productUid = string.Empty;
+                var userName = string.Empty;
 
                 // These keys go into the dictionary the caller passed in, not into a copy. A retry
                 // passes that same dictionary back in, already holding every key from the first
@@ -1569,9 +1569,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 if( GlobalVar.UserInfo != null
                     && !string.IsNullOrEmpty(GlobalVar.UserInfo.UserName) )
                 {
-                    productUid = GlobalVar.UserInfo == null ? "" : GlobalVar.UserInfo.UserName;
-                    CommHelper.SafeAdd(parms, "userId", productUid);
-                    CommHelper.SafeAdd(parms, "userName", productUid);
+                    userName = GlobalVar.UserInfo == null ? "" : GlobalVar.UserInfo.UserName;
+                    CommHelper.SafeAdd(parms, "userId", userName);
+                    CommHelper.SafeAdd(parms, "userName", userName);
 
                     // ToFileTimeUtc converts local time to UTC and counts 100-nanosecond
                     // intervals. The result is a long decimal string that differs on every call.
@@ -1584,7 +1584,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     CommHelper.SafeAdd(parms, "datetime", datetime);
                     CommHelper.SafeAdd(parms, "clientKey", GlobalVar.ClientKey);
 
-                    CommHelper.SafeAdd(parms, "hashKey", CommHelper.CreateHashKey(productUid, uid, GlobalVar.ClientKey, datetime));
+                    CommHelper.SafeAdd(parms, "hashKey", CommHelper.CreateHashKey(userName, uid, GlobalVar.ClientKey, datetime));
                 }
 
                 var str = string.Empty;
@@ -1713,7 +1713,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
             try
             {
-                var productUid = string.Empty;
+                var userName = string.Empty;
 
                 CommHelper.SafeAdd(parms, "productId", ProductInfo.ProductId.ToString());
                 CommHelper.SafeAdd(parms, "machineCode", CommHelper.GetMachineCode());
@@ -1722,9 +1722,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 if( GlobalVar.UserInfo != null
                     && !string.IsNullOrEmpty(GlobalVar.UserInfo.UserName) )
                 {
-                    productUid = GlobalVar.UserInfo == null ? "" : GlobalVar.UserInfo.UserName;
-                    CommHelper.SafeAdd(parms, "userId", productUid);
-                    CommHelper.SafeAdd(parms, "userName", productUid);
+                    userName = GlobalVar.UserInfo == null ? "" : GlobalVar.UserInfo.UserName;
+                    CommHelper.SafeAdd(parms, "userId", userName);
+                    CommHelper.SafeAdd(parms, "userName", userName);
                     string datetime = DateTime.Now.ToFileTimeUtc().ToString();
                     string uid = Guid.NewGuid().ToString().Replace("-", "e");
                     CommHelper.SafeAdd(parms, "uid", uid);
@@ -1732,7 +1732,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     CommHelper.SafeAdd(parms, "clientKey", GlobalVar.ClientKey);
                     // Logs only whether a client key is set, as "***", never the key itself.
                     Log.Debug("GlobalVar.ClientKey=" + (string.IsNullOrEmpty(GlobalVar.ClientKey) ? "" : "***"));
-                    CommHelper.SafeAdd(parms, "hashKey", CommHelper.CreateHashKey(productUid, uid, GlobalVar.ClientKey, datetime));
+                    CommHelper.SafeAdd(parms, "hashKey", CommHelper.CreateHashKey(userName, uid, GlobalVar.ClientKey, datetime));
                 }
 
                 var str = string.Empty;
