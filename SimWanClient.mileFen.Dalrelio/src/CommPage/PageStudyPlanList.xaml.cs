@@ -129,17 +129,17 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            BrushConverter brush = new BrushConverter();
-            string br;
+            BrushConverter brushConverter = new BrushConverter();
+            string color;
             if (value.ToString().Equals("true", StringComparison.OrdinalIgnoreCase))
             {
-                br = "#FF669900";
+                color = "#FF669900";
             }
             else
             {
-                br = "#FFFF3300";
+                color = "#FFFF3300";
             }
-            return brush.ConvertFromString(br) as Brush;
+            return brushConverter.ConvertFromString(color) as Brush;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
