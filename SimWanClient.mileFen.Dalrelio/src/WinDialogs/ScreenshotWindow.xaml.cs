@@ -22,7 +22,7 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
         private string saveImgName = "HeadImg";
         //保存是否持续截屏
         private bool needContinuous = false;
-        private UcScreenshot sc;
+        private UcScreenshot ucScreenshot;
 
         public bool NeedContinuous
         {
@@ -95,17 +95,17 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
         {
             try
             {
-                sc = new UcScreenshot();
-                sc.ScreenImage = ScreenImage;
-                sc.SaveImgHeight = saveImgHeight;
-                sc.SaveImgWidth = saveImgWidth;
+                ucScreenshot = new UcScreenshot();
+                ucScreenshot.ScreenImage = ScreenImage;
+                ucScreenshot.SaveImgHeight = saveImgHeight;
+                ucScreenshot.SaveImgWidth = saveImgWidth;
                 // The control is 30 units shorter than the window and just as wide.
-                sc.Height = this.Height - 30;
-                sc.Width = this.Width;
-                sc.NeedContinuous = needContinuous;
-                sc.btnOK.Click += BtnOk_Click;
-                sc.btnCalcle.Click += BtnCalcle_Click;
-                MyGrid.Children.Add(sc);
+                ucScreenshot.Height = this.Height - 30;
+                ucScreenshot.Width = this.Width;
+                ucScreenshot.NeedContinuous = needContinuous;
+                ucScreenshot.btnOK.Click += BtnOk_Click;
+                ucScreenshot.btnCalcle.Click += BtnCalcle_Click;
+                MyGrid.Children.Add(ucScreenshot);
             }
             catch (Exception er)
             {
@@ -121,7 +121,7 @@ namespace SimWanClient.mileFen.Dalrelio.WinDialogs
             // on is the control's SaveImgName, because this window's SaveImgName is not copied to
             // the control.
             System.Threading.Thread.Sleep(500);
-            NoticeProxy.GetInstance().SetHeaderImage(sc.SaveImgName);
+            NoticeProxy.GetInstance().SetHeaderImage(ucScreenshot.SaveImgName);
             this.Close();
         }
 
