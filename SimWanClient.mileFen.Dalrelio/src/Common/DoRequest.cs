@@ -903,16 +903,16 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 Hashtable hashResult = WebPostEval(dic, fileItems);
 
                 var errorCode = Convert.ToInt32(hashResult["ErrorCode"]);
-                EvaluateLib.EvalResult.ClientEvalResult evalJsonModel = null;
+                EvaluateLib.EvalResult.ClientEvalResult evalResult = null;
                 if (errorCode == (int)ErrorCodeType.NoError)
                 {
-                    evalJsonModel =
+                    evalResult =
                         hashResult["Result"].ToString().JsonToObject<EvaluateLib.EvalResult.ClientEvalResult>();
                 }
 
                 // On a non-zero code, the EvalResult built at the top is replaced by a fresh empty
                 // one. The EvaluatingResult set there is not kept.
-                retEvalInfo.EvalResult = evalJsonModel ?? new EvaluateLib.EvalResult.ClientEvalResult();
+                retEvalInfo.EvalResult = evalResult ?? new EvaluateLib.EvalResult.ClientEvalResult();
                 retEvalInfo.ErrorCode = errorCode;
             }
             catch (Exception ex)
