@@ -107,7 +107,7 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
             string paperName = ExamPaper.PaperName;
             // PaperState is true only for ExamStatus 1, the paper already in progress. The handler
             // uses it to restart without confirming or deducting a count.
-            ExamEventArgs args = new ExamEventArgs(paperId, resPackageId,paperName, this.ExamPaper.ExamStatus==1);
+            ExamEventArgs args = new ExamEventArgs(paperId, resPackageId,paperName, (bool)(this.ExamPaper.ExamStatus==1 ? true : false));
             if (ExamEvent != null) ExamEvent(sender, args);
         }
 
