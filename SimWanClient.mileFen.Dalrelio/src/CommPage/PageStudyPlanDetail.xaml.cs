@@ -72,18 +72,18 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         /// Adds one list row per topic, each wired to start practice. A task with no topics gets a
         /// centred placeholder text instead, and its panel is held between 50 and 152 high.
         /// </summary>
-        private void BindTopicType(StudyPlanTask studyPlanTask, string type, StackPanel bindName)
+        private void BindTopicType(StudyPlanTask studyPlanTask, string type, StackPanel panel)
         {
             if (studyPlanTask.TaskTopicList != null && studyPlanTask.TaskTopicList.Count > 0)
             {
                 foreach (TaskTopicModel item in studyPlanTask.TaskTopicList)
                 {
-                    UcPlanListView planReadListView = new UcPlanListView();
+                    UcPlanListView planListView = new UcPlanListView();
 
-                    planReadListView.TopicType = type;
-                    planReadListView.TaskTopicModel = item;
-                    planReadListView.PlanTaskEvent += StartPartice; ;
-                    bindName.Children.Add(planReadListView);
+                    planListView.TopicType = type;
+                    planListView.TaskTopicModel = item;
+                    planListView.PlanTaskEvent += StartPartice; ;
+                    panel.Children.Add(planListView);
                 }
             }
             else
@@ -95,11 +95,11 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 lbTextBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
 
                 lbTextBlock.Margin = new Thickness(0, 15, 0, 0);
-                bindName.MinHeight = 50;
-                bindName.MaxHeight = 152;
-                bindName.Children.Add(lbTextBlock);
-                bindName.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-                bindName.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                panel.MinHeight = 50;
+                panel.MaxHeight = 152;
+                panel.Children.Add(lbTextBlock);
+                panel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+                panel.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             }
         }
 
