@@ -1467,9 +1467,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             try
             {
-                var str = WebUtil.DoGet(url, parms);
+                var reply = WebUtil.DoGet(url, parms);
                 _webRetryCount = 0;
-                return str;
+                return reply;
             }
             catch (Exception ex)
             {
@@ -1587,17 +1587,17 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     CommHelper.SafeAdd(parms, "hashKey", CommHelper.CreateHashKey(userName, uid, GlobalVar.ClientKey, datetime));
                 }
 
-                var str = string.Empty;
+                var reply = string.Empty;
                 // With files the multipart overload is used; with a null file map, a plain form
                 // post.
                 if (fileItems != null)
-                    str = WebUtil.DoPost(url, parms, fileItems);
+                    reply = WebUtil.DoPost(url, parms, fileItems);
                 else
-                    str = WebUtil.DoPost(url, parms);
+                    reply = WebUtil.DoPost(url, parms);
 
                 // A reply that parses to null is turned into an exception here. It then takes the
                 // 9999 path below instead of reaching Validate.
-                hashResult = str.JsonToObject<Hashtable>();
+                hashResult = reply.JsonToObject<Hashtable>();
                 if (hashResult == null)
                 {
                     throw new Exception("hashResult is null");
@@ -1735,13 +1735,13 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     CommHelper.SafeAdd(parms, "hashKey", CommHelper.CreateHashKey(userName, uid, GlobalVar.ClientKey, datetime));
                 }
 
-                var str = string.Empty;
+                var reply = string.Empty;
                 if (fileItems != null)
-                    str = WebUtil.DoPost(url, parms, fileItems);
+                    reply = WebUtil.DoPost(url, parms, fileItems);
                 else
-                    str = WebUtil.DoPost(url, parms);
+                    reply = WebUtil.DoPost(url, parms);
 
-                hashResult = str.JsonToObject<Hashtable>();
+                hashResult = reply.JsonToObject<Hashtable>();
                 if (hashResult == null)
                 {
                     throw new Exception("hashResult is null");
