@@ -17,7 +17,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         public int TaskId { get; set; }
         private void InitEvent()
         {
-            MoreTest.Click += MoreTest_Click; ;
+            MoreTest.Click += MoreTest_Click;
             this.Loaded += PageStudyPlanDetail_Loaded;
         }
         public PageStudyPlanDetail()
@@ -82,7 +82,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
 
                     planListView.TopicType = type;
                     planListView.TaskTopicModel = item;
-                    planListView.PlanTaskEvent += StartPartice; ;
+                    planListView.PlanTaskEvent += StartPartice;
                     panel.Children.Add(planListView);
                 }
             }
