@@ -497,12 +497,12 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         /// <summary>
         /// 获取指定题型的脚本路径
         /// </summary>
-        /// <param name="enumString"></param>
+        /// <param name="examType"></param>
         /// <returns></returns>
-        public static string GetSpecScript(ExamType enumString)
+        public static string GetSpecScript(ExamType examType)
         {
             string filename = System.AppDomain.CurrentDomain.BaseDirectory;
-            switch (enumString)
+            switch (examType)
             {
                 case ExamType.SpeakRead:
                     filename = Path.Combine(filename, @"Scripts\SpeakRead.xml");
@@ -516,7 +516,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 default:
                     // An unmatched type is only logged. The base directory itself is returned, not
                     // a script file.
-                    ClientLog.Log.Error("GetSpecScript no match ExamType examtype=" + enumString);
+                    ClientLog.Log.Error("GetSpecScript no match ExamType examtype=" + examType);
                     break;
             }
             return filename;
