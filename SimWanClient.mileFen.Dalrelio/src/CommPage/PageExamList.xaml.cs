@@ -82,10 +82,10 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 this.btnRenew.Visibility = Visibility.Visible;
                 this.SpResouseList.Children.Clear();
 
-                var list = CacheManager.GetCacheExamResPackage();
-                if (list != null)
+                var cachedPackages = CacheManager.GetCacheExamResPackage();
+                if (cachedPackages != null)
                 {
-                    bool blagIsExpanded = false;
+                    bool anyCachedExpanded = false;
                     _ucResPackageList = new List<UcResourcePackage>();
                     for (int i = 0; i < _resourcePackages.Count; i++)
                     {
@@ -98,19 +98,19 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                         // Every cached control is scanned, so by the end of i == 0 the flag shows
                         // whether any package was expanded before. Matching ResPackageId values
                         // carry each package's expansion state over from the previous build.
-                        for (int j = 0; j < list.Count; j++)
+                        for (int j = 0; j < cachedPackages.Count; j++)
                         {
-                            if(list[j].epResoucePackage.IsExpanded)
+                            if(cachedPackages[j].epResoucePackage.IsExpanded)
                             {
-                                blagIsExpanded = true;
+                                anyCachedExpanded = true;
                             }
-                            if(_resourcePackages[i].ResPackageId == list[j].ResPackageId)
+                            if(_resourcePackages[i].ResPackageId == cachedPackages[j].ResPackageId)
                             {
-                                _ucResourcePackage.epResoucePackage.IsExpanded = list[j].epResoucePackage.IsExpanded;
+                                _ucResourcePackage.epResoucePackage.IsExpanded = cachedPackages[j].epResoucePackage.IsExpanded;
                             }
                         }
                         _ucResPackageList.Add(_ucResourcePackage);
-                        if (!blagIsExpanded && i == 0)
+                        if (!anyCachedExpanded && i == 0)
                         {
                             // The first package opens by default only when no cached panel was
                             // expanded. It runs after the restore above, so it wins over a cached
