@@ -693,28 +693,28 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             if (picUrl == null) return null;
             BitmapImage newImage = new BitmapImage();
             Stream picStream = null;
-            ManualResetEvent _waitEvent = new ManualResetEvent(false);
+            ManualResetEvent waitEvent = new ManualResetEvent(false);
             try
             {
-                _waitEvent.Reset();
+                waitEvent.Reset();
                 ThreadStart(delegate
                 {
                     try
                     {
                         WebRequest request = WebRequest.Create(picUrl);
                         picStream = request.GetResponse().GetResponseStream();
-                        _waitEvent.Set();
+                        waitEvent.Set();
                     }
                     catch (Exception ex)
                     {
                         ClientLog.Log.Error("CommHelper::InitNetPic : error : get pic url failed :", ex);
-                        _waitEvent.Set();
+                        waitEvent.Set();
                     }
                 });
                 // The download runs on a background thread and this call waits at most 5 seconds
                 // for it. Both the success and failure paths set the event, so a failed request
                 // ends the wait early. If no stream has arrived by then, the method returns null.
-                _waitEvent.WaitOne(5000);
+                waitEvent.WaitOne(5000);
                 // A null URL or a timeout returns null. A decode failure after this point is only
                 // logged and returns the BitmapImage that was not fully initialised, so callers
                 // must handle both cases.
