@@ -193,34 +193,34 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 SpTopicResouseList.Children.Clear();
                 // The empty topic type means no filter and is cached under AllType. Each topic
                 // type gets its own cached list of controls.
-                List<UcResourcePackage> ureResPackageList = CacheManager.GetCacheTopicResPackage(_topicType == "" ? AllType : _topicType);
-                if (ureResPackageList != null)
+                List<UcResourcePackage> cachedPackages = CacheManager.GetCacheTopicResPackage(_topicType == "" ? AllType : _topicType);
+                if (cachedPackages != null)
                 {
-                    Boolean blExpanded = false;
-                    for (int i = 0; i < ureResPackageList.Count; i++)
+                    Boolean anyExpanded = false;
+                    for (int i = 0; i < cachedPackages.Count; i++)
                     {
-                        if (ureResPackageList[i].epResoucePackage.IsExpanded == true)
+                        if (cachedPackages[i].epResoucePackage.IsExpanded == true)
                         {
-                            blExpanded = true;
+                            anyExpanded = true;
                         }
                         #region <<设置服务列表>>
                         for (int j = 0; j < _resourcePackages.Count; j++)
                         {
-                            if (ureResPackageList[i].ResPackageId == _resourcePackages[j].ResPackageId)
+                            if (cachedPackages[i].ResPackageId == _resourcePackages[j].ResPackageId)
                             {
                                 // Cached controls are reused across filter changes. Their service
                                 // lists are refreshed from the latest status here so they do not
                                 // show stale services.
-                                ureResPackageList[i].ServiceList = _resourcePackages[j].ServicePoolList;
+                                cachedPackages[i].ServiceList = _resourcePackages[j].ServicePoolList;
                             }
                         }
                         #endregion
-                        SpTopicResouseList.Children.Add(ureResPackageList[i]);
+                        SpTopicResouseList.Children.Add(cachedPackages[i]);
                     }
                     //如何 原来所有的资源包没有展开则需要展开第一个试卷
-                    if (blExpanded == false)
+                    if (anyExpanded == false)
                     {
-                        ureResPackageList[0].epResoucePackage.IsExpanded = true;
+                        cachedPackages[0].epResoucePackage.IsExpanded = true;
                     }
                 }
                 else
