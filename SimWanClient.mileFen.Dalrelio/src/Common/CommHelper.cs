@@ -57,9 +57,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     // The startup argument is forwarded to the running instance unless its
                     // "Action" value is "ExperienceExam". Either way the running window has
                     // already been brought to the front.
-                    if (GlobalVar.StartArg != null && GlobalVar.StartArg.Length > 0 && UrlAnalysis.GetURlValue(GlobalVar.StartArg[0].ToString(), "Action") != "ExperienceExam")
+                    if (GlobalVar.StartArg != null && GlobalVar.StartArg.Length > 0 && UrlAnalysis.GetURlValue(GlobalVar.StartArg[0], "Action") != "ExperienceExam")
                     {
-                        ClientCorrespond.SendMessage(sProc.MainWindowHandle, GlobalVar.StartArg[0].ToString());
+                        ClientCorrespond.SendMessage(sProc.MainWindowHandle, GlobalVar.StartArg[0]);
                     }
                     // Only the first other process with the same executable name is handled.
                     break;
