@@ -330,14 +330,14 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         /// <param name="e"></param>
         private void BtnTopicType_Click(object sender, ButtonClickArgs e)
         {
-            UcTopicTypeButton tpbtn = (UcTopicTypeButton)sender;
+            UcTopicTypeButton clickedButton = (UcTopicTypeButton)sender;
             // Every button is reset first, including the clicked one, so that only the clicked
             // button ends up highlighted.
             for (int i = 0; i < _ucTopicTypesButtonList.Count; i++)
             {
                 _ucTopicTypesButtonList[i].ResetQuesTypeBtnStyle(_ucTopicTypesButtonList[i]);
             }
-            tpbtn.SetBlueBtnStyle(tpbtn);
+            clickedButton.SetBlueBtnStyle(clickedButton);
             _topicType = e.TopicTypeStr;
             GetResource();
             BindPracticePaper();
@@ -438,8 +438,8 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         {
             // The renewal address comes from the "DGWebsite" key in the "linkers" section of the
             // app config.
-            string OnLineStudyUrl = CommHelper.ReadAppConfig("linkers", "DGWebsite");
-            CommHelper.OpenUrlInBrowser(OnLineStudyUrl, true, "");
+            string renewUrl = CommHelper.ReadAppConfig("linkers", "DGWebsite");
+            CommHelper.OpenUrlInBrowser(renewUrl, true, "");
         }
         #endregion
     }
