@@ -989,8 +989,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Serialize(ms, obj);
                 ms.Seek(0, SeekOrigin.Begin);
-                object retval = bf.Deserialize(ms);
-                return (T)retval;
+                return (T)bf.Deserialize(ms);
             }
         }
 
