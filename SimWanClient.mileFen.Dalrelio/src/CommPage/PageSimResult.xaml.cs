@@ -311,11 +311,11 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 return;
             }
             CommonPageSwitching.CurrExamResultPage.CallCurrTearch = false;
-            MyMessageBox owner = new MyMessageBox("确定锁定不再修改您的试卷？", "提示", MyMessageBoxButtons.YesNo);
-            owner.Owner = Window.GetWindow(this);
-            owner.FindResource("YesNoWidth");
-            owner.ShowDialog();
-            if (owner.Result == MessageBoxResults.Yes)
+            MyMessageBox confirmBox = new MyMessageBox("确定锁定不再修改您的试卷？", "提示", MyMessageBoxButtons.YesNo);
+            confirmBox.Owner = Window.GetWindow(this);
+            confirmBox.FindResource("YesNoWidth");
+            confirmBox.ShowDialog();
+            if (confirmBox.Result == MessageBoxResults.Yes)
             {
                 List<RecordCenter> lstRecord = GlobalVar.LastRecordCenter.GetListRecord();
                 foreach (RecordCenter recordCenter in lstRecord)
@@ -362,17 +362,17 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                                 msgBox.ShowDialog();
                                 return;
                             }
-                            SchedulePaper sch = UserRequest.GetSchedulePaper(recordCenter.ExamId, recordCenter.ServiceType, GlobalVar.ClassId);
-                            if (sch != null)
+                            SchedulePaper schedule = UserRequest.GetSchedulePaper(recordCenter.ExamId, recordCenter.ServiceType, GlobalVar.ClassId);
+                            if (schedule != null)
                             {
-                                if (recordCenter.PaperId == sch.PaperId && recordCenter.CurrentExamType == (ExamType)sch.ExamType && sch.LockResultItem < 3)
+                                if (recordCenter.PaperId == schedule.PaperId && recordCenter.CurrentExamType == (ExamType)schedule.ExamType && schedule.LockResultItem < 3)
                                 {
                                     var result = new StartPageResult { ExamTime = recordCenter.StartTime };
-                                    recordCenter.SessionCode = sch.SessionCode;
-                                    bool isBack = result.SubmitAnswer(recordCenter);
+                                    recordCenter.SessionCode = schedule.SessionCode;
+                                    bool isSubmitted = result.SubmitAnswer(recordCenter);
 
                                     UserRequest.RefreshTeacherMes(recordCenter.ExamId, (int)recordCenter.CurrentExamType, SwitchChar.ToString(recordCenter.UserCode), SwitchChar.ToInt32(recordCenter.SessionCode, -1));
-                                    if (!isBack)
+                                    if (!isSubmitted)
                                     {
                                         MyMessageBox msgBox = new MyMessageBox("您的成绩提交后台失败，请退出确认您的网络环境是否通畅再进入查看！", "错误提示");
                                         msgBox.Owner = Window.GetWindow(this);
