@@ -674,12 +674,12 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         {
             // Invoke blocks until the action has run on the dispatcher thread. CommBeginInvoke
             // queues the action and returns at once.
-            dispatcher.Dispatcher.Invoke(new Action(action), new object[0]);
+            dispatcher.Dispatcher.Invoke(action, new object[0]);
         }
 
         public static void CommBeginInvoke(this DispatcherObject dispatcher, Action action)
         {
-            dispatcher.Dispatcher.BeginInvoke(new Action(action), new object[0]);
+            dispatcher.Dispatcher.BeginInvoke(action, new object[0]);
         }
 
         /// <summary>
