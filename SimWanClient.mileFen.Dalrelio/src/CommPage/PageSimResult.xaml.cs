@@ -129,8 +129,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                     uc.InitReport(examCode.ToList(), examIds.ToList(), customIds.ToList());
                 }
                 // A collapsed BaseInfo leaves the record list unbound.
-                Visibility vis = BaseInfo.Visibility;
-                if (vis == Visibility.Collapsed)
+                if (BaseInfo.Visibility == Visibility.Collapsed)
                 {
                     return;
                 }
@@ -400,11 +399,9 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 }
                 CommonPageSwitching.CurrExamResultPage.CallCurrTearch = false;
                 CommonPageSwitching.AfterSwitchPage();
-                List<RecordCenter> lstLoaclTemplate = new List<RecordCenter>();
-                lstLoaclTemplate.Add(lstRecord[0]);
                 // lstRecord must be non-empty. Its first record becomes current before the result
                 // page is shown.
-                GlobalVar.CurrentRecord = lstLoaclTemplate[0];
+                GlobalVar.CurrentRecord = lstRecord[0];
                 CommonPageSwitching.SwitchCommPage(EnumCommPages.PageExamResult);
             }
         }
