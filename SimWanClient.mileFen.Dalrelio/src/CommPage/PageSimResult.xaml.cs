@@ -78,9 +78,9 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             {
                 if (lifeLoaded) return;
                 lifeLoaded = true;
-                UcLearningTrackingInfo uc = new UcLearningTrackingInfo();
-                uc.RecommendedCourse_OnClick += UcMultimedia_OnClick;
-                ucUcLearningTrackingInfo.Children.Add(uc);
+                UcLearningTrackingInfo trackingInfo = new UcLearningTrackingInfo();
+                trackingInfo.RecommendedCourse_OnClick += UcMultimedia_OnClick;
+                ucUcLearningTrackingInfo.Children.Add(trackingInfo);
                 lblTitle.Text = GlobalVar.CurrentRecord.ShowPaperName;
                 string orgId = GlobalVar.UserInfo.OrgID;
                 string examName;
@@ -126,7 +126,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                     string[] examCode = SwitchChar.ToString(GlobalVar.CurrentRecord.ExamCode).Split('-');
                     string[] examIds = SwitchChar.ToString(GlobalVar.CurrentRecord.ExamIds).Split('-');
                     string[] customIds = SwitchChar.ToString(GlobalVar.CurrentRecord.CustomIds).Split('-');
-                    uc.InitReport(examCode.ToList(), examIds.ToList(), customIds.ToList());
+                    trackingInfo.InitReport(examCode.ToList(), examIds.ToList(), customIds.ToList());
                 }
                 // A collapsed BaseInfo leaves the record list unbound.
                 if (BaseInfo.Visibility == Visibility.Collapsed)
@@ -141,7 +141,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                     lstRecord[i].ItemNO = i;
                 }
                 DataContext = lstRecord;
-                uc.InitRecord(lstRecord, true);
+                trackingInfo.InitRecord(lstRecord, true);
             }
             catch (Exception ex)
             {
@@ -202,11 +202,11 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             {
                 if (lvwExamList.SelectedItems.Count > 0)
                 {
-                    RecordCenter rc = lvwExamList.SelectedItem as RecordCenter;
-                    if (rc == null) return;
+                    RecordCenter record = lvwExamList.SelectedItem as RecordCenter;
+                    if (record == null) return;
                     // Makes the clicked record the one every report view reads.
-                    GlobalVar.LastRecordCenter = rc; //当前查看的成绩详细的对象设置为选中的答题对象
-                    _lastResult = rc.Result;
+                    GlobalVar.LastRecordCenter = record; //当前查看的成绩详细的对象设置为选中的答题对象
+                    _lastResult = record.Result;
                 }
             }
             catch (Exception ex)
