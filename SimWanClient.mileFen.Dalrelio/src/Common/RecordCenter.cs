@@ -294,7 +294,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 List<SpeakRecordDetail> answerDetailsList = clientRecord.SpeakResponseRecord.Detail;
                 for (int i = 1; i < 9; i++)
                 {
-                    SpeakRecordDetail temp = new SpeakRecordDetail
+                    SpeakRecordDetail questionDetail = new SpeakRecordDetail
                     {
                         Index = int.Parse(result.RolePlays.TopicInfos[i].Id),
                         Question = result.RolePlays.TopicInfos[i].Answer.Question,
@@ -304,7 +304,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     };
                     // Entries are appended to whatever Detail already holds. It is not cleared
                     // here.
-                    answerDetailsList.Add(temp);
+                    answerDetailsList.Add(questionDetail);
                 }
             }
             if (result.Retelling != null)
