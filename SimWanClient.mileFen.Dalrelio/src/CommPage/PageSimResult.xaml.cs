@@ -32,7 +32,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
 
         #region <![CDATA[内部字段]]>
 
-        private Result3 _lastResult;
+        private RecordResult _lastResult;
         /// <summary>
         /// Loaded can fire again each time the page re-enters the visual tree. This flag limits the
         /// setup, including adding the tracking control, to once per page instance.
@@ -88,11 +88,11 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 // organisation and exam id, with the custom paper name as fallback.
                 if (GlobalVar.LastRecordCenter.ServiceType == 1)
                 {
-                    examName = DBHelper.DBHelperInstance.DBHelperSqlite.GetOnlineExamName(GlobalVar.LastRecordCenter.ExamId);
+                    examName = DBHelper.DBHelperInstance.GetOnlineExamName(GlobalVar.LastRecordCenter.ExamId);
                 }
                 else
                 {
-                    examName = DBHelper.DBHelperInstance.DBHelperSqlite.GetExamName(orgId, GlobalVar.LastRecordCenter.ExamId);
+                    examName = DBHelper.DBHelperInstance.GetExamName(orgId, GlobalVar.LastRecordCenter.ExamId);
                 }
                 // The exam name is prefixed in full, then repeated with spaces removed and cut to
                 // 15 characters. For exam "Mid Term" and paper "P", the title reads "Mid Term-P
@@ -109,7 +109,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 }
                 else
                 {
-                    examName = DBHelper.DBHelperInstance.DBHelperSqlite.GetCustomPaperName(orgId, GlobalVar.LastRecordCenter.ExamId, "EX");
+                    examName = DBHelper.DBHelperInstance.GetCustomPaperName(orgId, GlobalVar.LastRecordCenter.ExamId, "EX");
                     if (!string.IsNullOrEmpty(examName))
                     {
                         examName = examName.Replace(" ", "");

@@ -12,11 +12,6 @@ namespace SimWanClient.mileFen.Dalrelio.Common
             get { return Instance; }
         }
 
-        public DBHelper DBHelperSqlite
-        {
-            get { return this; }
-        }
-
         public string GetOnlineExamName(string examId)
         {
             return DoRequest.GetExamName(string.Empty, examId, "online");

@@ -497,7 +497,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         public string ExamIds { get; set; }
         public string CustomIds { get; set; }
         public string UserCode { get; set; }
-        public Result3 Result { get; set; }
+        public RecordResult Result { get; set; }
         public DateTime StartTime { get; set; }
         public string SessionCode { get; set; }
         public string LessonRuleID { get; set; }
@@ -549,7 +549,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                 UserCode = record.UserName,
                 StartTime = record.ExamEndTime.AddSeconds(-record.ExamDuration),
                 ExamCode = string.Join("-", codes),
-                Result = new Result3 { DetailPath = detail.SpeakReadRecord.Detail == null ? null : detail.SpeakReadRecord.Detail.UserRecordPath, ItemResult = items }
+                Result = new RecordResult { DetailPath = detail.SpeakReadRecord.Detail == null ? null : detail.SpeakReadRecord.Detail.UserRecordPath, ItemResult = items }
             };
         }
         #endregion

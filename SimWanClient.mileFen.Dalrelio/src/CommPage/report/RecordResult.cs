@@ -6,7 +6,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage.report
     /// <summary>
     /// A record's result: the user's read-aloud recording and the answered items with their scores.
     /// </summary>
-    public class Result3
+    public class RecordResult
     {
         public string DetailPath { get; set; }
         public List<SpeakRecordDetail> ItemResult { get; set; }
