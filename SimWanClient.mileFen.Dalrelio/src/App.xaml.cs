@@ -69,7 +69,7 @@ namespace SimWanClient.mileFen.Dalrelio
         private void CurrentAppExit(object sender, EventArgs e)
         {
             DllImporter.FreeConsole();
-            SaveUserInfoManager.SaveUserInfo(GlobalVar._userInfo);
+            SaveUserInfoManager.SaveUserInfo(GlobalVar.SavedUserInfo);
             ResourceUtil.ClearTempDir();
             ClientLog.Log.InfoFormat("App.CurrentAppExit info:{0}", e);
             KillWaitProcess();
@@ -82,7 +82,7 @@ namespace SimWanClient.mileFen.Dalrelio
         {
             // After this handler returns, the runtime still ends the process, so user data is
             // saved first.
-            SaveUserInfoManager.SaveUserInfo(GlobalVar._userInfo);
+            SaveUserInfoManager.SaveUserInfo(GlobalVar.SavedUserInfo);
             ResourceUtil.ClearTempDir();
             ClientLog.Log.ErrorFormat("App all Error UnhandledException error:{0}", e.ExceptionObject);
         }

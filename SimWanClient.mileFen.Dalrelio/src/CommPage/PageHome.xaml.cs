@@ -87,17 +87,17 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         /// </summary>
         private void FromFileLogin()
         {
-            if (GlobalVar._userInfo == null)
+            if (GlobalVar.SavedUserInfo == null)
             {
-                GlobalVar._userInfo = SaveUserInfoManager.GetUserInfo();  //将信息暂时保存在globalvar中
+                GlobalVar.SavedUserInfo = SaveUserInfoManager.GetUserInfo();  //将信息暂时保存在globalvar中
 
                 SimWanClient.mileFen.Dalrelio.Notice.NoticeProxy.GetInstance().SliderVoiceChange(GlobalVar.MediaVolume);
                 //自动登录
-                TbUserName.Text = GlobalVar._userInfo.UserName;  //注意此处是_userinfo
-                CheckRecord.IsChecked = GlobalVar._userInfo.RememberLogin; //从GlobalNar._Userinfo中读取计住密码的标志
-                if (GlobalVar._userInfo.RememberLogin)  //如果从获取信息中发现_userinfo中有记住密码标志
+                TbUserName.Text = GlobalVar.SavedUserInfo.UserName;  //注意此处是SavedUserInfo
+                CheckRecord.IsChecked = GlobalVar.SavedUserInfo.RememberLogin; //从GlobalVar.SavedUserInfo中读取计住密码的标志
+                if (GlobalVar.SavedUserInfo.RememberLogin)  //如果从获取信息中发现SavedUserInfo中有记住密码标志
                 {
-                    TbPassWord.Password = GlobalVar._userInfo.Password;
+                    TbPassWord.Password = GlobalVar.SavedUserInfo.Password;
                     TbUserName.CaretIndex = TbUserName.Text.Length;
                 }
                 else
@@ -108,7 +108,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
             }
             else
             {
-                TbUserName.Text = GlobalVar._userInfo.UserName;   //注意是_userinfo
+                TbUserName.Text = GlobalVar.SavedUserInfo.UserName;   //注意是SavedUserInfo
                 TbPassWord.Password = "";
                 if (TbUserName.Text != "") TbPassWord.Focus();
             }
@@ -288,7 +288,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
         string Login(string userName, string userPwd)
         {
             string text;
-            //(此处的user才是真正保存登陆信息的类，_userinfo与之几乎同步，globalvar实为密码的临时保存类）
+            //(此处的user才是真正保存登陆信息的类，SavedUserInfo与之几乎同步，globalvar实为密码的临时保存类）
             var user = UserRequest.Login(userName, userPwd, out text);
             if (user != null)
             {
@@ -296,11 +296,11 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
                 GlobalVar.UserInfo = user;
                 GlobalVar.HasLogin = true;  //代表已经登录
                 GlobalVar.HeadUserName = user.Nickname;  //记录当前登录用户先存在全局变量才能调用静态函数
-                GlobalVar._userInfo.UserNickName = GlobalVar.HeadUserName;
-                GlobalVar._userInfo.Password = userPwd;   //将通过测试合格的密码与用户信息保存到静态类中
-                GlobalVar._userInfo.RememberLogin = _remember;  //将记住密码的标志保存到静态类中
-                GlobalVar._userInfo.UserName = userName;//用普通方式登陆
-                SaveUserInfoManager.SaveUserInfo(GlobalVar._userInfo); //将信息暂时保存在globalvar中
+                GlobalVar.SavedUserInfo.UserNickName = GlobalVar.HeadUserName;
+                GlobalVar.SavedUserInfo.Password = userPwd;   //将通过测试合格的密码与用户信息保存到静态类中
+                GlobalVar.SavedUserInfo.RememberLogin = _remember;  //将记住密码的标志保存到静态类中
+                GlobalVar.SavedUserInfo.UserName = userName;//用普通方式登陆
+                SaveUserInfoManager.SaveUserInfo(GlobalVar.SavedUserInfo); //将信息暂时保存在globalvar中
             }
             return text;
         }

@@ -51,8 +51,8 @@ namespace SimWanClient.mileFen.Dalrelio.Common
                     case "StartStudy":
                         // Replaces any earlier user info with a new model that carries only the
                         // UserName taken from the launch argument.
-                        GlobalVar._userInfo = new SaveUserInfoModel();
-                        GlobalVar._userInfo.UserName = UrlAnalysis.GetURlValue(GlobalVar.StartArg[0].ToString(), "UserName");
+                        GlobalVar.SavedUserInfo = new SaveUserInfoModel();
+                        GlobalVar.SavedUserInfo.UserName = UrlAnalysis.GetURlValue(GlobalVar.StartArg[0].ToString(), "UserName");
                         CommonPageSwitching.SwitchCommPage(EnumCommPages.PageHome);
                         break;
                     default:

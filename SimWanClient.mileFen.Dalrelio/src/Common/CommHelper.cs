@@ -995,9 +995,9 @@ namespace SimWanClient.mileFen.Dalrelio.Common
 
         public static void ClearGlobalVar()
         {
-            // Both _userInfo and UserInfo are cleared. IsLogOff is set to true, which records an
+            // Both SavedUserInfo and UserInfo are cleared. IsLogOff is set to true, which records an
             // explicit log-off rather than a state that was never logged in.
-            GlobalVar._userInfo = null;
+            GlobalVar.SavedUserInfo = null;
             GlobalVar.userXMLModelInfo = null;
             GlobalVar.HasLogin = false;
             GlobalVar.ClientKey = string.Empty;

@@ -25,7 +25,7 @@ namespace SimWanClient.mileFen.Dalrelio.Common
         private static int aboutProcessId = -1;
         public static List<ElpSimWan.Model.EvalLogDetail> EvalLogDetail = new List<ElpSimWan.Model.EvalLogDetail>();
         public static IntPtr ShellHwnd = IntPtr.Zero;
-        public static SaveUserInfoModel _userInfo;
+        public static SaveUserInfoModel SavedUserInfo;
         public static bool IsBackSelPaper = false;
         public static bool AlreadyExam = false;
         public static IEvaluateEntry EvalMgr = null;

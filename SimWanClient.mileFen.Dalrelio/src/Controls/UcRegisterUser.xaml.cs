@@ -407,13 +407,13 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 GlobalVar.userRegPhoneNum = user.PhoneNumber;
                 GlobalVar.userRegMobieNum = user.MobilePhone;
                 //保存注册到本地的用户信息
-                GlobalVar._userInfo.UserName = user.UserName;
+                GlobalVar.SavedUserInfo.UserName = user.UserName;
                 // The password rule allows no spaces, so the trimmed password stored here equals
                 // the raw one OnRegistCompleted uses to log in.
-                GlobalVar._userInfo.Password = user.Password;
-                GlobalVar._userInfo.UserNickName = user.Nickname;
-                GlobalVar._userInfo.RememberLogin = false;
-                SaveUserInfoManager.SaveUserInfo(GlobalVar._userInfo);
+                GlobalVar.SavedUserInfo.Password = user.Password;
+                GlobalVar.SavedUserInfo.UserNickName = user.Nickname;
+                GlobalVar.SavedUserInfo.RememberLogin = false;
+                SaveUserInfoManager.SaveUserInfo(GlobalVar.SavedUserInfo);
 
                 StringBuilder html = new StringBuilder();
                 // The SynLogin result is wrapped in a page and loaded into the hidden zero-size
