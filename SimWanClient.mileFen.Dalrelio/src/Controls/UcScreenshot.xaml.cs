@@ -412,9 +412,9 @@ namespace SimWanClient.mileFen.Dalrelio.Controls
                 croppedImage = new Bitmap(saveImgWidth, saveImgHeight);
 
                 Graphics graphics = Graphics.FromImage(croppedImage);
-                //获取屏幕句柄  
+                //获取位图句柄  
                 IntPtr bitmapDc = graphics.GetHdc();
-                //获取窗体句柄  
+                //获取屏幕句柄  
                 IntPtr desktopDc = NativeMethods.GetWindowDC(NativeMethods.GetDesktopWindow());
                 //复制内容  
                 NativeMethods.BitBlt(bitmapDc, 0, 0,
