@@ -83,7 +83,7 @@ namespace SimWanClient.mileFen.Dalrelio.CommPage
 
 
         /// <summary>
-        /// 从本地文件里读取登陆信息，存储到GlobalVar._userInfo中
+        /// 从本地文件里读取登陆信息，存储到GlobalVar.SavedUserInfo中
         /// </summary>
         private void FromFileLogin()
         {
